@@ -1,0 +1,209 @@
+using BLL;
+using Ldcommon;
+using System;
+using System.Data;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+namespace Poatoobligation
+{
+    public class poainstructions : BllDisposable
+    {
+        public bool setPoastkupdate(string tcPoaxmlfile, ldclasslibrary loLdcommon, DateTime tdPoadate, int tnCalledfrom)
+        {
+            string lcString = string.Empty;
+            Oracle.ManagedDataAccess.Client.OracleCommand lcFindeUpdSQLCmds = loLdcommon.gcConn.CreateCommand();
+            Oracle.ManagedDataAccess.Client.OracleTransaction lcFindeUpdTransaction = null;
+            System.Data.DataTable loPoaTbl;
+            bool llUpdate;
+            List<string> lcRmtrl;
+            List<string> lcRmids;
+            List<string> lcRmtrlmatch;
+            List<string> lcPosid;
+            List<double> lnSuggestamt;
+            try {
+                if (loLdcommon.gcConn.State != ConnectionState.Open)
+                {
+                    loLdcommon.gcErrormessage = ldconstants.lcADVULampcns;
+                    return false;
+                }
+                if (System.Environment.Is64BitOperatingSystem == true)
+                {
+                    if (System.Environment.Is64BitProcess == false)
+                    {
+                        loLdcommon.gcErrormessage = ldconstants.lcADVBitsystem;
+                        if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        {
+                            loLdcommon.gcConn.Close();
+                        }
+
+                        return false;
+                    }
+                }
+                if (File.Exists(tcPoaxmlfile) == false) {
+                    loLdcommon.gcErrormessage = "Poa xml file - " + tcPoaxmlfile.Trim() + " - Could not be found. Please contact IT Help Desk for further assistance.";
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return false;
+                }
+                
+                loPoaTbl = new System.Data.DataTable();
+                loPoaTbl.ReadXml(tcPoaxmlfile);
+                llUpdate = false;
+                lcFindeUpdSQLCmds.CommandType = CommandType.Text;
+                lcFindeUpdTransaction = loLdcommon.gcConn.BeginTransaction();
+                lcFindeUpdSQLCmds.Transaction = lcFindeUpdTransaction;
+                lcRmids = new List<string>();
+                lcPosid = new List<string>();
+                lcRmtrl = new List<string>();
+                lcRmtrlmatch = new List<string>();
+                lnSuggestamt = new List<double>();
+
+                for (int i=0; i <= loPoaTbl.Rows.Count - 1; i++)
+                {
+                    if (Convert.ToDouble(loPoaTbl.Rows[i]["suggestamt"]) < 0)
+                    {
+                        loLdcommon.gcErrormessage = ldconstants.lcADVNegprefintamt;
+                        lcFindeUpdTransaction.Rollback();
+                      
+                        if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        {
+                            loLdcommon.gcConn.Close();
+                        }
+                        loPoaTbl?.Rows?.Clear(); loPoaTbl?.Dispose(); loPoaTbl = null; return false;
+                    }
+                    if (tnCalledfrom == 1)
+                    {
+                        // Suggested POA amount cannot be more than Absolute Value of Alloted BL amount.
+                        if (Convert.ToDouble(loPoaTbl.Rows[i]["suggestamt"]) > Math.Abs(Convert.ToDouble(loPoaTbl.Rows[i]["netphyupackbillamt"])))
+                        {
+                           
+                            loLdcommon.gcErrormessage = ldconstants.lcADVSugProfmt;
+                            lcFindeUpdTransaction.Rollback();
+                           
+                            if (loLdcommon.gcConn.State == ConnectionState.Open)
+                            {
+                                loLdcommon.gcConn.Close();
+                            }
+                            loPoaTbl?.Rows?.Clear(); loPoaTbl?.Dispose(); loPoaTbl = null; return false;
+                        }
+                    }
+                    else
+                    {
+                        if (Convert.ToDouble(loPoaTbl.Rows[i]["suggestamt"]) > Convert.ToDouble(loPoaTbl.Rows[i]["prab"]))
+                        {
+                           
+                            loLdcommon.gcErrormessage = ldconstants.lcADVSugPropcamt;
+                            lcFindeUpdTransaction.Rollback();
+                            
+                            if (loLdcommon.gcConn.State == ConnectionState.Open)
+                            {
+                                loLdcommon.gcConn.Close();
+                            }
+                            loPoaTbl?.Rows?.Clear(); loPoaTbl?.Dispose(); loPoaTbl = null; return false;
+                        }
+                    }
+                    
+                    llUpdate = true;
+                    lcRmtrl.Add(Convert.ToString(loPoaTbl.Rows[i]["rmtrl"]));
+                    lcRmtrlmatch.Add(Convert.ToString(loPoaTbl.Rows[i]["rmtrlmatch"]));
+                    lcRmids.Add(Convert.ToString(loPoaTbl.Rows[i]["rmid"]));
+                    lcPosid.Add(Convert.ToString(loPoaTbl.Rows[i]["posaid1"]));
+                    lnSuggestamt.Add(Convert.ToDouble(loPoaTbl.Rows[i]["suggestamt"]));
+
+                }
+
+                if (llUpdate == true)
+                {
+                    // UPDATE FILES.
+
+                    lcFindeUpdSQLCmds.CommandText = "Update Firm" + loLdcommon.gcFirmnumber + ".Files";
+                    lcFindeUpdSQLCmds.CommandText += " Set sugpoapct = :title1";
+                    lcFindeUpdSQLCmds.CommandText += ",sugpoaamt = :title2";
+                    lcFindeUpdSQLCmds.CommandText += ",sugpoaupdt = :title3";
+                    lcFindeUpdSQLCmds.CommandText += ",sugpoarmid1 = :title5";
+                    lcFindeUpdSQLCmds.CommandText += "    WHERE rmtrl  = :title6 AND rmtrlmatch=:title7 AND id = :title4";
+
+                    lcFindeUpdSQLCmds.CommandType = CommandType.Text;
+                    lcFindeUpdSQLCmds.BindByName = true;
+
+                    lcFindeUpdSQLCmds.ArrayBindCount = (Convert.ToInt32(lcRmtrl.Count()));
+                    Oracle.ManagedDataAccess.Client.OracleParameter Param01 = new Oracle.ManagedDataAccess.Client.OracleParameter("title1", Oracle.ManagedDataAccess.Client.OracleDbType.Double);
+                    Oracle.ManagedDataAccess.Client.OracleParameter Param02 = new Oracle.ManagedDataAccess.Client.OracleParameter("title6", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
+                    Oracle.ManagedDataAccess.Client.OracleParameter Param03 = new Oracle.ManagedDataAccess.Client.OracleParameter("title7", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
+                    Oracle.ManagedDataAccess.Client.OracleParameter Param04 = new Oracle.ManagedDataAccess.Client.OracleParameter("title4", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
+                    Oracle.ManagedDataAccess.Client.OracleParameter Param05 = new Oracle.ManagedDataAccess.Client.OracleParameter("title5", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
+                    Oracle.ManagedDataAccess.Client.OracleParameter Param06 = new Oracle.ManagedDataAccess.Client.OracleParameter("title2", Oracle.ManagedDataAccess.Client.OracleDbType.Double);
+                    Oracle.ManagedDataAccess.Client.OracleParameter Param07 = new Oracle.ManagedDataAccess.Client.OracleParameter("title3", Oracle.ManagedDataAccess.Client.OracleDbType.Date);
+
+                    Param01.Value = lnSuggestamt.ToArray();
+                    Param02.Value = lcRmtrl.ToArray();
+                    Param03.Value = lcRmtrlmatch.ToArray();
+                    Param04.Value = lcRmids.ToArray();
+                    Param05.Value = lcPosid.ToArray();
+                    Param06.Value = lnSuggestamt.ToArray();
+                    Param07.Value = Enumerable.Repeat(tdPoadate, lcRmtrl.Count()).ToArray();
+
+                    lcFindeUpdSQLCmds.Parameters.Add(Param01);
+                    lcFindeUpdSQLCmds.Parameters.Add(Param02);
+                    lcFindeUpdSQLCmds.Parameters.Add(Param03);
+                    lcFindeUpdSQLCmds.Parameters.Add(Param04);
+                    lcFindeUpdSQLCmds.Parameters.Add(Param05);
+                    lcFindeUpdSQLCmds.Parameters.Add(Param06);
+                    lcFindeUpdSQLCmds.Parameters.Add(Param07);
+
+                    var lnRowsUpd = lcFindeUpdSQLCmds.ExecuteNonQuery();
+                    lcFindeUpdTransaction.Commit();
+                    lcFindeUpdSQLCmds.Parameters.Clear(); lcFindeUpdSQLCmds?.Dispose(); lcFindeUpdSQLCmds = null; 
+                    lcFindeUpdTransaction?.Dispose(); lcFindeUpdTransaction = null;
+                    Param01?.Dispose(); Param02?.Dispose(); Param03?.Dispose(); Param04?.Dispose(); Param05?.Dispose(); Param06?.Dispose(); Param07?.Dispose(); Param01 = null; Param02 = null; Param03 = null; 
+                    Param04 = null; Param05 = null; Param06 = null; Param07 = null;
+                }
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+
+                loPoaTbl?.Rows?.Clear(); loPoaTbl?.Dispose();loPoaTbl = null; lcRmtrl?.Clear(); lcRmtrlmatch?.Clear();
+                lcRmids?.Clear(); lcPosid?.Clear(); lnSuggestamt?.Clear(); lcRmtrl = null; lcRmtrlmatch = null; lcRmids = null;
+                lcPosid = null; lnSuggestamt = null;
+                return true;
+
+            }
+            catch (Exception ex)
+            {
+                int lnLineNumber = 0;
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line \d+$"))
+                {
+                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
+                    { lnLineNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line") + 6)); }
+                }
+                loLdcommon.gcErrormessage = "" + ex.Message + Environment.NewLine + " Error occured at Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line number : " + lnLineNumber.ToString();
+              
+
+                if (lcFindeUpdTransaction != null) { lcFindeUpdTransaction.Rollback(); }
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcString);
+                return false;
+
+
+            }
+            finally
+            {
+                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter = null;
+
+                loLdcommon.gcConn.Dispose();
+                loLdcommon.gcConn = null;
+                
+
+            }
+
+        }
+    }
+}

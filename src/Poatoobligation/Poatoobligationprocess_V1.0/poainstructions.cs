@@ -1,0 +1,472 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using Chilkat;
+using Ldaddon;
+using Ldaddon.Addonclasses;
+using Ldmasters.Ldclass;
+using Oracle.ManagedDataAccess.Client;
+
+namespace Poatoobligation
+{
+    public class poainstructions : BLL.BllDisposable
+    {
+        public string poatonbfcUpdation(string tcXmlfilename, string tcFilePath, System.DateTime tdPoadate, string tcExchCode, string tcBookType, int tnVallan, System.DateTime tdTranDate, string tcBendpid, string tcBendpcode, double tnToBeHold, string tcSecuritiesFirm, string tcTransferType, string tcReasonForTransfer, Ldcommon.ldclasslibrary loLdcommon, Ldmasters.ldclasslibrary loLdmasters, LdAddon.ldclasslibrary loLdAddon)
+        {
+            string lcSqlStatement = string.Empty;
+            OracleCommand loGCommand = loLdcommon.gcConn.CreateCommand();
+            OracleTransaction lotrans = default(OracleTransaction);
+            loGCommand.Transaction = lotrans;
+
+            if (Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess)
+            {
+                loLdcommon.gcErrormessage = "Please disable 'prefer 32-bit' option in build settings of project properties.";
+                if ((loLdcommon.gcConn.State == ConnectionState.Open))
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                return null;
+            }
+
+            if ((loLdcommon.gcConn.State != ConnectionState.Open))
+            {
+                loLdcommon.gcErrormessage = "Database connection is not in open state";
+                return null;
+            }
+
+            try
+            {
+                DataTable loXmlDt = new DataTable();
+                if (!File.Exists(tcXmlfilename))
+                {
+                    loLdcommon.gcErrormessage = "Instruction XML file does not exist in the path" + tcXmlfilename + ". Please send pickup slip again.";
+                    if ((loLdcommon.gcConn.State == ConnectionState.Open))
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+                XmlReadMode loresult = loXmlDt.ReadXml(tcXmlfilename);
+                if (loXmlDt.Rows.Count == 0)
+                {
+                    loLdcommon.gcErrormessage = "No instructions found in XML file, Please check the file in path.";
+                    if ((loLdcommon.gcConn.State == ConnectionState.Open))
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+                int lcIsPartDmatChecked = (tcTransferType == "Part Dp Transfer" ? 1 : 0);
+                List<double> lnToid1 = new System.Collections.Generic.List<double>();
+                List<double> tnSerial1 = new System.Collections.Generic.List<double>();
+                List<string> lcFirmnumber1 = new System.Collections.Generic.List<string>();
+                List<System.DateTime> ldInstructionDate1 = new System.Collections.Generic.List<System.DateTime>();
+                List<string> lcBatchno1 = new System.Collections.Generic.List<string>();
+                List<string> lcToid1 = new System.Collections.Generic.List<string>();
+                List<string> lcScripcode1 = new System.Collections.Generic.List<string>();
+                List<string> lcCommonseries1 = new System.Collections.Generic.List<string>();
+                List<string> lcScripname1 = new System.Collections.Generic.List<string>();
+                List<string> lcDpcode1 = new System.Collections.Generic.List<string>();
+                List<int> lnVallan1 = new System.Collections.Generic.List<int>();
+                List<string> lcCmbpid1 = new System.Collections.Generic.List<string>();
+                List<double> lcCltid1 = new System.Collections.Generic.List<double>();
+                List<double> lcNotcode1 = new System.Collections.Generic.List<double>();
+                List<System.DateTime> ldLupdate1 = new System.Collections.Generic.List<System.DateTime>();
+                List<string> lcEsaionumb1 = new System.Collections.Generic.List<string>();
+                List<string> lcUnmcode1 = new System.Collections.Generic.List<string>();
+                List<string> lcCmbpidD = new System.Collections.Generic.List<string>();
+                List<string> lcToghnum1 = new System.Collections.Generic.List<string>();
+                List<string> lcCltidD = new System.Collections.Generic.List<string>();
+                List<string> lcTransactiontype1 = new System.Collections.Generic.List<string>();
+                List<System.DateTime> ldTrandate1 = new System.Collections.Generic.List<System.DateTime>();
+                List<string> lcNeantToNsdlInteg1 = new System.Collections.Generic.List<string>();
+                List<string> lcNeantToNsdlInteg2 = new System.Collections.Generic.List<string>();
+                List<double> lcIntegnumb = new System.Collections.Generic.List<double>();
+                List<string> lcSegDetail = new System.Collections.Generic.List<string>();
+                List<string> lcReasonCode = new System.Collections.Generic.List<string>();
+                List<int> lnPoaCode = new System.Collections.Generic.List<int>();
+                List<string> lcPoaFlag = new System.Collections.Generic.List<string>();
+                List<double> lccheckamount2 = new System.Collections.Generic.List<double>();
+                List<double> lcIno1 = new System.Collections.Generic.List<double>();
+                lotrans = loLdcommon.gcConn.BeginTransaction();
+                OracleParameter schoolid = new OracleParameter("tnToid", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter lcmonth = new OracleParameter("tnSerial", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter stname = new OracleParameter("lcFirmnumber", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter ltname = new OracleParameter("lcFirmnumber", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter date = new OracleParameter("ldInstructionDate", OracleDbType.Date, 10, ParameterDirection.Input);
+                OracleParameter fatename = new OracleParameter("lcBatchno", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter FMemail = new OracleParameter("lcToid", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter FirstAge = new OracleParameter("lcScripcode", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter FFvalue = new OracleParameter("lcCommonseries", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter MMName = new OracleParameter("lcScripname", OracleDbType.Char, 4, ParameterDirection.Input);
+                OracleParameter MMvalue = new OracleParameter("lcDpcode", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter LLName = new OracleParameter("lcClid", OracleDbType.Int32, 10, ParameterDirection.Input);
+                OracleParameter LLvalue = new OracleParameter("lcCmbpid", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter MLName = new OracleParameter("lcCltid", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter MLvalue = new OracleParameter("lcNotcode", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter EmergContact = new OracleParameter("ldLupdate", OracleDbType.Date, 10, ParameterDirection.Input);
+                OracleParameter Remarks = new OracleParameter("lcEsaionumb", OracleDbType.Char, 12, ParameterDirection.Input);
+                OracleParameter StudyMedium = new OracleParameter("lcUnmcode", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter histuddesc = new OracleParameter("lcCmbpidD", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter Father = new OracleParameter("lcToghnum", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter BloodGrp = new OracleParameter("lcCltidD", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter NatinalID = new OracleParameter("lcTransactiontype", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter yrydesc = new OracleParameter("tdTrandate", OracleDbType.Date, 10, ParameterDirection.Input);
+                OracleParameter mname = new OracleParameter("lcNeantToNsdlInteg", OracleDbType.Char, 4, ParameterDirection.Input);
+                OracleParameter BCCerti = new OracleParameter("lcNeantToNsdlInteg2", OracleDbType.Char, 4, ParameterDirection.Input);
+                OracleParameter gname = new OracleParameter("tnIntegnumb", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter caddesc = new OracleParameter("lcSegDetail", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter cyear = new OracleParameter("lcReasonCode", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter coppage = new OracleParameter("tnPoacode", OracleDbType.Int32, 10, ParameterDirection.Input);
+                OracleParameter pundesc = new OracleParameter("tcPoaFlag", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcName = new OracleParameter("lcNsdlcode", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter lcqty = new OracleParameter("lcNsdlcode", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter transamt = new OracleParameter("lnToqty", OracleDbType.Double, 10, ParameterDirection.Input);
+                DataTable loDt = new System.Data.DataTable();
+                for (int introw = 0; introw < loXmlDt.Rows.Count; introw++)
+                {
+                    if (Convert.ToString(loXmlDt.Rows[introw]["Performtransferflag"]) == "Yes")
+                    {
+
+                        if (Convert.ToDouble(loXmlDt.Rows[introw]["currentbalance"]) > 0)
+                        {
+                            loDt.Clear();
+                            lcSqlStatement = string.Empty;
+                            lcSqlStatement = " Select (Select Nvl(Sum(b.Toqty),0) From Secbal a, Beneficiary b Where a.Slipno=b.Slipno " +
+                                    "And b.Filname='DP' And a.Scripcode = b.Scripcode And a.BENCLID = b.Cltid(+) " +
+                                    "  And a.BenCmbCode = b.CmbpId(+) And b.ToIno Is Null) With1," +
+                                    " (Select Nvl(Sum(b.Toqty),0) From Receipt a, Principal b Where a.Slipno=b.Slipno " +
+                                    "And b.Filname='DP' And b.Toqty<>0 And a.Scripcode = b.Scripcode " +
+                                    "  And a.PBENCLID = b.Cltid(+) And a.PBENCMBCODE = b.CmbpId(+) " +
+                                    "  And b.ToIno Is Null) With2 From Dual";
+
+                            loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
+                            loLdcommon.moDataadapter.Fill(loDt);
+                            double lcWith1 = Convert.ToDouble(loDt.Rows[0]["With1"]);
+                            double lcWith2 = Convert.ToDouble(loDt.Rows[0]["With2"]);
+
+                            lnToid1.Add(Convert.ToInt32(loXmlDt.Rows[introw]["currentbalance"]));
+                            tnSerial1.Add(Convert.ToInt32(loXmlDt.Rows[introw]["currentbalance"]));
+                            lcFirmnumber1.Add(Convert.ToString(loXmlDt.Rows[introw]["batchno"]));
+                            ldInstructionDate1.Add(tdPoadate);
+                            lcBatchno1.Add(Convert.ToString(loXmlDt.Rows[introw]["oblslipno"]));
+                            lcToid1.Add(Convert.ToString(loXmlDt.Rows[introw]["scripcode"]));
+                            lcScripcode1.Add(Convert.ToString(loXmlDt.Rows[introw]["isincode"]));
+                            lcCommonseries1.Add(tcSecuritiesFirm);
+                            lcScripname1.Add(tcExchCode);
+                            lcDpcode1.Add(tcBookType);
+                            lnVallan1.Add(tnVallan);
+                            lcCmbpid1.Add(loLdcommon.gcFirmnumber);
+                            lcCltid1.Add(lcWith1);
+                            lcNotcode1.Add(lcWith2);
+                            ldLupdate1.Add(tdTranDate);
+                            lcEsaionumb1.Add(Convert.ToString(loXmlDt.Rows[introw]["nsdlintgnumbr"]));
+                            lcUnmcode1.Add(Convert.ToString(loXmlDt.Rows[introw]["isincode"]));
+                            lcToghnum1.Add(Convert.ToString(loXmlDt.Rows[introw]["scripcode"]));
+                            lcCmbpidD.Add(tcBendpcode);
+                            lcCltidD.Add(tcBendpid);
+                            lcTransactiontype1.Add("Yes");
+                            ldTrandate1.Add(tdTranDate);
+                            lcIntegnumb.Add(lcIsPartDmatChecked);
+                            lcSegDetail.Add("POA-PR");
+                            lcReasonCode.Add(tcReasonForTransfer);
+                            lnPoaCode.Add(Convert.ToInt32(loXmlDt.Rows[introw]["unmcode"]));
+                            lcPoaFlag.Add(Convert.ToString(loXmlDt.Rows[introw]["poaflag"]));
+
+                            if (Convert.ToString(loXmlDt.Rows[introw]["scripcode"]).StartsWith("IN"))
+                            {
+                                lcNeantToNsdlInteg1.Add("90914118");
+                            }
+                            else
+                            {
+                                lcNeantToNsdlInteg1.Add("10914118");
+                            }
+
+                            if (tcBendpid.StartsWith("IN"))
+                            {
+                                lcNeantToNsdlInteg2.Add("90914118");
+                            }
+                            else
+                            {
+                                lcNeantToNsdlInteg2.Add("10914118");
+                            }
+                        }
+                    }
+                }
+                if (lcFirmnumber1.Count != 0)
+                {
+                    lcSqlStatement = string.Empty;
+                    lcSqlStatement = " INSERT ALL INTO Principal";
+                    lcSqlStatement = lcSqlStatement + " (ToIno, Toqty, Compcode, Slipno, ToDate, Filname, Cltid, LUpdate, LUserid, CmbpId, Segment)";
+                    lcSqlStatement = lcSqlStatement + " Values (:tnToid, :tnSerial, :lcFirmnumber, :lcBatchno, :ldInstructionDate, 'DP', :lcToid, " +
+                            "SYSDATE, 'SYSTEM', :lcScripcode, :lcCommonseries)";
+                    lcSqlStatement = lcSqlStatement + " INTO Beneficiary";
+                    lcSqlStatement = lcSqlStatement + " (ToIno, Toqty, Compcode, Slipno, ToDate, Filname, Cltid, LUpdate, LUserid, CmbpId, Segment)";
+                    lcSqlStatement = lcSqlStatement + " Values (:tnToid, :tnSerial, :lcFirmnumber, :lcBatchno, :ldInstructionDate, 'DP', '99999999', " +
+                            "SYSDATE, 'SYSTEM', '99999999', :lcCommonseries)";
+                    lcSqlStatement = lcSqlStatement + " SELECT * FROM Dual";
+
+                    loGCommand.CommandText = lcSqlStatement;
+                    loGCommand.CommandType = CommandType.Text;
+                    loGCommand.BindByName = true;
+                    loGCommand.ArrayBindCount = Convert.ToInt32(lcToid1.Count());
+
+                    schoolid.Value = lnToid1.ToArray(); // tnToid
+                    FFvalue.Value = lcCommonseries1.ToArray(); // lcCommonseries
+                    stname.Value = lcFirmnumber1.ToArray(); // lcFirmnumber
+                    date.Value = ldInstructionDate1.ToArray(); //ldInstructionDate
+                    fatename.Value = lcBatchno1.ToArray(); //lcBatchno
+                    FMemail.Value = lcToid1.ToArray(); // lcToid
+                    FirstAge.Value = lcScripcode1.ToArray(); // lcScripcode
+                    lcmonth.Value = tnSerial1.ToArray(); // tnSerial
+
+                    loGCommand.Parameters.Clear();
+                    loGCommand.Parameters.Add(schoolid);
+                    loGCommand.Parameters.Add(FFvalue);
+                    loGCommand.Parameters.Add(stname);
+                    loGCommand.Parameters.Add(fatename);
+                    loGCommand.Parameters.Add(date);
+                    loGCommand.Parameters.Add(FMemail);
+                    loGCommand.Parameters.Add(FirstAge);
+                    loGCommand.Parameters.Add(lcmonth);
+                    int lnUpdation = loGCommand.ExecuteNonQuery();
+
+                    lcSqlStatement = string.Empty;
+                    lcSqlStatement = " INSERT ALL";
+                    lcSqlStatement = lcSqlStatement + " INTO Poaprchged_file (Compcode, Exchange, BookType, Vallan, CurbalQty, CurrToQty, Transdate, Slipno, " +
+                            "Batchno, Nsdlintgnumbr, Trqty, Isin, Scripcode, Cltid, Cmbpid, Performtransferflag, Bdate, Idtype, Bsclid, Ismapped, Purpose, " +
+                            "Reasoncode, Lupdate, Luserid)";
+                    lcSqlStatement = lcSqlStatement + " Values (:lcCmbpid, :lcScripname, :lcDpcode, :lcClid, :lcCltid, :lcNotcode, :ldLupdate, :lcBatchno, " +
+                            ":lcFirmnumber, :lcEsaionumb, :tnToid, :lcUnmcode, :lcToghnum, :lcCmbpidD, :lcCltidD, :lcTransactiontype, :tdTrandate, " +
+                            ":lcNeantToNsdlInteg, :lcNeantToNsdlInteg2, :tnIntegnumb, :lcSegDetail, :lcReasonCode, SYSDATE, 'SYSTEM')";
+                    lcSqlStatement = lcSqlStatement + " SELECT * FROM Dual";
+
+                    loGCommand.CommandText = lcSqlStatement;
+                    loGCommand.CommandType = CommandType.Text;
+                    loGCommand.BindByName = true;
+                    loGCommand.ArrayBindCount = Convert.ToInt32(lcScripname1.Count());
+
+                    LLvalue.Value = lcCmbpid1.ToArray(); // lcCmbpid
+                    MMName.Value = lcScripname1.ToArray(); // lcScripname
+                    MMvalue.Value = lcDpcode1.ToArray(); //lcDpcode 
+                    LLName.Value = lnVallan1.ToArray(); // lcClid
+                    MLName.Value = lcCltid1.ToArray(); // lcCltid
+                    MLvalue.Value = lcNotcode1.ToArray(); // lcNotcode
+                    EmergContact.Value = ldLupdate1.ToArray(); // ldLupdate
+                    fatename.Value = lcBatchno1.ToArray(); //lcBatchno
+                    stname.Value = lcFirmnumber1.ToArray(); // lcFirmnumber
+                    Remarks.Value = lcEsaionumb1.ToArray(); // lcEsaionumb
+                    schoolid.Value = lnToid1.ToArray(); // tnToid
+                    StudyMedium.Value = lcUnmcode1.ToArray(); // lcUnmcode
+                    Father.Value = lcToghnum1.ToArray(); // lcToghnum
+                    histuddesc.Value = lcCmbpidD.ToArray(); // lcCmbpidD
+                    BloodGrp.Value = lcCltidD.ToArray(); // lcCltidD
+                    NatinalID.Value = lcTransactiontype1.ToArray(); // lcTransactiontype
+                    yrydesc.Value = ldTrandate1.ToArray();
+                    mname.Value = lcNeantToNsdlInteg1.ToArray();
+                    BCCerti.Value = lcNeantToNsdlInteg2.ToArray();
+                    gname.Value = lcIntegnumb.ToArray();
+                    caddesc.Value = lcSegDetail.ToArray();
+                    cyear.Value = lcReasonCode.ToArray();
+
+                    loGCommand.Parameters.Clear();
+                    loGCommand.Parameters.Add(LLvalue);
+                    loGCommand.Parameters.Add(MMName);
+                    loGCommand.Parameters.Add(MMvalue);
+                    loGCommand.Parameters.Add(LLName);
+                    loGCommand.Parameters.Add(MLName);
+                    loGCommand.Parameters.Add(MLvalue);
+                    loGCommand.Parameters.Add(EmergContact);
+                    loGCommand.Parameters.Add(fatename);
+                    loGCommand.Parameters.Add(stname);
+                    loGCommand.Parameters.Add(Remarks);
+                    loGCommand.Parameters.Add(schoolid);
+                    loGCommand.Parameters.Add(StudyMedium);
+                    loGCommand.Parameters.Add(Father);
+                    loGCommand.Parameters.Add(histuddesc);
+                    loGCommand.Parameters.Add(BloodGrp);
+                    loGCommand.Parameters.Add(NatinalID);
+                    loGCommand.Parameters.Add(yrydesc);
+                    loGCommand.Parameters.Add(mname);
+                    loGCommand.Parameters.Add(BCCerti);
+                    loGCommand.Parameters.Add(gname);
+                    loGCommand.Parameters.Add(caddesc);
+                    loGCommand.Parameters.Add(cyear);
+                    int lnUpdation2 = loGCommand.ExecuteNonQuery();
+
+                    if (tcTransferType.Trim() == "Part Dp Transfer")
+                    {
+                        DataTable loDt1 = new DataTable();
+                        lcSqlStatement = string.Empty;
+                        for (int introw = 0; introw < loXmlDt.Rows.Count; introw++)
+                        {
+                            loDt1.Clear();
+                            lcSqlStatement = " Select (Select Nvl(Sum(b.Toqty),0) From Secbal a, Beneficiary b Where a.Slipno=b.Slipno " +
+                                    "And b.Filname='DP' And a.Scripcode = b.Scripcode And a.BENCLID = b.Cltid(+) " +
+                                    "  And a.BenCmbCode = b.CmbpId(+) And b.ToIno Is Null) With1," +
+                                    " (Select Nvl(Sum(b.Toqty),0) From Receipt a, Principal b Where a.Slipno=b.Slipno " +
+                                    "And b.Filname='DP' And b.Toqty<>0 And a.Scripcode = b.Scripcode " +
+                                    "  And a.PBENCLID = b.Cltid(+) And a.PBENCMBCODE = b.CmbpId(+) " +
+                                    "  And b.ToIno Is Null) With2 From Dual";
+                            loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
+                            loLdcommon.moDataadapter.Fill(loDt1);
+                            double lcWith1 = Convert.ToDouble(loDt1.Rows[0]["With1"]);
+                            double lcWith2 = Convert.ToDouble(loDt1.Rows[0]["With2"]);
+
+                            lccheckamount2.Add(lcWith1);
+                            lcIno1.Add(lcWith2);
+                        }
+
+                        lcSqlStatement = string.Empty;
+                        lcSqlStatement += " INSERT ALL ";
+                        lcSqlStatement += " INTO Obl_Trans (Compcode, ExchangeCode, BookType, Vallan, Toqty, PrevToqty, StatementDate, Slipno, Batchno, ";
+                        lcSqlStatement += " Nseqno, Tno, Scripcode, Scripshortname, Transqty, TransDate, Dpcode, PartDpid, Particularsofslipno, ";
+                        lcSqlStatement += " PoaCode, PoaFlag, TransType, LUserid, LUpdate)";
+                        lcSqlStatement += " Values (:lcCmbpid, :lcScripname, :lcDpcode, :lcClid, :lcNsdlcode, :lnToqty, :ldLupdate, :lcBatchno, :lcFirmnumber, ";
+                        lcSqlStatement += " :lcEsaionumb, :tnToid, :lcToghnum, :lcUnmcode, :lcNsdlcode, :tdTrandate, :lcNeantToNsdlInteg, :lcNeantToNsdlInteg2, ";
+                        lcSqlStatement += " :lcFirmnumber, :tnPoacode, :tcPoaFlag, 'Debit', 'SYSTEM', SYSDATE)";
+                        lcSqlStatement += " SELECT * FROM Dual";
+                        loGCommand.CommandText = lcSqlStatement;
+                        loGCommand.CommandType = CommandType.Text;
+                        loGCommand.BindByName = true;
+                        loGCommand.ArrayBindCount = Convert.ToInt32(lcScripname1.Count());
+
+                        LLvalue.Value = lcCmbpid1.ToArray();
+                        MMName.Value = lcScripname1.ToArray();
+                        MMvalue.Value = lcDpcode1.ToArray();
+                        LLName.Value = lnVallan1.ToArray();
+                        lcName.Value = lccheckamount2.ToArray();
+                        transamt.Value = lcIno1.ToArray();
+                        EmergContact.Value = ldLupdate1.ToArray();
+                        fatename.Value = lcBatchno1.ToArray();
+                        stname.Value = lcFirmnumber1.ToArray();
+                        Remarks.Value = lcEsaionumb1.ToArray();
+                        schoolid.Value = lnToid1.ToArray();
+                        StudyMedium.Value = lcUnmcode1.ToArray();
+                        Father.Value = lcToghnum1.ToArray();
+                        lcqty.Value = lccheckamount2.ToArray();
+                        yrydesc.Value = ldTrandate1.ToArray();
+                        mname.Value = lcNeantToNsdlInteg1.ToArray();
+                        BCCerti.Value = lcNeantToNsdlInteg2.ToArray();
+                        ltname.Value = lcFirmnumber1.ToArray();
+                        coppage.Value = lnPoaCode.ToArray();
+                        pundesc.Value = lcPoaFlag.ToArray();
+
+                        loGCommand.Parameters.Clear();
+                        loGCommand.Parameters.Add(LLvalue);
+                        loGCommand.Parameters.Add(MMName);
+                        loGCommand.Parameters.Add(MMvalue);
+                        loGCommand.Parameters.Add(LLName);
+                        loGCommand.Parameters.Add(lcName);
+                        loGCommand.Parameters.Add(transamt);
+                        loGCommand.Parameters.Add(EmergContact);
+                        loGCommand.Parameters.Add(fatename);
+                        loGCommand.Parameters.Add(stname);
+                        loGCommand.Parameters.Add(Remarks);
+                        loGCommand.Parameters.Add(schoolid);
+                        loGCommand.Parameters.Add(StudyMedium);
+                        loGCommand.Parameters.Add(Father);
+                        loGCommand.Parameters.Add(lcqty);
+                        loGCommand.Parameters.Add(yrydesc);
+                        loGCommand.Parameters.Add(mname);
+                        loGCommand.Parameters.Add(BCCerti);
+                        loGCommand.Parameters.Add(ltname);
+                        loGCommand.Parameters.Add(coppage);
+                        loGCommand.Parameters.Add(pundesc);
+                        int lnUpdation3 = loGCommand.ExecuteNonQuery();
+
+                        lcSqlStatement = string.Empty;
+                        lcSqlStatement += " INSERT ALL ";
+                        lcSqlStatement += " INTO Obl_Trans (Compcode, ExchangeCode, BookType, Vallan, Toqty, PrevToqty, StatementDate, Slipno, Batchno, ";
+                        lcSqlStatement += " Nseqno, Tno, Cltid, Cmbpid, Transqty, TransDate, Dpcode, PartDpid, Particularsofslipno, ";
+                        lcSqlStatement += " PoaCode, PoaFlag, TransType, LUserid, LUpdate)";
+                        lcSqlStatement += " Values (:lcCmbpid, :lcScripname, :lcDpcode, :lcClid, :lcNsdlcode, :lnToqty, :ldLupdate, :lcBatchno, :lcFirmnumber, ";
+                        lcSqlStatement += " :lcEsaionumb, :tnToid, :lcCmbpidD, :lcCltidD, :lcNsdlcode, :tdTrandate, :lcNeantToNsdlInteg, :lcNeantToNsdlInteg2, ";
+                        lcSqlStatement += " :lcFirmnumber, :tnPoacode, :tcPoaFlag, 'Credit', 'SYSTEM', SYSDATE)";
+                        lcSqlStatement += " SELECT * FROM Dual";
+                        loGCommand.CommandText = lcSqlStatement;
+                        loGCommand.CommandType = CommandType.Text;
+                        loGCommand.BindByName = true;
+                        loGCommand.ArrayBindCount = Convert.ToInt32(lcScripname1.Count());
+
+                        LLvalue.Value = lcCmbpid1.ToArray();
+                        MMName.Value = lcScripname1.ToArray();
+                        MMvalue.Value = lcDpcode1.ToArray();
+                        LLName.Value = lnVallan1.ToArray();
+                        lcName.Value = lccheckamount2.ToArray();
+                        transamt.Value = lcIno1.ToArray();
+                        EmergContact.Value = ldLupdate1.ToArray();
+                        fatename.Value = lcBatchno1.ToArray();
+                        stname.Value = lcFirmnumber1.ToArray();
+                        Remarks.Value = lcEsaionumb1.ToArray();
+                        schoolid.Value = lnToid1.ToArray();
+                        histuddesc.Value = lcCmbpidD.ToArray();
+                        BloodGrp.Value = lcCltidD.ToArray();
+                        lcqty.Value = lccheckamount2.ToArray();
+                        yrydesc.Value = ldTrandate1.ToArray();
+                        mname.Value = lcNeantToNsdlInteg1.ToArray();
+                        BCCerti.Value = lcNeantToNsdlInteg2.ToArray();
+                        ltname.Value = lcFirmnumber1.ToArray();
+                        coppage.Value = lnPoaCode.ToArray();
+                        pundesc.Value = lcPoaFlag.ToArray();
+
+                        loGCommand.Parameters.Clear();
+                        loGCommand.Parameters.Add(LLvalue);
+                        loGCommand.Parameters.Add(MMName);
+                        loGCommand.Parameters.Add(MMvalue);
+                        loGCommand.Parameters.Add(LLName);
+                        loGCommand.Parameters.Add(lcName);
+                        loGCommand.Parameters.Add(transamt);
+                        loGCommand.Parameters.Add(EmergContact);
+                        loGCommand.Parameters.Add(fatename);
+                        loGCommand.Parameters.Add(stname);
+                        loGCommand.Parameters.Add(Remarks);
+                        loGCommand.Parameters.Add(schoolid);
+                        loGCommand.Parameters.Add(histuddesc);
+                        loGCommand.Parameters.Add(BloodGrp);
+                        loGCommand.Parameters.Add(lcqty);
+                        loGCommand.Parameters.Add(yrydesc);
+                        loGCommand.Parameters.Add(mname);
+                        loGCommand.Parameters.Add(BCCerti);
+                        loGCommand.Parameters.Add(ltname);
+                        loGCommand.Parameters.Add(coppage);
+                        loGCommand.Parameters.Add(pundesc);
+                        int lnUpdation4 = loGCommand.ExecuteNonQuery();
+                    }
+                    lotrans.Commit();
+                }
+                return "valid";
+            }
+
+            catch (Exception ex)
+            {
+                int currentLineNumber = 0;
+                if (Regex.IsMatch(ex.StackTrace, "temp\\\\"))
+                {
+                    if (Regex.Match(ex.StackTrace, "temp\\\\").Index > 0)
+                    {
+                        currentLineNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("temp\\", 0) + 6));
+                    }
+                }
+
+                loLdcommon.gcErrormessage = "Error: " + ex.Message + Environment.NewLine + "Method: " + MethodBase.GetCurrentMethod().Name + " Line: " + currentLineNumber.ToString();
+                loLdcommon.WriteToErrorLog("J40.39: Creditransferfile() ", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, XmlString: lcSqlStatement);
+                if (lotrans != null)
+                {
+                    lotrans.Rollback();
+                }
+                if ((loLdcommon.gcConn.State == ConnectionState.Open))
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using BLL;
+using DALPortfolio;
+using Models;
+
+namespace Poatoobligation
+{
+    public partial class poainstructions : BllDisposable
+    {
+    }
+}
