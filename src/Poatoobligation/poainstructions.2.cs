@@ -7,7 +7,7 @@ using BLL;
 
 namespace Poatoobligation
 {
-    public class poainstructions : BllDisposable
+    public partial class poainstructions : BllDisposable
     {
         public DataSet Poabenformula(int tnDatasessionid, int tnAngleselection, DateTime tdTransactiondate,
                                    DateTime tdEffectivedate, DateTime tdFinupto, int tnIgnoreamount,
@@ -50,7 +50,7 @@ namespace Poatoobligation
 
                 dtAccountsettlementmaster = loLdAddon.getSettlementmaster(tnDatasessionid, tnSegment, "", "", 0, tdTransactiondate, loLdcommon);
 
-                if (loLdcommon.gcErrormessage.Substring(0, 2) != "00")
+                if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK")
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
@@ -83,7 +83,7 @@ namespace Poatoobligation
 
                 dtSetupParam = loLdcommon.getsetupparameters(tnDatasessionid, 1);
 
-                if (loLdcommon.gcErrormessage.Substring(0, 2) != "00")
+                if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK")
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {

@@ -7,14 +7,13 @@ using System.Security.Cryptography;
 using Microsoft.Win32;
 using System.Net.NetworkInformation;
 using BLL;
-using DAL;
 using Ldcommon;
 using System.Text.RegularExpressions;
 using System.Reflection;
 using System.Globalization;
 namespace Poatoobligation
 {
-    public class poainstructions : BllDisposable
+    public partial class poainstructions : BllDisposable
     {
         private static string Sqlescape(object toValue)
         {

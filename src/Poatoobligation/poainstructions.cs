@@ -1,6 +1,4 @@
 using BLL;
-using DALPortfolio;
-using Models;
 
 namespace Poatoobligation
 {

@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace Poatoobligation
 {
-    public class poainstructions : BLL.BllDisposable
+    public partial class poainstructions : BLL.BllDisposable
     {
         public DataTable Poastocksreco(DateTime tdEnddate, int tnAngleselection, Ldcommon.ldclasslibrary loLdcommon, LdAddon.ldclasslibrary loLdAddon, int tnOnlydifference)
         {

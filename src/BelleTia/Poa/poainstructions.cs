@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Poatoobligation
 {
-    public class poainstructions: BLL.BllDisposable
+    public partial class poainstructions: BLL.BllDisposable
     {
 
         public DataTable Poatobenexport(String tcCertificateSubject, Ldcommon.ldclasslibrary loLdcommon, LdAddon.ldclasslibrary loLdAddon, String tcDpid, String tcDepository, String tcPoadepository, string tcPoaXmlfile, DateTime tdExecutiondate, string tcExchangecode, string tcBooktype, string tcBooktypecode, int tnSettlement, string tcExchangeOperation, int tnSpicePoa, long tnChequeno, string tcPoadpid, int tnDirectexport, int tnNsdledpm, string tcDpcode, int tnSettlementPocket, string tcFilepath, string tcReasoncode, string tcReasondesc, int tnPhysicaltransfer, int tnPrefixformat, string tcPrefix, string tcPoadpcode)

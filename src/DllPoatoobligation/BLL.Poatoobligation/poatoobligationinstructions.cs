@@ -12,7 +12,7 @@ using System.Data.Common;
 
 namespace Poatoobligation
 {
-    public class poainstructions : BLL.BllDisposable
+    public partial class poainstructions : BLL.BllDisposable
     {
         #region "Function to build POA beneficiary sms advisories"
         public DataTable poatobenSms(ldclasslibrary loLdcommon, String tcPoabenXmlfile)

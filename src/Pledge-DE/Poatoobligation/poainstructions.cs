@@ -11,7 +11,7 @@ using BLL;
 
 namespace Poatoobligation
 {
-    public class poainstructions : BllDisposable
+    public partial class poainstructions : BllDisposable
     {
         private static string SqlText(string tcValue)
         {

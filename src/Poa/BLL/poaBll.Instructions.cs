@@ -6,7 +6,7 @@ using Ldcommon;
 
 namespace Poatoobligation
 {
-    public class poainstructions:BLL.BllDisposable
+    public partial class poainstructions:BLL.BllDisposable
     {
         public DataTable Offerforbuynonpoamarketinstruction(DateTime tdStartPoadate, DateTime tdEndPoadate, string tcScripfilter, ldclasslibrary loLdcommon, DateTime tdFinancedate, string tcClientfilter, bool tlJvFilter)
         {

@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Poatoobligation
 {
-    public class poainstructions : BllDisposable
+    public partial class poainstructions : BllDisposable
     {
         public DataTable NbfcPoatomarketinstruction(int tnDatasessionid, string tcCashsettlementfilter,
             string tcPhysicalsettlementfilter, string tcDematsettlementfilter, DateTime tdPoadate, string tcDpid,
@@ -71,7 +71,7 @@ namespace Poatoobligation
                     " Bankcustid as Customerid , Bankaddress as Bank_Address , Bankemailid as Bankemail , Dptaxid , Dpitapan , Bankphone as Bankphone , Typeofaccount , Cmbpid As DPFirmCmbPid " +
                     " From sett_dp ", " where dpid='" + tcDpid + "'", "", tcBackend, loLdcommon);
 
-                if (!(loLdcommon.gcErrormessage.Substring(0, 2) == "Ok"))
+                if (!(loLdcommon.gcErrormessage.Substring(0, 2) == "OK"))
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
@@ -92,7 +92,7 @@ namespace Poatoobligation
 
                 DataTable dtSettdays = loLdcommon.getsetupparameters(tnDatasessionid, 5);
 
-                if (!(loLdcommon.gcErrormessage.Substring(0, 2) == "Ok"))
+                if (!(loLdcommon.gcErrormessage.Substring(0, 2) == "OK"))
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {

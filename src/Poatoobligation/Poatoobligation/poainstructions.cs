@@ -7,7 +7,7 @@ using System.Linq;
 using System.IO;
 namespace Poatoobligation
 {
-    public class poainstructions : BllDisposable
+    public partial class poainstructions : BllDisposable
     {
         public bool setPoastkupdate(string tcPoaxmlfile, ldclasslibrary loLdcommon, DateTime tdPoadate, int tnCalledfrom)
         {

@@ -8,14 +8,11 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Chilkat;
-using Ldaddon;
-using Ldaddon.Addonclasses;
-using Ldmasters.Ldclass;
 using Oracle.ManagedDataAccess.Client;
 
 namespace Poatoobligation
 {
-    public class poainstructions : BLL.BllDisposable
+    public partial class poainstructions : BLL.BllDisposable
     {
         public string poatonbfcUpdation(string tcXmlfilename, string tcFilePath, System.DateTime tdPoadate, string tcExchCode, string tcBookType, int tnVallan, System.DateTime tdTranDate, string tcBendpid, string tcBendpcode, double tnToBeHold, string tcSecuritiesFirm, string tcTransferType, string tcReasonForTransfer, Ldcommon.ldclasslibrary loLdcommon, Ldmasters.ldclasslibrary loLdmasters, LdAddon.ldclasslibrary loLdAddon)
         {

@@ -9,7 +9,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Poatoobligation
 {
-    public class poainstructions : BLL.BllDisposable
+    public partial class poainstructions : BLL.BllDisposable
     {
         public System.Data.DataTable Offerforsellmarketinstruction (System.DateTime tdPoadate, string tcScripfilter, ldclasslibrary loLdcommon, string tcExchangecode)
         {

@@ -56,7 +56,7 @@ namespace Poatoobligation
 					}
 				}
 				loSetupdt = loLdcommon.getsetupparameters(tnDatasessionid, 5);
-				if (loLdcommon.gcErrormessage.Substring(0, 2) != "0K")
+				if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK")
 				{
 					if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 					{
@@ -113,7 +113,7 @@ namespace Poatoobligation
 									"",
 									tcBackend,
 									loLdcommon);
-				if (loLdcommon.gcErrormessage.Substring(0, 2) != "0K")
+				if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK")
 				{
 					if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 					{

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using System.Reflection;
-using Oracle.ManagedDataAccess.Types;
 using BLL;
 
 namespace Poatoobligation

@@ -6,7 +6,7 @@ using System.Data.Common;
 
 namespace Poatoobligation
 {
-    public class poainstructions : BLL.BllDisposable
+    public partial class poainstructions : BLL.BllDisposable
     {
         #region property declaration 
         #endregion

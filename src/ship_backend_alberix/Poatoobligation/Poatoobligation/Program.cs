@@ -12,7 +12,7 @@ using Oracle.ManagedDataAccess.Client;
 namespace Poatoobligation
 {
 
-    public class poainstructions : BllDisposable
+    public partial class poainstructions : BllDisposable
     {
         public bool setOFSstatusupdate(string tcPoaxmlfile, ldclasslibrary loLdcommon, DateTime tdPoadate,int tnOptionselected)
         {

@@ -1,5 +1,4 @@
 using BLL;
-using DAL;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -11,11 +10,10 @@ using LdAddon;
 using Ldcommon;
 using Ldmasters;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
 
 namespace Poatoobligation
 {
-	public class poainstructions : BllDisposable
+	public partial class poainstructions : BllDisposable
 	{
         private static string Sqlvalue(string tcValue)
         {

@@ -1,0 +1,74 @@
+// Part of the ODP.NET / Oracle-server stand-in: rewrites the Oracle constructs that the project's
+// SQL uses and PostgreSQL (with orafce) lacks. Every rule is a generic pattern. String literals
+// and comments are masked first, so no rule reaches into them.
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace Oracle.ManagedDataAccess.Client
+{
+    internal static class OracleSql
+    {
+        private const char Mark = '\u0001';
+
+        internal static string Translate(string tcSql, Func<string, string> toBind)
+        {
+            var laLiterals = new List<string>();
+            string lcSql = Mask(tcSql ?? "", laLiterals);
+
+            // (+) outer-join markers are dropped: such joins run as inner joins (the stand-in's limit).
+            lcSql = Regex.Replace(lcSql, @"\(\s*\+\s*\)", "");
+            // seq.NEXTVAL / seq.CURRVAL
+            lcSql = Regex.Replace(lcSql, @"\b((?:\w+\.)?\w+)\.(nextval|currval)\b", "$2('$1')", RegexOptions.IgnoreCase);
+            // bare SYSDATE
+            lcSql = Regex.Replace(lcSql, @"(?<![\w.])sysdate\b(?!\s*\()", "sysdate()", RegexOptions.IgnoreCase);
+
+            // :name placeholders become $n
+            lcSql = Regex.Replace(lcSql, @"(?<![:\w]):(\w+)", m => toBind(m.Groups[1].Value));
+            return Unmask(lcSql, laLiterals);
+        }
+
+        // Replaces each 'literal' and comment with a numbered mark.
+        private static string Mask(string tcSql, List<string> taLiterals)
+        {
+            var loOut = new StringBuilder();
+            int i = 0;
+            while (i < tcSql.Length)
+            {
+                int lnEnd = -1;
+                if (tcSql[i] == '\'')
+                {
+                    lnEnd = i + 1;
+                    while (lnEnd < tcSql.Length && !(tcSql[lnEnd] == '\'' && (lnEnd + 1 >= tcSql.Length || tcSql[lnEnd + 1] != '\'')))
+                        lnEnd += tcSql[lnEnd] == '\'' ? 2 : 1;
+                    lnEnd = Math.Min(lnEnd + 1, tcSql.Length);
+                }
+                else if (tcSql[i] == '-' && i + 1 < tcSql.Length && tcSql[i + 1] == '-')
+                {
+                    lnEnd = tcSql.IndexOf('\n', i);
+                    if (lnEnd < 0) lnEnd = tcSql.Length;
+                }
+                else if (tcSql[i] == '/' && i + 1 < tcSql.Length && tcSql[i + 1] == '*')
+                {
+                    lnEnd = tcSql.IndexOf("*/", i + 2, StringComparison.Ordinal);
+                    lnEnd = lnEnd < 0 ? tcSql.Length : lnEnd + 2;
+                }
+                if (lnEnd < 0)
+                {
+                    loOut.Append(tcSql[i++]);
+                    continue;
+                }
+                loOut.Append(Mark).Append(taLiterals.Count).Append(Mark);
+                taLiterals.Add(tcSql.Substring(i, lnEnd - i));
+                i = lnEnd;
+            }
+            return loOut.ToString();
+        }
+
+        private static string Unmask(string tcSql, List<string> taLiterals)
+        {
+            return Regex.Replace(tcSql, Mark + @"(\d+)" + Mark, m => taLiterals[int.Parse(m.Groups[1].Value)]);
+        }
+    }
+}

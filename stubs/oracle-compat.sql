@@ -1,0 +1,1 @@
+-- what orafce lacks
