@@ -35,3 +35,8 @@ CREATE TABLE poa_trn.trnpoatobeninstrolimit (firmnumber varchar(10), rundate dat
 CREATE SCHEMA firm001;
 CREATE TABLE firm001.files (id varchar(10), rmtrl varchar(10), rmtrlmatch varchar(10), sugpoapct numeric(18,2),
     sugpoaamt numeric(18,2), sugpoaupdt date, sugpoarmid1 varchar(10));
+
+-- setOFSstatusupdate
+CREATE SCHEMA intlive;
+CREATE TABLE intlive.poasetup (firmnumber varchar(10), subinstructionid varchar(10), poaregnumb varchar(10), poanumb varchar(10),
+    ofsauth varchar(12), ofsposted varchar(2), ofsauthdate date, ofsposteddate date, poaoutsobl numeric(18,2), poastatus varchar(30));

@@ -24,9 +24,26 @@ namespace Oracle.ManagedDataAccess.Client
             // bare SYSDATE
             lcSql = Regex.Replace(lcSql, @"(?<![\w.])sysdate\b(?!\s*\()", "sysdate()", RegexOptions.IgnoreCase);
 
+            lcSql = MergeUpdate(lcSql);
+
             // :name placeholders become $n
             lcSql = Regex.Replace(lcSql, @"(?<![:\w]):(\w+)", m => toBind(m.Groups[1].Value));
             return Unmask(lcSql, laLiterals);
+        }
+
+        // MERGE ... WHEN MATCHED THEN UPDATE SET alias.col = ... WHERE c
+        //   -> WHEN MATCHED AND (c) THEN UPDATE SET col = ...
+        private static string MergeUpdate(string tcSql)
+        {
+            Match loMerge = Regex.Match(tcSql, @"^\s*MERGE\s+INTO\s+[\w.]+\s+(\w+)\s", RegexOptions.IgnoreCase);
+            if (!loMerge.Success) return tcSql;
+            string lcAlias = loMerge.Groups[1].Value;
+            return Regex.Replace(tcSql, @"\bWHEN\s+MATCHED\s+THEN\s+UPDATE\s+SET\s+(.*?)(?:\s+WHERE\s+(.*?))?(?=\s+WHEN\s+NOT\s+MATCHED\b|\s*;?\s*$)", m =>
+            {
+                string lcSet = Regex.Replace(m.Groups[1].Value, @"(^|,)\s*" + lcAlias + @"\.(\w+)\s*=", "$1 $2 =", RegexOptions.IgnoreCase);
+                string lcWhen = m.Groups[2].Success ? "WHEN MATCHED AND (" + m.Groups[2].Value + ") THEN" : "WHEN MATCHED THEN";
+                return lcWhen + " UPDATE SET " + lcSet;
+            }, RegexOptions.IgnoreCase | RegexOptions.Singleline);
         }
 
         // Replaces each 'literal' and comment with a numbered mark.

@@ -12,7 +12,42 @@ namespace Poatoobligation.Tests
 
         public DllPoatoobligationTests()
         {
-            Db.Exec("DELETE FROM poa_trn.trnpoatobenmarginmsf", "DELETE FROM poa_trn.trnpoatobeninstrolimit");
+            Db.Exec("DELETE FROM poa_trn.trnpoatobenmarginmsf", "DELETE FROM poa_trn.trnpoatobeninstrolimit", "DELETE FROM dpdpminformation");
+        }
+
+        private static string Smsfile() =>
+            Db.Xmlfile("mobileno,customerid,stockvalue:Double,securityname,isin,dpid,pledgedvalue,laspoa,advisories",
+                new object[] { "9999999999", "C1", 5, "A&B Ltd", "INE000A01010", "IN300000", "500", "L1", "" },
+                new object[] { "", "C2", 7, "X Ltd", "INE000X01010", "IN300000", "700", "L2", "keep" });
+
+        [Fact]
+        public void Sms_builds_an_advisory_for_each_row_with_a_mobile_number()
+        {
+            Db.Exec("INSERT INTO dpdpminformation VALUES ('001', '2024-2025', 'AC1', 'Bank', 'CU1', '999', 1, 5)");
+            var loLdcommon = Db.Session();
+
+            DataTable loResult = new poainstructions().poatobenSms(loLdcommon, Smsfile());
+
+            Assert.Equal("Dear client, Pledge of shares worth Rs.C1 for D5 Unit(s) of A&amp;B Ltd(INE000A01010 for IN300000 with 500 for L1D", loResult.Rows[0]["advisories"]);
+            Assert.Equal("keep", loResult.Rows[1]["advisories"]);
+            Assert.Equal("Data of 2", loLdcommon.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loLdcommon.gcConn.State);
+        }
+
+        [Fact]
+        public void Sms_refuses_a_missing_file_a_firm_without_bank_and_a_closed_connection()
+        {
+            var loLdcommon = Db.Session();
+            Assert.Null(new poainstructions().poatobenSms(loLdcommon, "/tmp/no-such-sms.xml"));
+            Assert.Equal("File /tmp/no-such-sms.xml doesnt exist.", loLdcommon.gcErrormessage);
+
+            loLdcommon = Db.Session();
+            Assert.Null(new poainstructions().poatobenSms(loLdcommon, Smsfile()));
+            Assert.Equal("No Bank maintained in database to process.", loLdcommon.gcErrormessage);
+
+            loLdcommon = Db.ClosedSession();
+            Assert.Null(new poainstructions().poatobenSms(loLdcommon, Smsfile()));
+            Assert.Equal("Connection to database failed.", loLdcommon.gcErrormessage);
         }
 
         [Fact]

@@ -54,7 +54,7 @@ namespace Poatoobligation
 
                 DataTable dminfo = new DataTable();
                 lcstatement = " ";
-                lcstatement += "SELECT dminfo.acctcode, dminfo.conname, dminfo.custodyacctid, dminfo.idmobile, dminfo.isactive";
+                lcstatement += "SELECT dminfo.acctcode, dminfo.conname, dminfo.custodyacctid, dminfo.idmobile, dminfo.isactive, dminfo.accounttableid";
                 lcstatement += " FROM dpdpminformation dminfo ";
                 lcstatement += " WHERE dminfo.firmnumber = :firmnumber";
                 lcstatement += " AND dminfo.financialyear = :financialyear";

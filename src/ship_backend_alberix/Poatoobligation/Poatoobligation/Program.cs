@@ -129,7 +129,7 @@ namespace Poatoobligation
                         loCmd.CommandText += " WHEN MATCHED THEN ";
                         loCmd.CommandText += " UPDATE SET P.POAREGNUMB =B.POAREGNUMB, P.POANUMB=B.POANUMB, P.OFSAUTH= B.OFSAUTH,P.OFSPOSTED='SH'";
                         loCmd.CommandText = loCmd.CommandText + " ,P.OFSAUTHDATE =TO_DATE( '" + tdPoadate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd')";
-                        loCmd.CommandText += " ,P.OFSPOSTEDDATE =TO_DATE( SYSDATE,'yyyy-mm-dd hh24:mi:ss')";
+                        loCmd.CommandText += " ,P.OFSPOSTEDDATE = SYSDATE";
                         loCmd.CommandText += " WHERE P.FIRMNUMBER = B.FIRMNUMBER AND P.SUBINSTRUCTIONID=B.SUBINSTRUCTIONID";
                     }
                     else
@@ -140,7 +140,7 @@ namespace Poatoobligation
                         loCmd.CommandText += " WHEN MATCHED THEN ";
                         loCmd.CommandText += " UPDATE SET P.POAOUTSOBL =B.OUTSTANDINGOBLIGATION,P.OFSPOSTED='OP', P.POASTATUS=B.STATUS";
                         loCmd.CommandText = loCmd.CommandText + " ,P.OFSAUTHDATE =TO_DATE( '" + tdPoadate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd')";
-                        loCmd.CommandText += " ,P.OFSPOSTEDDATE =TO_DATE( SYSDATE,'yyyy-mm-dd hh24:mi:ss')";
+                        loCmd.CommandText += " ,P.OFSPOSTEDDATE = SYSDATE";
                         loCmd.CommandText += " WHERE P.FIRMNUMBER = B.FIRMNUMBER AND P.SUBINSTRUCTIONID=B.SUBINSTRUCTIONID AND P.POAREGNUMB =B.POAREGNUMB AND P.POANUMB = B.POANUMB AND P.OFSAUTH = B.OFSAUTH";
                     }
                     
@@ -234,7 +234,7 @@ namespace Poatoobligation
 
                     if (Regex.Match(lo_Err.StackTrace, @"(?<=\bline\b)[^-]*").Index > 0)
                     {
-                        lnStackTraceInt = Convert.ToInt32(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(" line ", 0) + 6));
+                        lnStackTraceInt = Convert.ToInt32(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(":line", 0) + 6));
                     }
                 }
 
