@@ -40,3 +40,27 @@ CREATE TABLE firm001.files (id varchar(10), rmtrl varchar(10), rmtrlmatch varcha
 CREATE SCHEMA intlive;
 CREATE TABLE intlive.poasetup (firmnumber varchar(10), subinstructionid varchar(10), poaregnumb varchar(10), poanumb varchar(10),
     ofsauth varchar(12), ofsposted varchar(2), ofsauthdate date, ofsposteddate date, poaoutsobl numeric(18,2), poastatus varchar(30));
+
+-- Offerforsellmarketinstruction
+CREATE TABLE customer_account (firm_number numeric, family_code varchar(20), customer_code varchar(20), account_no varchar(20),
+    record_status varchar(1), customer_acc_owtype varchar(2), customer_acc_owtype2 varchar(2), branch_code varchar(20),
+    sub_broker_code varchar(20), dealer_code varchar(20), cur_dealer_code varchar(20), team_leader_code varchar(20),
+    introducer_code varchar(20), relationship_mgr varchar(20));
+CREATE TABLE beneficiary_det (beneficiary_code varchar(20), filler_2 varchar(10), folio_no varchar(16), record_status varchar(1), from_date date);
+CREATE TABLE broker_transaction (order_no varchar(20), trade_no varchar(20), order_dtls_seqno numeric, net_qty numeric, trade_rate numeric,
+    obligation_yn varchar(1), opening_closing_yn varchar(1), isin_code varchar(12), exchange_code varchar(10), remarks varchar(200),
+    cp_code varchar(20), beneficiary_client_code varchar(20), beneficiary_acc_no varchar(16), order_date date, trade_date date);
+CREATE TABLE bo_account_details (bo_acc_dtls_seqid numeric, firm_number numeric, bo_acc_no varchar(16), beneficiary_name varchar(100));
+
+-- setOfferforsellupdate
+CREATE TABLE torrelia_poa_sent_details (prof_inst_id varchar(20), prof_seq_no varchar(40), firm_number varchar(4), bo_id varchar(16),
+    order_no varchar(20), order_seq_no numeric, settlement_no varchar(20), offer_or_obligation varchar(1), order_qty numeric,
+    exec_qty numeric, isin_code varchar(12), exchange_code varchar(10), instruction_date date, security_hold_qty numeric,
+    market_rate numeric, instruction_remarks varchar(200), order_date date, trade_date date);
+CREATE TABLE td_rmks_tmp (bo_id varchar(16), order_no varchar(20), order_seq_no numeric, settlement_no varchar(20), offer_or_obligation varchar(1),
+    order_qty numeric, exec_qty numeric, isin_code varchar(12), exchange_code varchar(10), security_hold_qty numeric, market_rate numeric,
+    remarks varchar(200), order_date date, trade_date date);
+CREATE TABLE ft_t_ob (order_no varchar(20), order_seq_no numeric, obligation_marking varchar(1));
+CREATE TABLE obpending_trans_check (order_no1 varchar(20), order_seq_no1 numeric, firm_number varchar(4), bride_number1 varchar(20),
+    observation_yn1 varchar(1), bo_id1 varchar(16));
+CREATE SEQUENCE kms_seq;

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using Oracle.ManagedDataAccess.Client;
 using Xunit;
@@ -26,6 +27,7 @@ namespace Poatoobligation.Tests
                 gcBranchid = "HO",
             };
             loLdcommon.gcConn.Open();
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             return loLdcommon;
         }
 

@@ -40,7 +40,7 @@ namespace Poatoobligation
                         if (loLdcommon.gnSubho == 1)
                         {
                             int lnCount = 1;
-                            lcBranchfilter = " customer_account.firm_number in (";
+                            lcBranchfilter = " and customer_account.firm_number in (";
                             for (lnCount = 0; lnCount <= (loLdcommon.gaSubbranchho.Length - 1); lnCount++)
                             {
                                 lcBranchfilter = (lcBranchfilter + " ") + loLdcommon.gaSubbranchho[lnCount] + "";
@@ -63,43 +63,43 @@ namespace Poatoobligation
                             || (loLdcommon.gnCurDealerfilter == 1))
                             {
                                 lnCount = 0;
-                                lcSubBranchfilter = lcSubBranchfilter + " customer_account.branch_code in (";
+                                lcSubBranchfilter = lcSubBranchfilter + " and (";
                                 for (lnCount = 0; lnCount <= (loLdcommon.gaSubbranchcode.Length - 1); lnCount++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcSubBranchfilter = (lcSubBranchfilter + " family_code in (") + loLdcommon.gaSubbranchcode[lnCount] + "";
+                                        lcSubBranchfilter = (lcSubBranchfilter + " family_code = '") + loLdcommon.gaSubbranchcode[lnCount] + "'";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcSubBranchfilter = (lcSubBranchfilter + " sub_broker_code in (") + loLdcommon.gaSubbranchcode[lnCount] + "";
+                                        lcSubBranchfilter = (lcSubBranchfilter + " sub_broker_code = '") + loLdcommon.gaSubbranchcode[lnCount] + "'";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcSubBranchfilter = (lcSubBranchfilter + " dealer_code in (") + loLdcommon.gaSubbranchcode[lnCount] + "";
+                                        lcSubBranchfilter = (lcSubBranchfilter + " dealer_code = '") + loLdcommon.gaSubbranchcode[lnCount] + "'";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcSubBranchfilter = (lcSubBranchfilter + " cur_dealer_code in (") + loLdcommon.gaSubbranchcode[lnCount] + "";
+                                        lcSubBranchfilter = (lcSubBranchfilter + " cur_dealer_code = '") + loLdcommon.gaSubbranchcode[lnCount] + "'";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcSubBranchfilter = (lcSubBranchfilter + " team_leader_code in (") + loLdcommon.gaSubbranchcode[lnCount] + "";
+                                        lcSubBranchfilter = (lcSubBranchfilter + " team_leader_code = '") + loLdcommon.gaSubbranchcode[lnCount] + "'";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcSubBranchfilter = (lcSubBranchfilter + " introducer_code in (") + loLdcommon.gaSubbranchcode[lnCount] + "";
+                                        lcSubBranchfilter = (lcSubBranchfilter + " introducer_code = '") + loLdcommon.gaSubbranchcode[lnCount] + "'";
                                     }
                                     else
                                     {
-                                        lcSubBranchfilter = (lcSubBranchfilter + " relationship_mgr in (") + loLdcommon.gaSubbranchcode[lnCount] + "";
+                                        lcSubBranchfilter = (lcSubBranchfilter + " relationship_mgr = '") + loLdcommon.gaSubbranchcode[lnCount] + "'";
                                     }
 
                                     if ((lnCount + 1) <= (loLdcommon.gaSubbranchcode.Length - 1))
                                     {
                                         if (loLdcommon.gaSubbranchcode[(lnCount + 1)].Trim() != string.Empty)
                                         {
-                                            lcSubBranchfilter = (lcSubBranchfilter + " ") + ", ";
+                                            lcSubBranchfilter = (lcSubBranchfilter + " ") + " or ";
                                         }
                                         else
                                         {
@@ -112,7 +112,7 @@ namespace Poatoobligation
                         }
                         else
                         {
-                            lcBranchfilter = " customer_account.firm_number in (" + loLdcommon.gcBranchcode + " ) ";
+                            lcBranchfilter = " and customer_account.firm_number in (" + loLdcommon.gcBranchcode + " ) ";
                         }
                     }
                 }
