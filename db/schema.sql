@@ -64,3 +64,24 @@ CREATE TABLE ft_t_ob (order_no varchar(20), order_seq_no numeric, obligation_mar
 CREATE TABLE obpending_trans_check (order_no1 varchar(20), order_seq_no1 numeric, firm_number varchar(4), bride_number1 varchar(20),
     observation_yn1 varchar(1), bo_id1 varchar(16));
 CREATE SEQUENCE kms_seq;
+
+-- Offerforsellexport
+CREATE TABLE n_dppo (firmnumber varchar(10), partnercode varchar(20), scripcode varchar(20));
+CREATE TABLE n_partner (firmnumber varchar(10), partnercode varchar(20), tradingpartnercode varchar(20), clientcode varchar(20),
+    title varchar(10), partnername varchar(50), middlename varchar(50), lastname varchar(50), dpid varchar(16), dpvariable varchar(20),
+    bomaccno varchar(20), panno varchar(10), demat varchar(20), utinumber varchar(20), familycode varchar(20), subfamilycode varchar(20),
+    dealercode varchar(20), currdealercode varchar(20), teamleadercode varchar(20), introducercode varchar(20), relationshipcode varchar(20));
+CREATE TABLE n_scripmaster (firmnumber varchar(10), scripcode varchar(20), symbol varchar(20), scripname varchar(100));
+CREATE TABLE n_partnerhosubbranch (firmnumber varchar(10), tradingpartnercode varchar(20), partnerbranchid varchar(20), poasel numeric(1));
+CREATE TABLE n_dppoavl (firmnumber varchar(10), partnercode varchar(20), scripcode varchar(20), transactionqty numeric(18,3),
+    transactionvariable varchar(20), isin varchar(12), transactiontype varchar(10), poatitraxmlfiledate timestamp(0),
+    poatitraxmlexchange varchar(10), poatitraxml numeric(1));
+
+-- Offerforbuymarketinstruction
+CREATE TABLE hpasys_dmat_rep (firm_nu varchar(10), bp_id varchar(16), bpclass varchar(10), set_id varchar(30), txn_codex varchar(4),
+    scrip_cd varchar(20), isin varchar(12), tr_ind char(1), quantity numeric, poa_flag varchar(1));
+CREATE TABLE client_master (scripcode varchar(20), cltcategory varchar(20), pr_ng varchar(20));
+CREATE TABLE beneficiary (firm_nu varchar(10), cltdpno varchar(16), dpid varchar(16), deactive_date date);
+CREATE TABLE pa_master (a1_ag varchar(16), ben_id varchar(16), br_nch varchar(20), pr_ng varchar(20));
+CREATE TABLE hpasys_corporate_actn_mst (scrip_cd varchar(20), transaction_code varchar(20), corp_eff_date date);
+CREATE TABLE hpasys_live_corporate_actn_mst (scrip_cd varchar(20), isin_cd_ctd varchar(20), transaction_code varchar(20), corp_eff_date date);

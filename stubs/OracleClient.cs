@@ -184,6 +184,7 @@ namespace Oracle.ManagedDataAccess.Client
 
         public OracleParameter Add(OracleParameter toParameter) { maItems.Add(toParameter); return toParameter; }
         public OracleParameter Add(string tcName, object toValue) => Add(new OracleParameter(tcName, toValue));
+        public OracleParameter Add(string tcName, OracleDbType tnType) => Add(new OracleParameter(tcName, tnType));
         public void AddRange(OracleParameter[] taParameters) => maItems.AddRange(taParameters);
         public void Clear() => maItems.Clear();
 

@@ -1,1 +1,15 @@
--- what orafce lacks
+-- Part of the Oracle-server stand-in: what orafce lacks and the project's SQL needs, as Oracle does it.
+-- Loaded by db/setup.sh after CREATE EXTENSION orafce. Sessions use search_path = oracle, pg_catalog, public.
+
+-- TO_DATE: when the format's MM meets a month name ('01-Apr-2024', 'dd-MM-yyyy') Oracle reads it as MON.
+CREATE OR REPLACE FUNCTION oracle.to_date(text, text) RETURNS oracle.date LANGUAGE sql IMMUTABLE STRICT AS
+$$ SELECT pg_catalog.to_timestamp($1, CASE WHEN $1 ~ '[A-Za-z]{3}' AND $2 ~* 'mm' AND $2 !~* 'mon'
+                                           THEN regexp_replace($2, 'mm', 'Mon', 'i') ELSE $2 END)::oracle.date $$;
+
+-- Text compared with a number converts the text to a number (ORA-01722 when it is not one).
+CREATE FUNCTION oracle.text_eq_numeric(text, numeric) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1::numeric = $2';
+CREATE OPERATOR oracle.= (LEFTARG = text, RIGHTARG = numeric, FUNCTION = oracle.text_eq_numeric);
+
+-- || treats NULL as an empty string.
+CREATE FUNCTION oracle.nullsafe_concat(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.concat($1, $2)';
+CREATE OPERATOR oracle.|| (LEFTARG = text, RIGHTARG = text, FUNCTION = oracle.nullsafe_concat);

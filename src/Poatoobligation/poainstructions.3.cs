@@ -76,7 +76,7 @@ namespace Poatoobligation
                             lnSubbranchcount = 0;
                             for (lnSubbranchcount = 0; lnSubbranchcount <= loLdcommon.gaSubbranchho.Length - 1; lnSubbranchcount++)
                             {
-                                lcSubbranchho = lcSubbranchho + "(" + Sqlescape(loLdcommon.gaSubbranchho[lnSubbranchcount]) + "'";
+                                lcSubbranchho = lcSubbranchho + "(n_partnerhosubbranch.Partnerbranchid='" + Sqlescape(loLdcommon.gaSubbranchho[lnSubbranchcount]) + "'";
                                 if (lnSubbranchcount + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                 {
                                     if (loLdcommon.gaSubbranchho[lnSubbranchcount + 1].Trim() != string.Empty)
@@ -88,6 +88,7 @@ namespace Poatoobligation
                                     }
                                 }
                             }
+                            lcSubbranchho = lcSubbranchho + ")";
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 lnSubbranchcount = 0;
@@ -112,19 +113,20 @@ namespace Poatoobligation
                                     if (lnSubbranchcount + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchcode[lnSubbranchcount + 1].Trim() != string.Empty)
-                                            lcSubbranchcode = lcSubbranchcode + (@") or ");
+                                            lcSubbranchcode = lcSubbranchcode + (@" or ");
                                         else
                                         {
-                                            lcSubbranchcode = lcSubbranchcode + (@") ");
+                                            lcSubbranchcode = lcSubbranchcode + (@" ");
                                             break;
                                         }
                                     }
                                 }
+                                lcSubbranchcode = lcSubbranchcode + ")";
                             }
                         }
                         else
                         {
-                            lcSubbranchho = (@" and Partnerhosubbranch.Partnerbranchid='") + Sqlescape(loLdcommon.gcBranchcode) + (@"'");
+                            lcSubbranchho = (@" and n_partnerhosubbranch.Partnerbranchid='") + Sqlescape(loLdcommon.gcBranchcode) + (@"'");
                         }
                     }
                 }
@@ -197,11 +199,11 @@ namespace Poatoobligation
 
                 if (tcExchangeoperation.Trim() == "CM/OFFF")
                 {
-                    lcInputfilepath = lcpath + @"\" + tcExchangeoperation.Trim() + "_" + System.DateTime.Now.ToString(@"s") + "S";
+                    lcInputfilepath = Path.Combine(lcpath, tcExchangeoperation.Trim().Replace("/", "") + "_" + System.DateTime.Now.ToString(@"s").Replace(":", "") + "S");
                 }
                 else
                 {
-                    lcInputfilepath = lcpath + @"\" + tcExchangeoperation.Trim() + "_" + System.DateTime.Now.ToString(@"s") + "FFI";
+                    lcInputfilepath = Path.Combine(lcpath, tcExchangeoperation.Trim().Replace("/", "") + "_" + System.DateTime.Now.ToString(@"s").Replace(":", "") + "FFI");
                 }
 
 

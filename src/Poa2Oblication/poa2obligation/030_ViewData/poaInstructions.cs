@@ -78,6 +78,7 @@ namespace Poatoobligation
                                     }
                                 }
                             }
+                            lcAngRegionfilter = lcAngRegionfilter.TrimEnd(' ', ')').TrimEnd(',') + " )";
 
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
@@ -127,6 +128,7 @@ namespace Poatoobligation
                                         }
                                     }
                                 }
+                                lcNafRegionfilter = lcNafRegionfilter.TrimEnd(' ', ')').TrimEnd(',') + " )";
                             }
                         }
                         else
@@ -144,7 +146,7 @@ namespace Poatoobligation
                         + " ,  c.set_id"
                         + " ,SUBSTR( trim (c.bp_id), 1, 8)  Bpac_id          "
                         + " , c.txn_codex "
-						+ " ,  c.scrip_cd"
+						+ " ,  c.scrip_cd , C.ISIN isin_entitlement"
                         + " ,  Sum   (CASE WHEN ( c.TXN_CODEX Like  '9900' or C.TXN_CODEX Like  '990A' Or C.TXN_CODEX Like '9123') And c.tr_ind  = '+' THEN (c.quantity) ELSE 0 END) Holdquantity"
                         + " ,  Sum (CASE WHEN (C.TXN_CODEX Like '990C') And c.tr_ind = '+' THEN c.quantity  "
                         + " WHEN (C.TXN_CODEX Like '990C') And c.tr_ind = '-'  THEN -1 * c.quantity ELSE 0 END) Holdpledgevalue "
