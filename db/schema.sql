@@ -85,3 +85,20 @@ CREATE TABLE beneficiary (firm_nu varchar(10), cltdpno varchar(16), dpid varchar
 CREATE TABLE pa_master (a1_ag varchar(16), ben_id varchar(16), br_nch varchar(20), pr_ng varchar(20));
 CREATE TABLE hpasys_corporate_actn_mst (scrip_cd varchar(20), transaction_code varchar(20), corp_eff_date date);
 CREATE TABLE hpasys_live_corporate_actn_mst (scrip_cd varchar(20), isin_cd_ctd varchar(20), transaction_code varchar(20), corp_eff_date date);
+
+-- Offerforbuynonpoamarketinstruction
+CREATE TABLE csmdpbac (ccdp001ccid varchar(20), ccdp002branch varchar(10), ccdp003 varchar(16), ccdp004parent varchar(10), ccdp007 varchar(10),
+    cdp_boid varchar(16), ncmpcrisiliclosed numeric, boidblocked varchar(10));
+CREATE TABLE csmsysctrl2 (ccms001accid varchar(20), ccms030 varchar(16), ccms031 varchar(16), ccms048 varchar(100));
+CREATE TABLE csmsysctrl3 (ccms001accid varchar(20), ccms002 varchar(10), ccms003 varchar(20), ccms005 numeric, ccms006 date, ccms007 varchar(100),
+    ccms014 varchar(1), ccms017 varchar(10), ccms021 varchar(10), ccms036 varchar(1), branchcode varchar(20));
+CREATE TABLE tscripsegment (tsg_seg_cd varchar(10), tsg_comm_seg varchar(1), tsg_comp_cd numeric, tsg_cate_cd varchar(10), ccmexsg007 varchar(1), ccmexsg014 varchar(1));
+CREATE TABLE tnssctrl (ccompanyname varchar(100), asminute_yn varchar(1), aminute_pricerange varchar(20), ncmpcrisiliclosed numeric, cactivestatus varchar(2));
+CREATE TABLE tnseiscrip (ccisin varchar(12), ncmprestrictedcat numeric, ccategory varchar(20), ncmpcrisiliclosed numeric, ncmpcode numeric, ccategorycode varchar(10));
+CREATE TABLE tnsepoatrnmrg (repoaccid1 numeric, ncmpcrisiliclosed numeric);
+CREATE TABLE tnsepoatrn (repoaccid1 numeric, npoafincode numeric, dpoadate date, ncmpcrisiliclosed numeric, npoaqty numeric, npoasno numeric, npoappo numeric);
+CREATE TABLE api_isinscripmap (ccmp001isin varchar(12), ccmp002entdate date, cscripcode varchar(20), npmptypecode numeric);
+CREATE TABLE api_poarunhouserate (npovrh2048shrrate numeric, npovrh0102cmpcode numeric, dpovrh2030distrategrate date);
+CREATE TABLE csmsyscode (ccmsyscode varchar(50), ccmstablename varchar(30), ccmscolumnname varchar(30), ccmstablecode varchar(10));
+CREATE TABLE startrekinstruments (ccmp001isin varchar(12), category_of_instrument varchar(10), ncmpcrisiliclosed numeric);
+CREATE TABLE spmslogs (cprocess_code numeric);

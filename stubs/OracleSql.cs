@@ -25,6 +25,8 @@ namespace Oracle.ManagedDataAccess.Client
             lcSql = Regex.Replace(lcSql, @"(?<![\w.])sysdate\b(?!\s*\()", "sysdate()", RegexOptions.IgnoreCase);
 
             lcSql = MergeUpdate(lcSql);
+            lcSql = Rownum(lcSql);
+            lcSql = FromAlias(lcSql);
 
             // :name placeholders become $n
             lcSql = Regex.Replace(lcSql, @"(?<![:\w]):(\w+)", m => toBind(m.Groups[1].Value));
@@ -44,6 +46,52 @@ namespace Oracle.ManagedDataAccess.Client
                 string lcWhen = m.Groups[2].Success ? "WHEN MATCHED AND (" + m.Groups[2].Value + ") THEN" : "WHEN MATCHED THEN";
                 return lcWhen + " UPDATE SET " + lcSet;
             }, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        }
+
+        // ROWNUM < n / <= n: the condition becomes 1=1 and its SELECT gets LIMIT.
+        private static string Rownum(string tcSql)
+        {
+            Match loMatch;
+            while ((loMatch = Regex.Match(tcSql, @"\brownum\s*(<=?)\s*(\d+)", RegexOptions.IgnoreCase)).Success)
+            {
+                int lnLimit = int.Parse(loMatch.Groups[2].Value) - (loMatch.Groups[1].Value == "<" ? 1 : 0);
+                int lnEnd = Closing(tcSql, loMatch.Index);
+                tcSql = tcSql.Substring(0, loMatch.Index) + "1=1" + tcSql.Substring(loMatch.Index + loMatch.Length, lnEnd - loMatch.Index - loMatch.Length)
+                    + " LIMIT " + lnLimit + tcSql.Substring(lnEnd);
+            }
+            return tcSql;
+        }
+
+        // FROM (subquery) without an alias gets one.
+        private static string FromAlias(string tcSql)
+        {
+            for (int lnAlias = 1; ; lnAlias++)
+            {
+                Match loBare = null;
+                foreach (Match loMatch in Regex.Matches(tcSql, @"\bfrom\s*\(\s*select\b", RegexOptions.IgnoreCase))
+                {
+                    int lnClose = Closing(tcSql, tcSql.IndexOf('(', loMatch.Index) + 1);
+                    if (lnClose < tcSql.Length && Regex.IsMatch(tcSql.Substring(lnClose + 1), @"^\s*(where|order|group|union|minus|intersect|having|\)|;|$)", RegexOptions.IgnoreCase))
+                    {
+                        tcSql = tcSql.Insert(lnClose + 1, " q_" + lnAlias + "_");
+                        loBare = loMatch;
+                        break;
+                    }
+                }
+                if (loBare == null) return tcSql;
+            }
+        }
+
+        // Index of the ')' that closes the parenthesis enclosing position tnFrom (or the text's end).
+        private static int Closing(string tcSql, int tnFrom)
+        {
+            int lnDepth = 0;
+            for (int i = tnFrom; i < tcSql.Length; i++)
+            {
+                if (tcSql[i] == '(') lnDepth++;
+                else if (tcSql[i] == ')' && lnDepth-- == 0) return i;
+            }
+            return tcSql.Length;
         }
 
         // Replaces each 'literal' and comment with a numbered mark.

@@ -60,7 +60,7 @@ namespace Poatoobligation
                         if (loLdcommon.gnSubho == 1)
                         {
                             int i = (int)loLdcommon.gaSubbranchho.GetUpperBound(0);
-                            loExternalBrachCode = "branchcode in(";
+                            loExternalBrachCode = "and branchcode in(";
                             for (i = 0; i <= loLdcommon.gaSubbranchho.GetUpperBound(0); i++)
                             {
                                 loExternalBrachCode = loExternalBrachCode + "'" + loLdcommon.gaSubbranchho[i] + "'" + ", ";
@@ -68,7 +68,6 @@ namespace Poatoobligation
                                 {
                                     if (loLdcommon.gaSubbranchho[i + 1].Trim() != String.Empty)
                                     {
-                                        loExternalBrachCode = loExternalBrachCode + ",";
                                         continue;
                                     }
                                     else
@@ -82,7 +81,7 @@ namespace Poatoobligation
                             if ((loLdcommon.gnFamilyfilter == 1) || (loLdcommon.gnSubFamilyfilter == 1) || (loLdcommon.gnDealerfilter == 1) || (loLdcommon.gnTeamleaderfilter == 1) || (loLdcommon.gnIntroducerfilter == 1) || (loLdcommon.gnRelationshipfilter == 1) || (loLdcommon.gnCurDealerfilter == 1))
                             {
                                 i = 0;
-                                loExternalHead = loExternalHead + "branchcode in(";
+                                loExternalHead = loExternalHead + "and branchcode in(";
                                 for (i = 0; i <= loLdcommon.gaSubbranchcode.GetUpperBound(0); i++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
@@ -117,7 +116,6 @@ namespace Poatoobligation
                                     {
                                         if (loLdcommon.gaSubbranchcode[i + 1].Trim() != String.Empty)
                                         {
-                                            loExternalHead = loExternalHead + ",";
                                             continue;
                                         }
                                         else
@@ -131,7 +129,7 @@ namespace Poatoobligation
                         }
                         else
                         {
-                            loExternalBrachCode = "branchcode like '%" + loLdcommon.gcBranchcode + "%'";
+                            loExternalBrachCode = "and branchcode like '%" + loLdcommon.gcBranchcode + "%'";
                         }
                     }
                 }   
@@ -144,9 +142,9 @@ namespace Poatoobligation
                 {
                     lcSqlcommand = lcSqlcommand + "select * from (";
                     lcSqlcommand = lcSqlcommand + "select csmsysctrl3.ccms005 Clientcode,csmsysctrl3.ccms002 Pannumber,csmsysctrl3.ccms007 Clientname,";
-                    lcSqlcommand = lcSqlcommand + "csmdpbac.ccdp003 Boid,";
-                    lcSqlcommand = lcSqlcommand + "smsysctrl2.ccms031 Mobileno,";
-                    lcSqlcommand = lcSqlcommand + "smsysctrl2.ccms048 Emailid,";
+                    lcSqlcommand = lcSqlcommand + "csmdpbac.ccdp003 Boid,csmdpbac.boidblocked,";
+                    lcSqlcommand = lcSqlcommand + "csmsysctrl2.ccms031 Mobileno,";
+                    lcSqlcommand = lcSqlcommand + "csmsysctrl2.ccms048 Emailid,";
                     lcSqlcommand = lcSqlcommand + "csmsysctrl2.ccms030 Trddpid,";
                     lcSqlcommand = lcSqlcommand + "csmsysctrl2.ccms031 Trdboid,";
                     lcSqlcommand = lcSqlcommand + "tnseiscrip.ccisin crip_isin,";
@@ -157,7 +155,7 @@ namespace Poatoobligation
                     lcSqlcommand = lcSqlcommand + "case when tnssctrl.asminute_yn = 'Y' then tnssctrl.aminute_pricerange else '' end as minpriceGap,";
                     lcSqlcommand = lcSqlcommand + "nvl((select max(tb1.npovrh2048shrrate) from api_poarunhouserate tb1 where tb1.npovrh0102cmpcode=tnseiscrip.ncmpcrisiliclosed and tb1.dpovrh2030distrategrate='01-jan-1970'),0) rate,";
                     lcSqlcommand = lcSqlcommand + "case when (tscripsegment.ccmexsg007 = 'E') or (tscripsegment.ccmexsg007 = 'I' and tscripsegment.ccmexsg014 = 'Y') then  csmsysctrl3.ccms017 else '' end as cltcategorycode,";
-                    lcSqlcommand = lcSqlcommand + "trim(coalesce(scr1.ccms003,trim(to_char(csmsysctrl3.ccms005,'00000000')))) Tacode,";
+                    lcSqlcommand = lcSqlcommand + "trim(coalesce(csmsysctrl3.ccms003,trim(to_char(csmsysctrl3.ccms005,'00000000')))) Tacode,";
                     lcSqlcommand = lcSqlcommand + "case when (tscripsegment.ccmexsg007 = 'E') or (tscripsegment.ccmexsg007 = 'I' and tscripsegment.ccmexsg014 = 'Y') then  csmsysctrl3.ccms017 else '' end as SetUpcode, ";
                     lcSqlcommand = lcSqlcommand + "case when (tscripsegment.ccmexsg007 = 'E') or (tscripsegment.ccmexsg007 = 'I' and tscripsegment.ccmexsg014 = 'Y') then(select ccmsyscode from  csmsyscode where ccmstablename = 'CSMSYSCTRL3' and ccmscolumnname = 'CCMS017' and ccmstablecode = csmsysctrl3.ccms017 and rownum<2) else 'NOT APPLICABLE' end as SetUpDetails ,";
 
@@ -234,7 +232,6 @@ namespace Poatoobligation
 
                     lcSqlcommand = lcSqlcommand + "tnsepoatrnmrg tnsepoatrnmrg, ";
                     lcSqlcommand = lcSqlcommand + "tnsepoatrn tnsepoatrn, ";
-                    lcSqlcommand = lcSqlcommand + "csmsysctrl2 csmsysctrl2, ";
                     lcSqlcommand = lcSqlcommand + "(select * from api_isinscripmap where ccmp002entdate <= to_date('" + tdStartPoadate.ToString("yyyyMMdd") + "','YYYYMMDD')) api_isinscripmap , ";
                     lcSqlcommand = lcSqlcommand + "(select * from api_isinscripmap where ccmp001isin " + tcScripfilter + ") rawisin ";
 
@@ -295,9 +292,9 @@ namespace Poatoobligation
                 {
                     lcSqlcommand = lcSqlcommand + "select * from (";
                     lcSqlcommand = lcSqlcommand + "select csmsysctrl3.ccms005 Clientcode,csmsysctrl3.ccms002 Pannumber,csmsysctrl3.ccms007 Clientname,";
-                    lcSqlcommand = lcSqlcommand + "csmdpbac.ccdp003 Boid,";
-                    lcSqlcommand = lcSqlcommand + "smsysctrl2.ccms031 Mobileno,";
-                    lcSqlcommand = lcSqlcommand + "smsysctrl2.ccms048 Emailid,";
+                    lcSqlcommand = lcSqlcommand + "csmdpbac.ccdp003 Boid,csmdpbac.boidblocked,";
+                    lcSqlcommand = lcSqlcommand + "csmsysctrl2.ccms031 Mobileno,";
+                    lcSqlcommand = lcSqlcommand + "csmsysctrl2.ccms048 Emailid,";
                     lcSqlcommand = lcSqlcommand + "csmsysctrl2.ccms030 Trddpid,";
                     lcSqlcommand = lcSqlcommand + "csmsysctrl2.ccms031 Trdboid,";
                     lcSqlcommand = lcSqlcommand + "tnseiscrip.ccisin crip_isin,";
@@ -308,7 +305,7 @@ namespace Poatoobligation
                     lcSqlcommand = lcSqlcommand + "case when tnssctrl.asminute_yn = 'Y' then tnssctrl.aminute_pricerange else '' end as minpriceGap,";
                     lcSqlcommand = lcSqlcommand + "nvl((select max(tb1.npovrh2048shrrate) from api_poarunhouserate tb1 where tb1.npovrh0102cmpcode=tnseiscrip.ncmpcrisiliclosed and tb1.dpovrh2030distrategrate='01-jan-1970'),0) rate,";
                     lcSqlcommand = lcSqlcommand + "case when (tscripsegment.ccmexsg007 = 'E') or (tscripsegment.ccmexsg007 = 'I' and tscripsegment.ccmexsg014 = 'Y') then  csmsysctrl3.ccms017 else '' end as cltcategorycode,";
-                    lcSqlcommand = lcSqlcommand + "trim(coalesce(scr1.ccms003,trim(to_char(csmsysctrl3.ccms005,'00000000')))) Tacode ,";
+                    lcSqlcommand = lcSqlcommand + "trim(coalesce(csmsysctrl3.ccms003,trim(to_char(csmsysctrl3.ccms005,'00000000')))) Tacode ,";
                     lcSqlcommand = lcSqlcommand + "case when (tscripsegment.ccmexsg007 = 'E') or (tscripsegment.ccmexsg007 = 'I' and tscripsegment.ccmexsg014 = 'Y') then  csmsysctrl3.ccms017 else '' end as SetUpcode, ";
                     lcSqlcommand = lcSqlcommand + "case when (tscripsegment.ccmexsg007 = 'E') or (tscripsegment.ccmexsg007 = 'I' and tscripsegment.ccmexsg014 = 'Y') then(select ccmsyscode from  csmsyscode where ccmstablename = 'CSMSYSCTRL3' and ccmscolumnname = 'CCMS017' and ccmstablecode = csmsysctrl3.ccms017 and rownum<2) else 'NOT APPLICABLE' end as SetUpDetails,";
                     lcSqlcommand = lcSqlcommand + "'01' reqtype, ";
@@ -384,7 +381,6 @@ namespace Poatoobligation
 
                     lcSqlcommand = lcSqlcommand + "tnsepoatrnmrg tnsepoatrnmrg, ";
                     lcSqlcommand = lcSqlcommand + "tnsepoatrn tnsepoatrn, ";
-                    lcSqlcommand = lcSqlcommand + "csmsysctrl2 csmsysctrl2, ";
                     lcSqlcommand = lcSqlcommand + "(select * from api_isinscripmap) api_isinscripmap , ";
                     lcSqlcommand = lcSqlcommand + "(select * from api_isinscripmap where ccmp001isin " + tcScripfilter + ") rawisin ";
 
@@ -422,9 +418,9 @@ namespace Poatoobligation
                     lcSqlcommand = lcSqlcommand + "and tnssctrl.ncmpcrisiliclosed = tnsepoatrnmrg.ncmpcrisiliclosed ";
                     lcSqlcommand = lcSqlcommand + "and tnsepoatrn.ncmpcrisiliclosed = tnsepoatrnmrg.ncmpcrisiliclosed ";
 
-                    lcSqlcommand = lcSqlcommand + "AND (spmslogs.cprocess_code = 17 ";
+                    lcSqlcommand = lcSqlcommand + "AND exists (select 1 from spmslogs where (spmslogs.cprocess_code = 17 ";
                     lcSqlcommand = lcSqlcommand + "OR spmslogs.cprocess_code = 18 ";
-                    lcSqlcommand = lcSqlcommand + "OR spmslogs.cprocess_code = 19) ";
+                    lcSqlcommand = lcSqlcommand + "OR spmslogs.cprocess_code = 19)) ";
                     
                     lcSqlcommand = lcSqlcommand + "and (csmdpbac.ccdp004parent = '" + loLdcommon.gcFirmnumber + "' ";
                     lcSqlcommand = lcSqlcommand + "OR csmdpbac.ccdp002branch = '" + loLdcommon.gcFirmnumber + "') ";
