@@ -102,3 +102,10 @@ CREATE TABLE api_poarunhouserate (npovrh2048shrrate numeric, npovrh0102cmpcode n
 CREATE TABLE csmsyscode (ccmsyscode varchar(50), ccmstablename varchar(30), ccmscolumnname varchar(30), ccmstablecode varchar(10));
 CREATE TABLE startrekinstruments (ccmp001isin varchar(12), category_of_instrument varchar(10), ncmpcrisiliclosed numeric);
 CREATE TABLE spmslogs (cprocess_code numeric);
+
+-- jvforreversalfinance, jvforblockfinance (series serials; the series master is seriesmst)
+CREATE TABLE vm$to_instruction_trailer (origin varchar(20), instruction_number varchar(20), instruction_origin varchar(20), origin_tag varchar(10),
+    firm_number varchar(10), financial_year numeric, call_expiry varchar(10), applicant_code varchar(20), counterparty_code varchar(20),
+    warehouse_code varchar(20), grn_number varchar(20), grn_number2 varchar(20), to_number_code varchar(20), target_warehouse_code varchar(20),
+    quantity numeric, value numeric, sequence_number numeric, narrations numeric);
+CREATE TABLE adjust_near_series (firm_number varchar(4), financial_year varchar(9), code varchar(10), sub_code varchar(10), serial_number numeric);
