@@ -5,7 +5,14 @@ CREATE TABLE setupparameters (firmnumber varchar(10), financialyear varchar(9), 
 CREATE TABLE modulelock (firmnumber varchar(10), modulecode varchar(2), lockdate date);
 
 -- Library: LdAddon.getBenmaster, getSettlementmaster, getslipbook
-CREATE TABLE benmaster (benficiaryid varchar(16), benficiaryaccno varchar(16), dpnumber varchar(16), applicantid varchar(16), active numeric(1));
+-- (also read by poatonbfcinstruction, joined to primaryholdermaster)
+CREATE TABLE benmaster (benficiaryid varchar(16), benficiaryaccno varchar(16), firmno numeric, dpnumber varchar(16), applicantid varchar(16),
+    applicant varchar(100), benpcode varchar(20), poboxno varchar(20), address1 varchar(100), address2 varchar(100), address3 varchar(100),
+    city varchar(50), pincode varchar(10), department varchar(20), relationship_mngr varchar(20), co_rm_code varchar(20), cur_dealer_code varchar(20),
+    phone varchar(20), email varchar(100), pledgeflg numeric, dpcbirefno varchar(20), maxendellimit numeric, endelflg numeric, stlicerflag numeric,
+    rootid varchar(20), introducer varchar(20), insttype varchar(10), approvedscrips varchar(10), approvedscrips_closing_dt date,
+    active numeric(1), stopdebit numeric, boboid varchar(16), boid varchar(16), family varchar(20), insubdealer varchar(20),
+    bgtmmembers varchar(20), teamleader_code varchar(20));
 CREATE TABLE settlementmaster (firmnumber varchar(10), exchangecode varchar(10), booktypecode varchar(10), settlementno numeric);
 CREATE SCHEMA rscorporation;
 CREATE TABLE rscorporation.sfs_exchangebook (expcode varchar(10), character varchar(10), exchange_pctyear varchar(10),
@@ -109,3 +116,19 @@ CREATE TABLE vm$to_instruction_trailer (origin varchar(20), instruction_number v
     warehouse_code varchar(20), grn_number varchar(20), grn_number2 varchar(20), to_number_code varchar(20), target_warehouse_code varchar(20),
     quantity numeric, value numeric, sequence_number numeric, narrations numeric);
 CREATE TABLE adjust_near_series (firm_number varchar(4), financial_year varchar(9), code varchar(10), sub_code varchar(10), serial_number numeric);
+
+-- poaofftobeninstruction
+CREATE TABLE instrmaster (firmnumber varchar(10), stdcode varchar(3), campi varchar(20), campo5 varchar(20), benformname varchar(100), campl varchar(20),
+    campp numeric, dpid varchar(16), dpcode varchar(16), warrantno varchar(20), campu varchar(20), campq numeric, campr numeric, campv numeric,
+    campk varchar(20), campo varchar(400), securdesc varchar(100), bencode varchar(20), benid varchar(16), benaccno varchar(16), cdslsecu varchar(10),
+    clientid varchar(20), campa varchar(20), campb timestamp(0), exchange varchar(10), schemecode varchar(20), depository varchar(10),
+    branchid varchar(20), subbrokercode varchar(20), subfamilyid varchar(20), dealercode varchar(20), brokercode varchar(20),
+    teamleaderid varchar(20), introducerid varchar(20), relationshipmanagerid varchar(20));
+CREATE TABLE clmaster (firmnumber varchar(10), clientid varchar(20), dpid varchar(16));
+CREATE TABLE dpmaster (firmnumber varchar(10), dpid varchar(16));
+CREATE TABLE famaster (firmnumber varchar(10), familyid varchar(20));
+CREATE TABLE ldparameterrange (firmnumber varchar(10), cfinancialyear varchar(9), cparmcode varchar(10), coptionvalue varchar(10));
+
+-- poatonbfcinstruction
+CREATE TABLE primaryholdermaster (firmno numeric, dpcbirefno varchar(20), balance numeric, minbal numeric, settlementstatus varchar(2),
+    insttype varchar(10), stopdebit numeric, active numeric, approvedscrips varchar(10), approvedscrips_closing_dt date);

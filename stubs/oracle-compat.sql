@@ -13,3 +13,6 @@ CREATE OPERATOR oracle.= (LEFTARG = text, RIGHTARG = numeric, FUNCTION = oracle.
 -- || treats NULL as an empty string.
 CREATE FUNCTION oracle.nullsafe_concat(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.concat($1, $2)';
 CREATE OPERATOR oracle.|| (LEFTARG = text, RIGHTARG = text, FUNCTION = oracle.nullsafe_concat);
+
+-- TO_CHAR of a string gives the string ('' is NULL).
+CREATE FUNCTION oracle.to_char(text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT NULLIF($1, '''')';

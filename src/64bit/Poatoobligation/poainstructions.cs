@@ -111,7 +111,7 @@ namespace Poatoobligation
 
 				if (larsBenmaster.Rows.Count == 0)
 				{
-					loLdcommon.gcErrormessage = "Beneficiary Id: " + tcBendpid + " And " + tcBendpid + " Doesn't Exist";
+					loLdcommon.gcErrormessage = "Beneficiary Id: " + tcBendpid + " And " + tcBendpcode + " Doesn't Exist";
 
 					if ((loLdcommon.gcConn).State == ConnectionState.Open)
 					{
@@ -284,7 +284,8 @@ namespace Poatoobligation
 				lcCommand = lcCommand + " and i.cdslsecu=:tcSecuritiesfirmno ";
                 lcCommand = lcCommand + " and trunc(i.campb) = '" + tdPoadate.ToString("dd-MMM-yyyy") + "' ";
                 lcCommand = lcCommand + " and i.exchange=:firmnumber ";
-                lcCommand = lcCommand + " and (" + FilterBranch + FilterFamily + ") ";
+                if (FilterBranch != String.Empty) lcCommand = lcCommand + " and (" + FilterBranch + ") ";
+                if (FilterFamily != String.Empty) lcCommand = lcCommand + " and (" + FilterFamily + ") ";
                 lcCommand = lcCommand + " and (i.benid=:tcBendpid or i.benid=:tcBendpcode ) ";
                 lcCommand = lcCommand + " and (i.schemecode='DELIVERY' OR i.schemecode IS NULL OR i.schemecode='' )";
 				lcCommand = lcCommand + " and i.campr = ( ";

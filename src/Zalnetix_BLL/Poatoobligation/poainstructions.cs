@@ -112,8 +112,8 @@ namespace Poatoobligation
                     return null;
                 }
 
-                string lcSubbranchho = "";
-                string lcSubbranchbo = "";
+                string lcSubbranchho = "1=1";
+                string lcSubbranchbo = "1=1";
                 string lcSubbranchcode = "";
                 if (loLdcommon.gcBranchid.Substring(0,1) == "H")
                 {
@@ -122,8 +122,8 @@ namespace Poatoobligation
                         if (loLdcommon.gnSubho == 1)
                         {
                             int lnI = 1;
-                            lcSubbranchho = "((";
-                            lcSubbranchbo = "((";
+                            lcSubbranchho = "(";
+                            lcSubbranchbo = "(";
                             for (lnI = 0; lnI <= loLdcommon.gaSubbranchho.Length - 1; lnI++)
                             {
                                 lcSubbranchho = lcSubbranchho + "BOBOID LIKE '" + loLdcommon.gaSubbranchho[lnI] + "%'";
@@ -148,7 +148,7 @@ namespace Poatoobligation
                                   loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 lnI = 0;
-                                lcSubbranchcode = lcSubbranchcode + "((";
+                                lcSubbranchcode = lcSubbranchcode + " AND (";
                                 for (lnI = 0; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
