@@ -88,7 +88,10 @@ CREATE TABLE n_dppoavl (firmnumber varchar(10), partnercode varchar(20), scripco
 CREATE TABLE hpasys_dmat_rep (firm_nu varchar(10), bp_id varchar(16), bpclass varchar(10), set_id varchar(30), txn_codex varchar(4),
     scrip_cd varchar(20), isin varchar(12), tr_ind char(1), quantity numeric, poa_flag varchar(1));
 CREATE TABLE client_master (scripcode varchar(20), cltcategory varchar(20), pr_ng varchar(20));
-CREATE TABLE beneficiary (firm_nu varchar(10), cltdpno varchar(16), dpid varchar(16), deactive_date date);
+-- (also written by poatonbfcUpdation, with the shape of principal)
+CREATE TABLE beneficiary (firm_nu varchar(10), cltdpno varchar(16), dpid varchar(16), deactive_date date,
+    toino numeric, toqty numeric, compcode varchar(20), slipno varchar(20), todate date, filname varchar(10), cltid varchar(20),
+    lupdate timestamp(0), luserid varchar(20), cmbpid varchar(20), segment varchar(20), scripcode varchar(20));
 CREATE TABLE pa_master (a1_ag varchar(16), ben_id varchar(16), br_nch varchar(20), pr_ng varchar(20));
 CREATE TABLE hpasys_corporate_actn_mst (scrip_cd varchar(20), transaction_code varchar(20), corp_eff_date date);
 CREATE TABLE hpasys_live_corporate_actn_mst (scrip_cd varchar(20), isin_cd_ctd varchar(20), transaction_code varchar(20), corp_eff_date date);
@@ -132,3 +135,28 @@ CREATE TABLE ldparameterrange (firmnumber varchar(10), cfinancialyear varchar(9)
 -- poatonbfcinstruction
 CREATE TABLE primaryholdermaster (firmno numeric, dpcbirefno varchar(20), balance numeric, minbal numeric, settlementstatus varchar(2),
     insttype varchar(10), stopdebit numeric, active numeric, approvedscrips varchar(10), approvedscrips_closing_dt date);
+
+-- poatonbfcUpdation
+CREATE TABLE secbal (slipno varchar(20), scripcode varchar(20), benclid varchar(20), bencmbcode varchar(20));
+CREATE TABLE receipt (slipno varchar(20), scripcode varchar(20), pbenclid varchar(20), pbencmbcode varchar(20));
+CREATE TABLE principal (toino numeric, toqty numeric, compcode varchar(20), slipno varchar(20), todate date, filname varchar(10), cltid varchar(20),
+    lupdate timestamp(0), luserid varchar(20), cmbpid varchar(20), segment varchar(20), scripcode varchar(20));
+CREATE TABLE poaprchged_file (compcode varchar(20), exchange varchar(10), booktype varchar(10), vallan numeric, curbalqty numeric, currtoqty numeric,
+    transdate date, slipno varchar(20), batchno varchar(20), nsdlintgnumbr varchar(20), trqty numeric, isin varchar(12), scripcode varchar(20),
+    cltid varchar(20), cmbpid varchar(20), performtransferflag varchar(5), bdate date, idtype varchar(10), bsclid varchar(10), ismapped numeric,
+    purpose varchar(10), reasoncode varchar(10), lupdate timestamp(0), luserid varchar(20));
+CREATE TABLE obl_trans (compcode varchar(20), exchangecode varchar(10), booktype varchar(10), vallan numeric, toqty numeric, prevtoqty numeric,
+    statementdate date, transdate date, slipno varchar(20), batchno varchar(20), nseqno varchar(20), tno numeric, scripcode varchar(20),
+    scripshortname varchar(20), cltid varchar(20), cmbpid varchar(20), particularsofslipno varchar(20), dpcode varchar(10), partdpid varchar(10),
+    poacode numeric, poaflag varchar(5), transtype varchar(10), transqty numeric, luserid varchar(20), lupdate timestamp(0));
+
+-- UpdatePoatoMarginPledge
+CREATE TABLE product_settings (firmnumber varchar(10), product_category varchar(4), week_off varchar(10), pledge_confirm_cutoff_h numeric, pledge_confirm_cutoff_m numeric);
+CREATE TABLE pr_pledge_xhdr (pledgeid numeric, firmnumber varchar(10), pledgeclientcode varchar(20), pledgeisin varchar(12), pledgescripname varchar(100),
+    pledgedate date, executiondate date, curelateschemehaircut numeric, nonvardays numeric, pledgetype varchar(1), exchange varchar(1),
+    bo_confirm varchar(1), expireddate date, entrydoneat varchar(20), entrydoneby varchar(20), ip varchar(40), pledgerequestmedia varchar(1));
+CREATE TABLE pr_pledge_xdtl (pledgeid numeric, pledgeclientcode varchar(20), pledgeisin varchar(12), pledgescripname varchar(100), pledgeqty numeric,
+    bo_confirm varchar(1), lastupdated date, dpid varchar(16), firmnumber varchar(10), pledgee_dpcode varchar(16), pledgee_dpid varchar(16));
+CREATE TABLE pr_pobligation_xdtl (poblid numeric, firmnumber varchar(10), clientcode varchar(20), isin varchar(12), pledgescripname varchar(100),
+    qty numeric, qty_bal numeric, isstype varchar(1), dpid varchar(16), exe_date date, lastupdated date);
+CREATE SEQUENCE pn_poblid;

@@ -25,6 +25,9 @@ namespace Oracle.ManagedDataAccess.Client
             lcSql = Regex.Replace(lcSql, @"(?<![\w.])sysdate\b(?!\s*\()", "sysdate()", RegexOptions.IgnoreCase);
 
             lcSql = MergeUpdate(lcSql);
+            lcSql = InsertAll(lcSql);
+            // IN followed by one expression without parentheses is an equality
+            lcSql = Regex.Replace(lcSql, @"\bIN\s+(?!(?:reverse|loop|select)\b)((?>[A-Za-z_][\w.$]*))(?!\s*(?:\(|\.\.|loop\b))", "IN ($1)", RegexOptions.IgnoreCase);
             lcSql = Rownum(lcSql);
             lcSql = FromAlias(lcSql);
 
@@ -46,6 +49,35 @@ namespace Oracle.ManagedDataAccess.Client
                 string lcWhen = m.Groups[2].Success ? "WHEN MATCHED AND (" + m.Groups[2].Value + ") THEN" : "WHEN MATCHED THEN";
                 return lcWhen + " UPDATE SET " + lcSet;
             }, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        }
+
+        // INSERT ALL INTO t1 (..) VALUES (..) INTO t2 (..) VALUES (..) SELECT .. FROM dual
+        //   -> WITH q_ins1_ AS (INSERT INTO t1 (..) VALUES (..)) INSERT INTO t2 (..) VALUES (..)
+        // Against another SELECT each INTO becomes INSERT INTO t (..) SELECT <values> FROM (<select>) q_src_.
+        private static string InsertAll(string tcSql)
+        {
+            Match loMatch = Regex.Match(tcSql, @"^\s*INSERT\s+ALL\s+", RegexOptions.IgnoreCase);
+            if (!loMatch.Success) return tcSql;
+            var laInserts = new List<string[]>();
+            int lnPos = loMatch.Length;
+            Match loInto;
+            while ((loInto = Regex.Match(tcSql.Substring(lnPos), @"^\s*INTO\s+([\w.$]+)\s*(\([^()]*\))?\s*VALUES\s*\(", RegexOptions.IgnoreCase)).Success)
+            {
+                int lnOpen = lnPos + loInto.Length;
+                int lnClose = Closing(tcSql, lnOpen);
+                laInserts.Add(new[] { "INSERT INTO " + loInto.Groups[1].Value + " " + loInto.Groups[2].Value, tcSql.Substring(lnOpen, lnClose - lnOpen) });
+                lnPos = lnClose + 1;
+            }
+            string lcSelect = tcSql.Substring(lnPos).Trim().TrimEnd(';');
+            bool llDual = Regex.IsMatch(lcSelect, @"^SELECT\s+(\*|\d+)\s+FROM\s+dual$", RegexOptions.IgnoreCase);
+            var loOut = new StringBuilder();
+            for (int i = 0; i < laInserts.Count; i++)
+            {
+                string lcInsert = laInserts[i][0] + (llDual ? " VALUES (" + laInserts[i][1] + ")" : " SELECT " + laInserts[i][1] + " FROM (" + lcSelect + ") q_src_");
+                if (i < laInserts.Count - 1) loOut.Append(i == 0 ? "WITH " : ", ").Append("q_ins" + (i + 1) + "_ AS (" + lcInsert + ")");
+                else loOut.Append(" ").Append(lcInsert);
+            }
+            return loOut.ToString();
         }
 
         // ROWNUM < n / <= n: the condition becomes 1=1 and its SELECT gets LIMIT.

@@ -79,7 +79,7 @@ namespace Poatoobligation
 				DataTable dataTable2 = new DataTable();
 				text3 = "select pledge_confirm_cutoff_h, pledge_confirm_cutoff_m from product_settings ";
 				text3 = text3 + " where firmnumber=:pa_firmnumber";
-				text3 = text3 + " and trim(to_char('" + dateTime.ToString("dd-MMM-yyyy") + "', 'DAY')) in week_off ";
+				text3 = text3 + " and trim(to_char(to_date('" + dateTime.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY'), 'DAY')) in week_off ";
 				text3 = text3 + " and product_category='" + text2 + "'";
 				OracleCommand oracleCommand2 = new OracleCommand(text3, loLdcommon.gcConn);
 				oracleCommand2.Parameters.Add("pa_firmnumber", OracleDbType.Varchar2).Value = loLdcommon.gcFirmnumber;
@@ -140,7 +140,7 @@ namespace Poatoobligation
 						text = "select nvl(max(pledgeid),0)+1 as pledgeid from pr_pledge_xhdr";
 						loLdcommon.moDataadapter = new OracleDataAdapter(text, loLdcommon.gcConn);
 						loLdcommon.moDataadapter.Fill(dataTable3);
-						num = Convert.ToInt64(dataTable3.Rows[0]["pledgeid"]);
+						num = Math.Max(num + 1, Convert.ToInt64(dataTable3.Rows[0]["pledgeid"]));
 					}
 					list.Add(Convert.ToString(dataTable.Rows[i]["isin"]));
 					list2.Add(Convert.ToString(dataTable.Rows[i]["securitydesc"]));
@@ -204,7 +204,7 @@ namespace Poatoobligation
 					text += " :pa_firmnumber,";
 					text += " :pa_pledgeedpcode, :pa_pledgeedpid)";
 					text += " into pr_pledge_xhdr(pledgeid, firmnumber, pledgeclientcode, pledgeisin, pledgescripname, pledgedate, executiondate, curelateschemehaircut, nonvardays, pledgetype, exchange, bo_confirm, expireddate, entrydoneat, entrydoneby, ip, pledgerequestmedia)";
-					text = text + " values (:pn_h_pledgeid, :pa_firmnumber, :pa_pledgeclientcode, :pa_pledgeisin, :pa_pledgescripname, :pt_requestdate, :pt_executiondate, :pn_curelateschemehaircut, 0, 'P', 'C', '2', '" + dateTime2.ToString("dd-MMM-yyyy").Substring(0, 10) + "',";
+					text = text + " values (:pn_h_pledgeid, :pa_firmnumber, :pa_pledgeclientcode, :pa_pledgeisin, :pa_pledgescripname, :pt_requestdate, :pt_executiondate, :pn_curelateschemehaircut, 0, 'P', 'C', '2', '" + dateTime2.ToString("dd-MMM-yyyy") + "',";
 					text = text + " :pa_entrydoneat, :pa_userid, :pa_machineip, '" + (tlPoatomargin ? 4 : 0).ToString() + "')";
 					text += " select 1 from dual";
 					oracleCommand.CommandType = CommandType.Text;
