@@ -15,7 +15,7 @@ CREATE TABLE benmaster (benficiaryid varchar(16), benficiaryaccno varchar(16), f
     bgtmmembers varchar(20), teamleader_code varchar(20));
 CREATE TABLE settlementmaster (firmnumber varchar(10), exchangecode varchar(10), booktypecode varchar(10), settlementno numeric);
 CREATE SCHEMA rscorporation;
-CREATE TABLE rscorporation.sfs_exchangebook (expcode varchar(10), character varchar(10), exchange_pctyear varchar(10),
+CREATE TABLE rscorporation.sfs_exchangebook (expcode varchar(10), character varchar(10), exchange_pctyear varchar(9),
     exchange_pctexchangecode numeric, lastupdateno numeric NOT NULL, lastdot numeric NOT NULL, lastupdatedot numeric, lastupdatedon varchar(20));
 
 -- Library: Ldmasters.getdpmaster, getSeriesmaster
@@ -160,3 +160,7 @@ CREATE TABLE pr_pledge_xdtl (pledgeid numeric, pledgeclientcode varchar(20), ple
 CREATE TABLE pr_pobligation_xdtl (poblid numeric, firmnumber varchar(10), clientcode varchar(20), isin varchar(12), pledgescripname varchar(100),
     qty numeric, qty_bal numeric, isstype varchar(1), dpid varchar(16), exe_date date, lastupdated date);
 CREATE SEQUENCE pn_poblid;
+
+-- Poatobenexport (the General DP Book is rscorporation.sfs_exchangebook)
+CREATE TABLE fw2_gencertbook (instructno numeric(10), lastdot numeric(10), receipt_pctexchangecode numeric(5), receipt_pctyear varchar(9),
+    lastpocket varchar(16), type char(1), stock_code char(1));

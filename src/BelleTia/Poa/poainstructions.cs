@@ -99,7 +99,9 @@ namespace Poatoobligation
                 lcSql += "  where type='E' ";
                 lcSql += " and stock_code='N' ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                int lnRow = loLdcommon.moDataadapter.Fill(loGenbenbook);
+                int lnRow = loLdcommon.moDataadapter.Fill(new DataTable());
+                loGenbenbook.Columns.Add("NAMEOFFILE", typeof(string));
+                loGenbenbook.Columns.Add("EXECUTED", typeof(int));
                 lcPath = string.Empty;
                 loLdcommon.Createdirectory(tcFilepath);
                 if ((tcFilepath.Trim() == ""))
@@ -256,16 +258,15 @@ namespace Poatoobligation
                         moCommand.Transaction = moTrans;
                         moCommand.CommandText = "Update RSCORPORATION.SFS_EXCHANGEBOOK set ";
                         moCommand.CommandText += " lastdot = :LASTDOT, lastupdatedon=:FIRMNUMBER ";
-                        moCommand.CommandText += "  Where exchange_pctexchangecode = :CODE and  expcode = :CHARACTER and exchange_pctyear = :EXCHCODE";
+                        moCommand.CommandText += "  Where exchange_pctexchangecode = :CODE and coalesce(exchange_pctyear, ' ') = coalesce(:EXCHCODE, ' ') and expcode = :EXPCODE";
                         moCommand.Parameters.Clear();
                         moCommand.Parameters.Add(":LASTDOT", Convert.ToDouble(loRow["lastdot"]));
                         moCommand.Parameters.Add(":FIRMNUMBER", loLdcommon.gcFirmnumber);
-                        moCommand.Parameters.Add(":CHARACTER", "");
                         moCommand.Parameters.Add(":CODE", Convert.ToDouble(loRow["exchange_pctexchangecode"]));
                         moCommand.Parameters.Add(":EXCHCODE", Convert.ToString(loRow["exchange_pctyear"]));
                         moCommand.Parameters.Add(":EXPCODE", Convert.ToString(loRow["expcode"]));
                         moCommand.ExecuteNonQuery();
-                        moTrans.Commit();
+                        moTrans.Commit(); moTrans = null;
                         lcFile1 = lcPath + "\\" + tcExchangecode.Trim() + "\\" + tcBooktype.Trim() + "\\" + tnSettlement.ToString().Trim() + "\\" + System.IO.Path.GetRandomFileName() + ".txt";
                         loStream = new StreamWriter(lcFile1);
                         AddRows = loGenbenbook.NewRow();
@@ -348,16 +349,15 @@ namespace Poatoobligation
                         moCommand.Transaction = moTrans;
                         moCommand.CommandText = "Update RSCORPORATION.SFS_EXCHANGEBOOK set ";
                         moCommand.CommandText += " lastdot = :LASTDOT, lastupdatedon=:FIRMNUMBER ";
-                        moCommand.CommandText += "  Where exchange_pctexchangecode = :CODE and  expcode = :CHARACTER and exchange_pctyear = :EXCHCODE";
+                        moCommand.CommandText += "  Where exchange_pctexchangecode = :CODE and coalesce(exchange_pctyear, ' ') = coalesce(:EXCHCODE, ' ') and expcode = :EXPCODE";
                         moCommand.Parameters.Clear();
                         moCommand.Parameters.Add(":LASTDOT", Convert.ToDouble(loRow["lastdot"]));
                         moCommand.Parameters.Add(":FIRMNUMBER", loLdcommon.gcFirmnumber);
-                        moCommand.Parameters.Add(":CHARACTER", "");
                         moCommand.Parameters.Add(":CODE", Convert.ToDouble(loRow["exchange_pctexchangecode"]));
                         moCommand.Parameters.Add(":EXCHCODE", Convert.ToString(loRow["exchange_pctyear"]));
                         moCommand.Parameters.Add(":EXPCODE", Convert.ToString(loRow["expcode"]));
                         int loExecuted = moCommand.ExecuteNonQuery();
-                        moTrans.Commit();
+                        moTrans.Commit(); moTrans = null;
                         lcFile1 = lcPath + "\\" + tcExchangecode.Trim() + "\\" + tcBooktype.Trim() + "\\" + Convert.ToString(tnSettlement) + "\\" + System.IO.Path.GetRandomFileName() + ".txt";
                         loStream = new StreamWriter(lcFile1);
                         AddRows = loGenbenbook.NewRow();
@@ -456,16 +456,15 @@ namespace Poatoobligation
                         moCommand.Transaction = moTrans;
                         moCommand.CommandText = "Update RSCORPORATION.SFS_EXCHANGEBOOK set ";
                         moCommand.CommandText += " lastdot = :LASTDOT, lastupdatedon=:FIRMNUMBER ";
-                        moCommand.CommandText += "  Where exchange_pctexchangecode = :CODE and  expcode = :CHARACTER and exchange_pctyear = :EXCHCODE";
+                        moCommand.CommandText += "  Where exchange_pctexchangecode = :CODE and coalesce(exchange_pctyear, ' ') = coalesce(:EXCHCODE, ' ') and expcode = :EXPCODE";
                         moCommand.Parameters.Clear();
-                        moCommand.Parameters.Add(":LASTDOT", Convert.ToDouble(loRow["lastupdatedot"]));
+                        moCommand.Parameters.Add(":LASTDOT", Convert.ToDouble(loRow["lastdot"]));
                         moCommand.Parameters.Add(":FIRMNUMBER", loLdcommon.gcFirmnumber);
-                        moCommand.Parameters.Add(":CHARACTER", "");
                         moCommand.Parameters.Add(":CODE", Convert.ToDouble(loRow["exchange_pctexchangecode"]));
                         moCommand.Parameters.Add(":EXCHCODE", Convert.ToString(loRow["exchange_pctyear"]));
                         moCommand.Parameters.Add(":EXPCODE", Convert.ToString(loRow["expcode"]));
                         moCommand.ExecuteNonQuery();
-                        moTrans.Commit();
+                        moTrans.Commit(); moTrans = null;
                         lcFile1 = lcPath + "\\" + tcExchangecode.Trim() + "\\" + tcBooktype.Trim() + "\\" + tnSettlement.ToString() + "\\" + System.IO.Path.GetRandomFileName() + ".txt";
                         loStream = new StreamWriter(lcFile1);
                         AddRows = loGenbenbook.NewRow();
@@ -618,16 +617,15 @@ namespace Poatoobligation
                         moCommand.Transaction = moTrans;
                         moCommand.CommandText = "Update RSCORPORATION.SFS_EXCHANGEBOOK set ";
                         moCommand.CommandText += " lastdot = :LASTDOT, lastupdatedon=:FIRMNUMBER ";
-                        moCommand.CommandText += "  Where exchange_pctexchangecode = :CODE and  expcode = :CHARACTER and exchange_pctyear = :EXCHCODE";
+                        moCommand.CommandText += "  Where exchange_pctexchangecode = :CODE and coalesce(exchange_pctyear, ' ') = coalesce(:EXCHCODE, ' ') and expcode = :EXPCODE";
                         moCommand.Parameters.Clear();
                         moCommand.Parameters.Add(":LASTDOT", Convert.ToDouble(loRow["lastdot"]));
                         moCommand.Parameters.Add(":FIRMNUMBER", loLdcommon.gcFirmnumber);
-                        moCommand.Parameters.Add(":CHARACTER", "");
                         moCommand.Parameters.Add(":CODE", Convert.ToDouble(loRow["exchange_pctexchangecode"]));
                         moCommand.Parameters.Add(":EXCHCODE", Convert.ToString(loRow["exchange_pctyear"]));
                         moCommand.Parameters.Add(":EXPCODE", Convert.ToString(loRow["expcode"]));
                         moCommand.ExecuteNonQuery();
-                        moTrans.Commit();
+                        moTrans.Commit(); moTrans = null;
                         lcFile = lcPath + "\\" + tcExchangecode.Trim() + "\\" + tcBooktype.Trim() + "\\" + tnSettlement.ToString() + "\\" + System.IO.Path.GetRandomFileName() + ".txt";
                         loStream1 = new StreamWriter(lcFile);
                         AddRows = loGenbenbook.NewRow();
@@ -751,16 +749,15 @@ namespace Poatoobligation
                         moCommand.Transaction = moTrans;
                         moCommand.CommandText = "Update RSCORPORATION.SFS_EXCHANGEBOOK set ";
                         moCommand.CommandText += " lastdot = :LASTDOT, lastupdatedon=:FIRMNUMBER ";
-                        moCommand.CommandText += "  Where exchange_pctexchangecode = :CODE and  expcode = :CHARACTER and exchange_pctyear = :EXCHCODE";
+                        moCommand.CommandText += "  Where exchange_pctexchangecode = :CODE and coalesce(exchange_pctyear, ' ') = coalesce(:EXCHCODE, ' ') and expcode = :EXPCODE";
                         moCommand.Parameters.Clear();
                         moCommand.Parameters.Add(":LASTDOT", Convert.ToDouble(loRow["lastdot"]));
                         moCommand.Parameters.Add(":FIRMNUMBER", loLdcommon.gcFirmnumber);
-                        moCommand.Parameters.Add(":CHARACTER", "");
                         moCommand.Parameters.Add(":CODE", Convert.ToDouble(loRow["exchange_pctexchangecode"]));
                         moCommand.Parameters.Add(":EXCHCODE", Convert.ToString(loRow["exchange_pctyear"]));
                         moCommand.Parameters.Add(":EXPCODE", Convert.ToString(loRow["expcode"]));
                         moCommand.ExecuteNonQuery();
-                        moTrans.Commit();
+                        moTrans.Commit(); moTrans = null;
                         tcExecutionDate = date;
                         lcErecord = lnInstructno.ToString().Trim().PadLeft(6, '0');
                         string lcUserid = loLdcommon.gcUserid.Trim().PadRight(20, ' ');
@@ -1185,11 +1182,11 @@ namespace Poatoobligation
             catch (Exception loExc)
             {
                 int lnLinenumber = 0;
-                if (Regex.IsMatch(loExc.StackTrace, "\r\n"))
+                if (Regex.IsMatch(loExc.StackTrace, ":line "))
                 {
-                    if (Regex.Match(loExc.StackTrace, "\r\n").Index > 0)
+                    if (Regex.Match(loExc.StackTrace, ":line ").Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(loExc.StackTrace.Substring(loExc.StackTrace.IndexOf("\r\n", 0) + 6));
+                        lnLinenumber = Convert.ToInt32(loExc.StackTrace.Substring(loExc.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
                 loLdcommon.gcErrormessage = " Err!Desc:= " + loExc.Message + Environment.NewLine + " At Frm/Cls/Mth :" + MethodBase.GetCurrentMethod().Name + " At Line No:" + lnLinenumber;
