@@ -23,9 +23,9 @@ namespace Poatoobligation.Tests
                 new object[] { 10, 100, "1201090000012345", "12345678", "X1", "100", "ACME", "S1", "ACME LTD", "INE001A01010", "B1", "P1", "" },
                 new object[] { tnSecond, 100, "1201090000012346", "12345679", "X2", "100", "BETA", "S2", "BETA LTD", "INE002A01010", "B2", "P2", "" });
 
-        private DataTable Export(Ldcommon.ldclasslibrary loLdcommon, string tcFile, string tcDepository = "CDSL", string tcSubject = "", long tnCheque = 123456) =>
+        private DataTable Export(Ldcommon.ldclasslibrary loLdcommon, string tcFile, string tcDepository = "CDSL", string tcSubject = "", long tnCheque = 123456, int tnSpicePoa = 0) =>
             new poainstructions().Poatobenexport(tcSubject, loLdcommon, new LdAddon.ldclasslibrary(), "IN300123", tcDepository, tcDepository, tcFile,
-                new DateTime(2024, 12, 10), "NSE", "BT", "BC", 2024123, "P", 0, tnCheque, "", 1, 0, "DPC", 0, mcFolder, "01", "Reason", 0, 0, "", "PDC");
+                new DateTime(2024, 12, 10), "NSE", "BT", "BC", 2024123, "P", tnSpicePoa, tnCheque, "", 1, 0, "DPC", 0, mcFolder, "01", "Reason", 0, 0, "", "PDC");
 
         [Fact]
         public void Benexport_cdsl_writes_the_instruction_file_and_advances_the_book()
@@ -86,6 +86,11 @@ namespace Poatoobligation.Tests
             loLdcommon = Db.Session();
             Assert.Null(Export(loLdcommon, "/tmp/no-such-benefit.xml"));
             Assert.StartsWith("POA Xml file is Does not exist", loLdcommon.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loLdcommon.gcConn.State);
+
+            loLdcommon = Db.Session();
+            Assert.Null(Export(loLdcommon, Benefitfile(), tnSpicePoa: 1));
+            Assert.StartsWith(" Err!Desc:= Column 'exchangecode' does not belong to table", loLdcommon.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loLdcommon.gcConn.State);
 
             Db.Exec("DELETE FROM rscorporation.sfs_exchangebook");
