@@ -164,3 +164,21 @@ CREATE SEQUENCE pn_poblid;
 -- Poatobenexport (the General DP Book is rscorporation.sfs_exchangebook)
 CREATE TABLE fw2_gencertbook (instructno numeric(10), lastdot numeric(10), receipt_pctexchangecode numeric(5), receipt_pctyear varchar(9),
     lastpocket varchar(16), type char(1), stock_code char(1));
+
+-- PoatoMarginPledge
+CREATE SCHEMA cdslhold;
+CREATE SCHEMA boduser;
+CREATE TABLE cdslhold.multimargin (cmcode varchar(10), totalno numeric, ben_type varchar(2), login_cl_type varchar(20), acno varchar(20), cl_id varchar(20),
+    scrip_cd varchar(20), series varchar(2), balance_qty numeric, mtom numeric, margin numeric, perent varchar(16), perchild varchar(16));
+CREATE TABLE boduser.benmst (cmcode varchar(10), totalno numeric, trtype varchar(2));
+CREATE TABLE instmast (scrip_cd varchar(20), series varchar(2), rto_margin varchar(1), product varchar(10), sg_code varchar(10), exchcode varchar(10),
+    secu_type varchar(10), login_cl_type varchar(20), settlement varchar(20), action_type varchar(10));
+CREATE TABLE rmsmain (cmcode varchar(10), cl_id varchar(20), scrip_cd varchar(20), series varchar(2), exchcode varchar(1), product varchar(10), qty numeric,
+    category_ind varchar(1), mobile_no varchar(16), stktype varchar(1));
+CREATE TABLE cdslhold.ben_ac_dtls (demat_date varchar(10), demat_reason varchar(10), cmcode varchar(10), dp_id varchar(16), drf_no varchar(16),
+    scrip_cd varchar(20), balqty numeric);
+CREATE TABLE cdslhold.userdef_mst (login_name varchar(20), cmcode varchar(10), head_broker numeric);
+CREATE TABLE mampledge (free_qty numeric, new_qty numeric, batch_no numeric, scrip_cd varchar(20), dp_id varchar(16), clisubac varchar(16));
+CREATE TABLE tmp_pledge_stk_excp (cono varchar(10), dp_id varchar(16), drf_no varchar(16), scrip_cd varchar(20), tot_qty numeric);
+CREATE TABLE pledge_freebnft (pdd_no varchar(10), cmcode varchar(10), dp_id varchar(16), cl_acc varchar(16), action_typ varchar(2), cl_type varchar(2),
+    scrip_cd varchar(20), quantity numeric, remark varchar(50), dep_acc_no varchar(16));

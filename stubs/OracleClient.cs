@@ -214,11 +214,14 @@ namespace Oracle.ManagedDataAccess.Client
 
         public void Dispose() { }
 
-        // Translates the text and maps each :name placeholder to a PostgreSQL $n parameter.
-        internal NpgsqlCommand Prepare(out List<OracleParameter> taBound)
+        // Translates the text and maps each :name placeholder to a PostgreSQL $n parameter. An anonymous
+        // PL/SQL block (a DO block on PostgreSQL takes no parameters) gets the values of element
+        // tnBlockIndex written in as literals instead.
+        internal NpgsqlCommand Prepare(out List<OracleParameter> taBound, int tnBlockIndex = -1)
         {
             if (Connection == null || Connection.State != ConnectionState.Open)
                 throw new InvalidOperationException("Connection must be open for this operation");
+            bool llBlock = OracleSql.IsBlock(CommandText);
             var laBound = new List<OracleParameter>();
             var laByName = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             string lcSql = OracleSql.Translate(CommandText, tcName =>
@@ -226,19 +229,23 @@ namespace Oracle.ManagedDataAccess.Client
                 OracleParameter loParameter;
                 if (BindByName)
                 {
-                    if (laByName.TryGetValue(tcName, out int lnSlot)) return "$" + lnSlot;
+                    if (laByName.TryGetValue(tcName, out int lnSlot)) return llBlock ? OracleSql.Literal(laBound[lnSlot - 1].ValueAt(tnBlockIndex)) : "$" + lnSlot;
                     loParameter = Parameters.Find(tcName) ?? throw new InvalidOperationException("ORA-01008: not all variables bound (" + tcName + ")");
                     laBound.Add(loParameter);
                     laByName[tcName] = laBound.Count;
-                    return "$" + laBound.Count;
                 }
-                if (laBound.Count >= Parameters.Count) throw new InvalidOperationException("ORA-01008: not all variables bound (" + tcName + ")");
-                laBound.Add(Parameters[laBound.Count]);
-                return "$" + laBound.Count;
+                else
+                {
+                    if (laBound.Count >= Parameters.Count) throw new InvalidOperationException("ORA-01008: not all variables bound (" + tcName + ")");
+                    loParameter = Parameters[laBound.Count];
+                    laBound.Add(loParameter);
+                }
+                return llBlock ? OracleSql.Literal(loParameter.ValueAt(tnBlockIndex)) : "$" + laBound.Count;
             });
             if (!BindByName && laBound.Count < Parameters.Count)
                 throw new InvalidOperationException("ORA-01036: illegal variable name/number");
             var loCommand = new NpgsqlCommand(lcSql, Connection.PgConnection);
+            if (llBlock) laBound.Clear();
             foreach (OracleParameter loParameter in laBound) loCommand.Parameters.Add(new NpgsqlParameter());
             taBound = laBound;
             return loCommand;
@@ -253,6 +260,15 @@ namespace Oracle.ManagedDataAccess.Client
         // With ArrayBindCount = n the statement runs once per array element; the counts are summed.
         public int ExecuteNonQuery()
         {
+            if (OracleSql.IsBlock(CommandText))
+            {
+                for (int i = 0; i < Math.Max(ArrayBindCount, 1); i++)
+                {
+                    using NpgsqlCommand loBlock = Prepare(out _, ArrayBindCount > 0 ? i : -1);
+                    loBlock.ExecuteNonQuery();
+                }
+                return -1;
+            }
             using NpgsqlCommand loCommand = Prepare(out List<OracleParameter> laBound);
             if (ArrayBindCount <= 0)
             {

@@ -3,6 +3,7 @@
 // and comments are masked first, so no rule reaches into them.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -31,7 +32,9 @@ namespace Oracle.ManagedDataAccess.Client
             lcSql = Rownum(lcSql);
             lcSql = FromAlias(lcSql);
 
-            // :name placeholders become $n
+            if (IsBlock(tcSql)) lcSql = Block(lcSql);
+
+            // :name placeholders become $n (or the values themselves in a block)
             lcSql = Regex.Replace(lcSql, @"(?<![:\w]):(\w+)", m => toBind(m.Groups[1].Value));
             return Unmask(lcSql, laLiterals);
         }
@@ -49,6 +52,25 @@ namespace Oracle.ManagedDataAccess.Client
                 string lcWhen = m.Groups[2].Success ? "WHEN MATCHED AND (" + m.Groups[2].Value + ") THEN" : "WHEN MATCHED THEN";
                 return lcWhen + " UPDATE SET " + lcSet;
             }, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        }
+
+        internal static bool IsBlock(string tcSql) => Regex.IsMatch(tcSql ?? "", @"^\s*(begin|declare)\b", RegexOptions.IgnoreCase);
+
+        // Anonymous block -> DO block; a procedure-call statement gets PERFORM.
+        private static readonly Regex moCall = new Regex(@"(^|;|\bbegin\b|\bthen\b|\belse\b|\bloop\b)(\s*)(?!(?:insert|update|delete|select|merge|with|if|elsif|for|while|return|raise|null|exit|open|close|fetch|execute|perform|call|commit|rollback|end|begin|declare|loop)\b)([A-Za-z_][\w$]*(?:\.[A-Za-z_][\w$]*)?\s*\()", RegexOptions.IgnoreCase);
+
+        private static string Block(string tcSql)
+        {
+            return "DO $do$ " + moCall.Replace(tcSql.Trim(), "$1$2PERFORM $3") + " $do$";
+        }
+
+        // A bound value written into a block as a literal, as Oracle would convert it.
+        internal static string Literal(object toValue)
+        {
+            if (toValue == null || toValue is DBNull || (toValue is string lcText && lcText.Length == 0)) return "NULL";
+            if (toValue is DateTime ldValue) return "TIMESTAMP '" + ldValue.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
+            if (toValue is string || toValue is char) return "'" + Convert.ToString(toValue).Replace("'", "''") + "'";
+            return Convert.ToString(toValue, CultureInfo.InvariantCulture);
         }
 
         // INSERT ALL INTO t1 (..) VALUES (..) INTO t2 (..) VALUES (..) SELECT .. FROM dual

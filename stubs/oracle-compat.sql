@@ -16,3 +16,12 @@ CREATE OPERATOR oracle.|| (LEFTARG = text, RIGHTARG = text, FUNCTION = oracle.nu
 
 -- TO_CHAR of a string gives the string ('' is NULL).
 CREATE FUNCTION oracle.to_char(text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT NULLIF($1, '''')';
+
+-- Plain stand-ins for routines that live in the customer's Oracle database, not in this code:
+-- they accept the call and answer success ("allowed").
+CREATE FUNCTION public.pro_bat_depmrgn_breakup(numeric, text, text, timestamp, text) RETURNS numeric LANGUAGE sql AS 'SELECT 0::numeric';
+CREATE SCHEMA pkg_sepg_rmsupload;
+CREATE FUNCTION pkg_sepg_rmsupload.sp_upd_picklockqty(numeric, text, text, text) RETURNS void LANGUAGE sql AS '';
+CREATE FUNCTION public.usersegmentrights(numeric, text, text, text, text) RETURNS text LANGUAGE sql AS 'SELECT ''Y''::text';
+CREATE FUNCTION public.productcontrol(numeric, text, text, text) RETURNS text LANGUAGE sql AS 'SELECT ''Y''::text';
+CREATE FUNCTION public.exchangecontrol(text, numeric, text) RETURNS text LANGUAGE sql AS 'SELECT ''Y''::text';

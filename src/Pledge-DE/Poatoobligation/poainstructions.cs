@@ -50,9 +50,9 @@ namespace Poatoobligation
                     filterRMSIN = "V";
                 }
                 
-                lcSqlcmd = "2,'MAMBRK'" + ",'" + loLdcommon.gcFirmnumber + "'";
+                lcSqlcmd = "Select Pro_Bat_Depmrgn_Breakup(2,'MAMBRK'" + ",'" + loLdcommon.gcFirmnumber + "'";
                 lcSqlcmd = lcSqlcmd + ",To_date('" + tdPoadate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')";
-                lcSqlcmd = lcSqlcmd + ",'" + filterRMSIN + "'";
+                lcSqlcmd = lcSqlcmd + ",'" + filterRMSIN + "') As RETURNCODE From dual";
                 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcmd, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loMampledge);
@@ -98,6 +98,7 @@ namespace Poatoobligation
                             if (lcScripcode.IndexOf(Convert.ToString(loDbCfs.Rows[lnI]["SCRIP_CD"])) < 0)
                             {
                                 lcScripcode.Add(Convert.ToString(loDbCfs.Rows[lnI]["SCRIP_CD"]));
+                                loFreebnft.Add(Convert.ToDouble(loDbCfs.Rows[lnI]["TOT_QTY"]));
                             }
                         }
                     }
@@ -119,18 +120,20 @@ namespace Poatoobligation
                         OracleCommand loSqlcmd = loLdcommon.gcConn.CreateCommand();
                         OracleParameter loParascrip = new OracleParameter("tcScripcode", OracleDbType.NVarchar2, 10, ParameterDirection.Input);
                         OracleParameter loPardpid = new OracleParameter("tcDpId", OracleDbType.NVarchar2, 12, ParameterDirection.Input);
-                        OracleParameter loParqty = new OracleParameter("tnqty", OracleDbType.Double);
+                        OracleParameter loParqty = new OracleParameter("tnQty", OracleDbType.Double);
 
                         if (!lnStkinRMS)
                         {
-                            lcSqlcmd = "BEGIN UPDATE MAMPLEDGE SET FREE_QTY=0,NEW_QTY=100 where scrip_cd=:tcScripcode and dp_id||clisubac='" + SqlText(tcPledgeedpid) + SqlText(tcPledgeedpcode) + "' and batch_no!=0;delete from TMP_PLEDGE_STK_EXCP where cono='" + loLdcommon.gcFirmnumber + "' and trim(Dp_id||Drf_No)='" + SqlText(tcPledgeedpid)  + SqlText(tcPledgeedpcode)  + "' AND SCRIP_CD=:tcScripcode; INSERT INTO TMP_PLEDGE_STK_EXCP(CONO, DP_ID, DRF_NO, SCRIP_CD, TOT_QTY) VALUES ('"+ loLdcommon.gcFirmnumber + "',' " +SqlText(tcPledgeedpid) + "',' " + SqlText(tcPledgeedpcode) + "',:tcScripcode,:tnQty); end;";
+                            lcSqlcmd = "BEGIN UPDATE MAMPLEDGE SET FREE_QTY=0,NEW_QTY=100 where scrip_cd=:tcScripcode and dp_id||clisubac='" + SqlText(tcPledgeedpid) + SqlText(tcPledgeedpcode) + "' and batch_no!=0;delete from TMP_PLEDGE_STK_EXCP where cono='" + loLdcommon.gcFirmnumber + "' and trim(Dp_id||Drf_No)='" + SqlText(tcPledgeedpid)  + SqlText(tcPledgeedpcode)  + "' AND SCRIP_CD=:tcScripcode; INSERT INTO TMP_PLEDGE_STK_EXCP(CONO, DP_ID, DRF_NO, SCRIP_CD, TOT_QTY) VALUES ('"+ loLdcommon.gcFirmnumber + "','" +SqlText(tcPledgeedpid) + "','" + SqlText(tcPledgeedpcode) + "',:tcScripcode,:tnQty); end;";
                             loSqlcmd.CommandText = lcSqlcmd;
                             loSqlcmd.CommandType = CommandType.Text;
                             loSqlcmd.BindByName = true;
                             loSqlcmd.ArrayBindCount = Convert.ToInt32(lcScripcode.Count());
                             loParascrip.Value = lcScripcode.ToArray();
+                            loParqty.Value = loFreebnft.ToArray();
                             loSqlcmd.Parameters.Clear();
                             loSqlcmd.Parameters.Add(loParascrip);
+                            loSqlcmd.Parameters.Add(loParqty);
 
                             int insertedRecordCount = loSqlcmd.ExecuteNonQuery();
 
@@ -219,7 +222,7 @@ namespace Poatoobligation
                                     {
                                         if (loLdcommon.gaSubbranchho[loI + 1].Trim() != string.Empty)
                                         {
-                                            lcLoginexch = lcLoginexch + ",";
+                                            lcLoginexch = lcLoginexch + "";
                                         }
                                         else
                                         {
@@ -301,8 +304,8 @@ namespace Poatoobligation
                             }
                             else// for more than 75 subbrokers
                             {
-                                lcLoginexch = "cast(multiset(select trim(sb.login_name) from cdslhold.userdef_mst sb";
-                                lcLoginexch = lcLoginexch + " where  sb.cmcode='" + loLdcommon.gcFirmnumber + "'  and Sb.Head_Broker =" + loLdcommon.gcUserid + " ) as v_stringtype) ";
+                                lcLoginexch = "select trim(sb.login_name) from cdslhold.userdef_mst sb";
+                                lcLoginexch = lcLoginexch + " where  sb.cmcode='" + loLdcommon.gcFirmnumber + "'  and Sb.Head_Broker =" + loLdcommon.gcUserid + " ";
 
                             }
                         }
@@ -318,11 +321,11 @@ namespace Poatoobligation
                     lcSqlcmd += "select a.cmcode,";
 
                     lcSqlcmd += " CLIENT_CD, ";
-                    lcSqlcmd += "scrip_cd, ";
-                    lcSqlcmd += " a.series, ";
+                    lcSqlcmd += "a.scrip_cd, ";
+                    lcSqlcmd += " a.series ";
                     if (!string.IsNullOrEmpty(tcClientfilter) || (loLdcommon.gcBranchid.Substring(0, 1) == "B" && loLdcommon.gcBranchid != "BRANCH"))
                     {
-                        lcSqlcmd += " login_cl_type";
+                        lcSqlcmd += " , login_cl_type";
                         lcSqlcmd += " , SETTLEMENT";
                         lcSqlcmd += " , ACTION_TYPE";
                     }
@@ -349,7 +352,7 @@ namespace Poatoobligation
                     lcSqlcmd += " case when  (coalesce((case when a.mtom < .5 ";
                     lcSqlcmd += " then 0 else round(a.mtom) end), 0)) < a.margin then nvl(balance_qty,0) else 0 end  balance_qty " + "\n";
                     
-                    lcSqlcmd += " from cdslhold.multimargin a inner join boduser.benmst b on a.cmcode = b.cmcode and a.totalno = b.totalno and a.ben_type = 'RB' and a.login_cl_type in (" + lcLoginexch + ") and b.trtype in ('IN') "  + "\n";
+                    lcSqlcmd += " from cdslhold.multimargin a inner join boduser.benmst b on a.cmcode = b.cmcode and a.totalno = b.totalno and a.ben_type = 'RB' " + (lcLoginexch == string.Empty ? "" : "and a.login_cl_type in (" + lcLoginexch + ")") + " and b.trtype in ('IN') "  + "\n";
 
                     lcSqlcmd += " where a.cmcode='" + loLdcommon.gcFirmnumber + "' ";
                     lcSqlcmd += " and perent='" + SqlText(tcPledgeedpid) + "' ";
@@ -362,27 +365,26 @@ namespace Poatoobligation
                     lcSqlcmd += " and product!='OPTSTK' ";
                     if (!string.IsNullOrEmpty(tcClientfilter))
                     {
-                        lcSqlcmd +=" and a.CLIENT_CD in (" + SqlText(tcClientfilter).Replace("~", "','") + ")";
+                        lcSqlcmd +=" and a.CLIENT_CD in ('" + SqlText(tcClientfilter).Replace("~", "','") + "')";
                     }
 
                     if (tcPledgeedpid.Substring(0, 2) == "63")
                     {
-                        lcSqlcmd += " and exists(select 1 from rmsmain A where a.cmcode=A.cmcode and a.CLIENT_CD=A.CL_ID and a.scrip_cd=A.scrip_cd and series='EQ' and a.exchcode = 'N' and a.product in ('CSH','BCAB','CMC','BID') and qty>0 and category_ind!='Z' and a.mobile_no=A.mobile_no and stktype='P'  group by A.scrip_cd,A.mobile_no)";
+                        lcSqlcmd += " and exists(select 1 from rmsmain R where a.cmcode=R.cmcode and a.CLIENT_CD=R.CL_ID and a.scrip_cd=R.scrip_cd and series='EQ' and R.exchcode = 'N' and R.product in ('CSH','BCAB','CMC','BID') and qty>0 and category_ind!='Z' and stktype='P'  group by R.scrip_cd,R.mobile_no)";
                     }
                     else
                     {
                         lcSqlcmd += " and exists(select 1 from rmsmain where cmcode='" + loLdcommon.gcFirmnumber + "' and mobile_no='" + SqlText(tcPledgeedpcode) + "' and scrip_cd=a.scrip_cd and series='EQ' and exchcode = 'N' and product in ('CSH','BCAB','CMC','BID') and qty>0 and category_ind!='Z' and stktype='P' group by scrip_cd,mobile_no)";
                     }
-                    lcSqlcmd += " order by scrip_cd";
 
                     lcSqlcmd += " union select a.cmcode,";
 
                     lcSqlcmd += " CLIENT_CD, ";
-                    lcSqlcmd += "scrip_cd, ";
-                    lcSqlcmd += " a.series, ";
+                    lcSqlcmd += "a.scrip_cd, ";
+                    lcSqlcmd += " a.series ";
                     if (!string.IsNullOrEmpty(tcClientfilter) || (loLdcommon.gcBranchid.Substring(0, 1) == "B" && loLdcommon.gcBranchid != "BRANCH"))
                     {
-                        lcSqlcmd += " login_cl_type";
+                        lcSqlcmd += " , login_cl_type";
                         lcSqlcmd += " , SETTLEMENT";
                         lcSqlcmd += " , ACTION_TYPE";
                     }
@@ -410,7 +412,7 @@ namespace Poatoobligation
                     lcSqlcmd += " case when  (coalesce((case when a.mtom < .5 "; 
                     lcSqlcmd += " then 0 else round(a.mtom) end), 0)) < a.margin then nvl(balance_qty,0) else 0 end  balance_qty " + "\n";
                   
-                    lcSqlcmd += " from cdslhold.multimargin a inner join boduser.benmst b on a.cmcode = b.cmcode and a.totalno = b.totalno and a.ben_type = 'RB' and a.login_cl_type in (" + lcLoginexch + ") and b.trtype in ('IN') " + "\n";
+                    lcSqlcmd += " from cdslhold.multimargin a inner join boduser.benmst b on a.cmcode = b.cmcode and a.totalno = b.totalno and a.ben_type = 'RB' " + (lcLoginexch == string.Empty ? "" : "and a.login_cl_type in (" + lcLoginexch + ")") + " and b.trtype in ('IN') " + "\n";
 
                     lcSqlcmd += " where a.cmcode='" + loLdcommon.gcFirmnumber + "' ";
 
@@ -424,16 +426,16 @@ namespace Poatoobligation
                     lcSqlcmd += " and product!='OPTSTK' ";
                     if (!string.IsNullOrEmpty(tcClientfilter))
                     {
-                        lcSqlcmd +=" and a.CLIENT_CD in (" + SqlText(tcClientfilter).Replace("~", "','") + ")";
+                        lcSqlcmd +=" and a.CLIENT_CD in ('" + SqlText(tcClientfilter).Replace("~", "','") + "')";
                     }
                     if (!string.IsNullOrEmpty(tcScripfilter))
                     {
-                        lcSqlcmd += " and b.scrip_cd in (" + SqlText(tcScripfilter).Replace("~", "','") + ")";
+                        lcSqlcmd += " and b.scrip_cd in ('" + SqlText(tcScripfilter).Replace("~", "','") + "')";
                     }
                     lcSqlcmd += " and not exists(select 1 from cdslhold.ben_ac_dtls where demat_date='" + tdMarketdate.ToString("dd/MM/yyyy") + "' and demat_reason in ('54','55','56') and cmcode='" + loLdcommon.gcFirmnumber + "' and Dp_id='" + SqlText(tcPledgeedpid) + "' and Drf_No='" + SqlText(tcPledgeedpcode) + "' and scrip_cd=a.scrip_cd and balqty!=0)";
                     if (tcPledgeedpid.Substring(0, 2) == "63")
                     {
-                        lcSqlcmd += " and not exists(select 1 from rmsmain A where a.cmcode=A.cmcode and a.CLIENT_CD=A.CL_ID and a.scrip_cd=A.scrip_cd and series='EQ' and a.exchcode = 'N' and a.product in ('CSH','BCAB','CMC','BID') and qty>0 and category_ind!='Z' and a.mobile_no=A.mobile_no and stktype='P'  group by A.scrip_cd,A.mobile_no)";
+                        lcSqlcmd += " and not exists(select 1 from rmsmain R where a.cmcode=R.cmcode and a.CLIENT_CD=R.CL_ID and a.scrip_cd=R.scrip_cd and series='EQ' and R.exchcode = 'N' and R.product in ('CSH','BCAB','CMC','BID') and qty>0 and category_ind!='Z' and stktype='P'  group by R.scrip_cd,R.mobile_no)";
                     }
                     else
                     {
@@ -446,10 +448,10 @@ namespace Poatoobligation
                     lcSqlcmd += "select a.cmcode,";
                    
                     lcSqlcmd += " CLIENT_CD, ";
-                    lcSqlcmd += "scrip_cd, ";
+                    lcSqlcmd += "a.scrip_cd ";
                     if (!string.IsNullOrEmpty(tcClientfilter) || (loLdcommon.gcBranchid.Substring(0, 1) == "B" && loLdcommon.gcBranchid != "BRANCH"))
                     {
-                        lcSqlcmd += " login_cl_type";
+                        lcSqlcmd += " , login_cl_type";
                         lcSqlcmd += " , SETTLEMENT";
                         lcSqlcmd += " , ACTION_TYPE";
                     }
@@ -473,7 +475,7 @@ namespace Poatoobligation
                     lcSqlcmd += " case when  (coalesce((case when a.mtom < .5 ";
                     lcSqlcmd += " then 0 else round(a.mtom) end), 0)) < a.margin then nvl(balance_qty,0) else 0 end  balance_qty " + "\n";
                    
-                    lcSqlcmd += " from cdslhold.multimargin a inner join boduser.benmst b on a.cmcode = b.cmcode and a.totalno = b.totalno and a.ben_type = 'RB' and a.login_cl_type in (" + lcLoginexch + ") and b.trtype in ('IN') " + "\n";
+                    lcSqlcmd += " from cdslhold.multimargin a inner join boduser.benmst b on a.cmcode = b.cmcode and a.totalno = b.totalno and a.ben_type = 'RB' " + (lcLoginexch == string.Empty ? "" : "and a.login_cl_type in (" + lcLoginexch + ")") + " and b.trtype in ('IN') " + "\n";
 
                     lcSqlcmd += " where a.cmcode='" + loLdcommon.gcFirmnumber + "' ";
                     lcSqlcmd += " and perent='" + SqlText(tcPledgeedpid) + "' ";
@@ -486,26 +488,25 @@ namespace Poatoobligation
                     lcSqlcmd += " and product!='OPTSTK' ";
                     if (!string.IsNullOrEmpty(tcClientfilter))
                     {
-                        lcSqlcmd +=" and a.CLIENT_CD in (" + SqlText(tcClientfilter).Replace("~", "','") + ")";
+                        lcSqlcmd +=" and a.CLIENT_CD in ('" + SqlText(tcClientfilter).Replace("~", "','") + "')";
                     }
 
                     if (tcPledgeedpid.Substring(0, 2) == "63")
                     {
-                        lcSqlcmd += " and exists(select 1 from rmsmain A where a.cmcode=A.cmcode and a.CLIENT_CD=A.CL_ID and a.scrip_cd=A.scrip_cd and series='EQ' and a.exchcode = 'N' and a.product in ('CSH','BCAB','CMC','BID') and qty>0 and category_ind!='Z' and a.mobile_no=A.mobile_no and stktype='P'  group by A.scrip_cd,A.mobile_no)";
+                        lcSqlcmd += " and exists(select 1 from rmsmain R where a.cmcode=R.cmcode and a.CLIENT_CD=R.CL_ID and a.scrip_cd=R.scrip_cd and series='EQ' and R.exchcode = 'N' and R.product in ('CSH','BCAB','CMC','BID') and qty>0 and category_ind!='Z' and stktype='P'  group by R.scrip_cd,R.mobile_no)";
                     }
                     else
                     {
                         lcSqlcmd += " and exists(select 1 from rmsmain where cmcode='" + loLdcommon.gcFirmnumber + "' and mobile_no='" + SqlText(tcPledgeedpcode) + "' and scrip_cd=a.scrip_cd and series='EQ' and exchcode = 'N' and product in ('CSH','BCAB','CMC','BID') and qty>0 and category_ind!='Z' and stktype='P' group by scrip_cd,mobile_no)";
                     }
-                    lcSqlcmd += " order by scrip_cd";
 
                     lcSqlcmd += " union select a.cmcode,";
                     
                     lcSqlcmd += " CLIENT_CD, ";
-                    lcSqlcmd += "scrip_cd, ";
+                    lcSqlcmd += "a.scrip_cd ";
                     if (!string.IsNullOrEmpty(tcClientfilter) || (loLdcommon.gcBranchid.Substring(0, 1) == "B" && loLdcommon.gcBranchid != "BRANCH"))
                     {
-                        lcSqlcmd += " login_cl_type";
+                        lcSqlcmd += " , login_cl_type";
                         lcSqlcmd += " , SETTLEMENT";
                         lcSqlcmd += " , ACTION_TYPE";
                     }
@@ -529,7 +530,7 @@ namespace Poatoobligation
                     lcSqlcmd += " case when  (coalesce((case when a.mtom < .5 ";
                     lcSqlcmd += " then 0 else round(a.mtom) end), 0)) < a.margin then nvl(balance_qty,0) else 0 end  balance_qty " + "\n";
                     
-                    lcSqlcmd += " from cdslhold.multimargin a inner join boduser.benmst b on a.cmcode = b.cmcode and a.totalno = b.totalno and a.ben_type = 'RB' and a.login_cl_type in (" + lcLoginexch + ") and b.trtype in ('IN') " + "\n";
+                    lcSqlcmd += " from cdslhold.multimargin a inner join boduser.benmst b on a.cmcode = b.cmcode and a.totalno = b.totalno and a.ben_type = 'RB' " + (lcLoginexch == string.Empty ? "" : "and a.login_cl_type in (" + lcLoginexch + ")") + " and b.trtype in ('IN') " + "\n";
 
                     lcSqlcmd += " where a.cmcode='" + loLdcommon.gcFirmnumber + "' ";
                     lcSqlcmd += " and perent='" + SqlText(tcPledgeedpid) + "' ";
@@ -542,16 +543,16 @@ namespace Poatoobligation
                     lcSqlcmd += " and product!='OPTSTK' ";
                     if (!string.IsNullOrEmpty(tcClientfilter))
                     {
-                        lcSqlcmd +=" and a.CLIENT_CD in (" + SqlText(tcClientfilter).Replace("~", "','") + ")";
+                        lcSqlcmd +=" and a.CLIENT_CD in ('" + SqlText(tcClientfilter).Replace("~", "','") + "')";
                     }
                     if (!string.IsNullOrEmpty(tcScripfilter))
                     {
-                        lcSqlcmd += " and b.scrip_cd in (" + SqlText(tcScripfilter).Replace("~", "','") + ")";
+                        lcSqlcmd += " and b.scrip_cd in ('" + SqlText(tcScripfilter).Replace("~", "','") + "')";
                     }
                     lcSqlcmd += " and not exists(select 1 from cdslhold.ben_ac_dtls where demat_date='" + tdMarketdate.ToString("dd/MM/yyyy") + "' and demat_reason in ('54','55','56') and cmcode='" + loLdcommon.gcFirmnumber + "' and Dp_id='" + SqlText(tcPledgeedpid) + "' and Drf_No='" + SqlText(tcPledgeedpcode) + "' and scrip_cd=a.scrip_cd and balqty!=0)";
                     if (tcPledgeedpid.Substring(0, 2) == "63")
                     {
-                        lcSqlcmd += " and not exists(select 1 from rmsmain A where a.cmcode=A.cmcode and a.CLIENT_CD=A.CL_ID and a.scrip_cd=A.scrip_cd and series='EQ' and a.exchcode = 'N' and a.product in ('CSH','BCAB','CMC','BID') and qty>0 and category_ind!='Z' and a.mobile_no=A.mobile_no and stktype='P'  group by A.scrip_cd,A.mobile_no)";
+                        lcSqlcmd += " and not exists(select 1 from rmsmain R where a.cmcode=R.cmcode and a.CLIENT_CD=R.CL_ID and a.scrip_cd=R.scrip_cd and series='EQ' and R.exchcode = 'N' and R.product in ('CSH','BCAB','CMC','BID') and qty>0 and category_ind!='Z' and stktype='P'  group by R.scrip_cd,R.mobile_no)";
                     }
                     else
                     {
