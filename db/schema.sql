@@ -182,3 +182,26 @@ CREATE TABLE mampledge (free_qty numeric, new_qty numeric, batch_no numeric, scr
 CREATE TABLE tmp_pledge_stk_excp (cono varchar(10), dp_id varchar(16), drf_no varchar(16), scrip_cd varchar(20), tot_qty numeric);
 CREATE TABLE pledge_freebnft (pdd_no varchar(10), cmcode varchar(10), dp_id varchar(16), cl_acc varchar(16), action_typ varchar(2), cl_type varchar(2),
     scrip_cd varchar(20), quantity numeric, remark varchar(50), dep_acc_no varchar(16));
+
+-- poatobeninstruction
+CREATE TABLE tbinstruction (threetoseven varchar(4), seven varchar(12), eight varchar(12), nine varchar(100), nameofshareholdernotmasked varchar(100),
+    nineteen varchar(20), sixteen varchar(16), seventeen varchar(16), hodpid varchar(8), hoclientid varchar(8), hosettdate date, apdpid varchar(16),
+    apclientid varchar(20), hosettid varchar(20), exchange varchar(10), currency varchar(10), dummy varchar(10),
+    dummy1 varchar(10), dummy2 varchar(10), dummy3 varchar(10), dummy4 varchar(10), dummy5 varchar(10), dummy6 varchar(10), dummy7 varchar(10),
+    dummy8 varchar(10), dummy9 varchar(10), dummy10 varchar(10), dummy11 varchar(10), dummy12 varchar(10), dummy13 varchar(10), dummy14 varchar(10),
+    dummy15 varchar(10), dummy16 varchar(10), dummy17 varchar(10), dummy18 varchar(10), dummy19 varchar(10), dummy20 varchar(10), dummy21 varchar(10),
+    dummy22 varchar(10), dummy23 varchar(10), dummy24 varchar(10), dummy25 varchar(10), dummy26 varchar(10), dummy27 varchar(10),
+    search varchar(20), securited varchar(10), serviceid varchar(10), branchcode varchar(3), branch varchar(10), shareholderdescendingorder varchar(10),
+    dateandtimestamp date, shareholderadd1 varchar(50), shareholderadd2 varchar(50), shareholderadd3 varchar(50), shareholderadd4 varchar(50),
+    shareholderadd5 varchar(50), shareholderpin varchar(10), shareholderexpusername varchar(50), nametypecode1 varchar(50), nametypecode5 varchar(50),
+    offmktsales numeric, offmktbuy numeric, cdslrefnumber varchar(20), scripname varchar(100), shareholdercategory varchar(20), a3 varchar(10),
+    a5 varchar(10), a8 varchar(10), a11d4 varchar(4), a17 varchar(10), acctcode varchar(20), boiaddate16 varchar(20), dppcode varchar(20),
+    rowit varchar(20), peakhigh numeric, balrpt numeric, productcode varchar(20), cfiid varchar(10), benaccntnumber varchar(20), balshare numeric,
+    custodianshortname varchar(20), panupdate varchar(10), can varchar(20), activecode varchar(200));
+CREATE TABLE temp_poainstruction (isin varchar(12), benaccountnumber varchar(16), backofficeid varchar(20), hodpid varchar(8), hoclientid varchar(8), balshare numeric);
+CREATE TABLE tbaccounts (acctcode varchar(20), nametypecode1 varchar(50), nametypecode2 varchar(50), mapallowed varchar(1), mftabranch1 varchar(20),
+    backofficeid varchar(20), firmnumber varchar(10), exchange varchar(10));
+CREATE TABLE tbilliquidscrips (isin varchar(12), executiondate date, approved numeric);
+CREATE TABLE tbscripmaster (isin varchar(12), approved numeric, period varchar(10));
+CREATE TABLE tbscripdetails (isin varchar(12), fourteen varchar(10), financialyear varchar(9), period varchar(10), fifteenf date);
+CREATE TABLE tbdepositorycodes (activecode numeric, startdate date, enddate date, a18 varchar(10), financialyear varchar(9));

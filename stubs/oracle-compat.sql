@@ -1,10 +1,20 @@
 -- Part of the Oracle-server stand-in: what orafce lacks and the project's SQL needs, as Oracle does it.
 -- Loaded by db/setup.sh after CREATE EXTENSION orafce. Sessions use search_path = oracle, pg_catalog, public.
 
+-- Format elements as Oracle reads them: any letter case for numeric elements ('dd-Mm-yyyy'), RRRR/RR as the year.
+CREATE FUNCTION oracle.ora_fmt(text) RETURNS text LANGUAGE sql IMMUTABLE STRICT AS
+$$ SELECT regexp_replace(regexp_replace(regexp_replace(regexp_replace(regexp_replace(regexp_replace(
+          $1, 'rrrr', 'YYYY', 'gi'), 'rr', 'YY', 'gi'), 'yyyy', 'YYYY', 'gi'), 'mm', 'MM', 'gi'), 'dd', 'DD', 'gi'), 'hh24', 'HH24', 'gi') $$;
+
 -- TO_DATE: when the format's MM meets a month name ('01-Apr-2024', 'dd-MM-yyyy') Oracle reads it as MON.
 CREATE OR REPLACE FUNCTION oracle.to_date(text, text) RETURNS oracle.date LANGUAGE sql IMMUTABLE STRICT AS
 $$ SELECT pg_catalog.to_timestamp($1, CASE WHEN $1 ~ '[A-Za-z]{3}' AND $2 ~* 'mm' AND $2 !~* 'mon'
-                                           THEN regexp_replace($2, 'mm', 'Mon', 'i') ELSE $2 END)::oracle.date $$;
+                                           THEN regexp_replace(oracle.ora_fmt($2), 'MM', 'Mon') ELSE oracle.ora_fmt($2) END)::oracle.date $$;
+
+CREATE FUNCTION oracle.to_char(timestamp, text) RETURNS text LANGUAGE sql STABLE STRICT AS 'SELECT pg_catalog.to_char($1, oracle.ora_fmt($2))';
+
+-- TRIM of a date keeps the date (Oracle goes through text and back when compared with a date).
+CREATE FUNCTION pg_catalog.btrim(timestamp) RETURNS timestamp LANGUAGE sql IMMUTABLE AS 'SELECT $1';
 
 -- Text compared with a number converts the text to a number (ORA-01722 when it is not one).
 CREATE FUNCTION oracle.text_eq_numeric(text, numeric) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1::numeric = $2';

@@ -295,11 +295,11 @@ namespace Poatoobligation
                 if (tnAngleselection == 1)
                 {
                     lcCommand = "select trim(threetoseven) hotrntype, trim(seven) isin, trim(nine) anname, hodpid, hoclientid, hosettdate, apdpid, apclientid, hosettid, exchange, currency, dummy hosetttype, search, dummy hoexechgfiller, ";
-                    lcCommand = lcCommand + "dummy bencash, securited, dummy rebroker, acctinfo.serviceid, branchcode, dummy cobid, ";
+                    lcCommand = lcCommand + "dummy bencash, securited, dummy rebroker, acctinfo.serviceid, acctinfo.branchcode, dummy cobid, ";
                     lcCommand = lcCommand + "dummy coerid, shareholderdescendingorder, dateandtimestamp, ";
                     lcCommand = lcCommand + "dummy1, dummy2, dummy3, dummy4, dummy5, dummy6, dummy7, dummy8, dummy9, dummy10, ";
-                    lcCommand = lcCommand + "dummy11, dummy12, dummy13, shareholderadd1, shareholderadd2, shareholderadd3, shareholderadd4, shareholderadd5, shareholderpin, shareholderexpusername, dummy14, dummy15, dummy16, dummy17, dummy18, dummy19, dummy20, dummy21, dummy22, dummy23, dummy24, dummy25, dummy26, dummy27 ";
-                    lcCommand = lcCommand + "from (select * from tbinstruction ";
+                    lcCommand = lcCommand + "dummy11, dummy12, dummy13, shareholderadd1, shareholderadd2, shareholderadd3, shareholderadd4, shareholderadd5, shareholderpin, shareholderexpusername, dummy14, dummy15, dummy16, dummy17, dummy18, dummy19, dummy20, dummy21, dummy22, dummy23, dummy24, dummy25, dummy26, dummy27, balshare, dppcode, custodianshortname, panupdate, can, activecode ";
+                    lcCommand = lcCommand + "from (select tbinstruction.* from tbinstruction ";
 
                     if (System.IO.File.Exists(tcImportfile) == true)
                     {
@@ -334,7 +334,7 @@ namespace Poatoobligation
 
                     if (tnIlliquidscrips == 1)
                     {
-                        lcCommand = lcCommand + "join (select trim(isin) isin, period from tbscripmaster where approved = 1 and period = 'T2T') sec on (acctinfo.seven = sec.isin) ";
+                        lcCommand = lcCommand + "join (select trim(isin) isin, period from tbscripmaster where approved = 1 and period = 'T2T') sec2 on (acctinfo.seven = sec2.isin) ";
                         lcCommand = lcCommand + "join (select trim(isin) isin, executiondate from tbilliquidscrips where approved = 1 and executiondate = '" + tdMarketdate.ToString("dd-MMM-yyyy") + "') bse  on (acctinfo.seven = bse.isin) ";
                     }
 
@@ -354,7 +354,7 @@ namespace Poatoobligation
 
                     lcCommand = lcCommand + " where trim(exchange) = '" + Sqlvalue(tcExchangecode) + "' and trim(currency) = '" + Sqlvalue(tcBooktypecode) + "' and offmktsales <= 640000000000 and cdslrefnumber not like 'L%' ";
 
-                    lcCommand = lcCommand + "and offmktbuy = 0 and offmktsales > 0 and scripname is not null and trim(scripname) <> '*** UNPROCESSED DP SETTLEMENT ***' and shareholdercategory is not null and hodpid <> '' ";
+                    lcCommand = lcCommand + "and offmktbuy = 0 and offmktsales > 0 and scripname is not null and trim(scripname) <> '*** UNPROCESSED DP SETTLEMENT ***' and shareholdercategory is not null and hodpid is not null ";
                     lcCommand = lcCommand + "and a17 = '" + loLdcommon.gcFirmnumber + "' and dateandtimestamp <= '" + tdPoadate.ToString("dd-MMM-yyyy") + "' and hoclientid <> '00000000' and search <> '**REMAT' and sixteen = '" + Sqlvalue(tcDpid) + "'" + lcBranchhofilter + lcBranchapfilter;
 
                     if (tnOnlySebimtfclients == 1)
@@ -371,20 +371,14 @@ namespace Poatoobligation
                     lcCommand = lcCommand + " and seven in ( select trim(isin) isin from tbscripdetails where fourteen=trim('" + loLdcommon.gcFirmnumber + "') and financialyear = '" + loLdcommon.gcFinancialyear + "' and fifteenf > trim(to_date(to_char(Sysdate,'dd-Mm-yyyy'))) ) ";
 
                     lcCommand = lcCommand + " and ROWit <='" + loLdcommon.gcFirmnumber + "'||Peakhigh  ";
-                    lcCommand = lcCommand + "group by cfiid , custodianshortname , custodianname ,dpclid , hodpid , hoclientid , a11d6 , dppcode , can , name1 , add1 , add2 , add3 , city , pin , apclientid , acctinfo.boiaddate16 ,	pannumber, panupdate, search ,  bankaccountnumber , bankname , bankbranch, ";
-                    lcCommand = lcCommand + "bankaddress1 , bankaddress2 , bankaddress3 , bankecsno , bankmicrno , bankifscno , seven , custodianisin ,  a44 ,  ";
-                    lcCommand = lcCommand + "a43, pandetails , full, acctinfo.dl ,	acctinfo_syh , bankpan, bankaccounttype , bankcontactperson , bankcontactphone ,	boonline , bankacctstatus , mobileinstcbop , undoonline , ";
-                    lcCommand = lcCommand + "currencycode , datestring , isrefused , cobid , coerid , hosecid , exchangename , exchangedesc , exechgname , activecode , nametypecode1 , sebifirmnumber , sebiregistrationnumber , bnf, a10 , a8 , executorname , ";
-                    lcCommand = lcCommand + "a41d1650, acctinfo.a13 , a5  , branchcode , mapallowed ,custodianshortname , custodianname , an, a9 , cataction , captype , custodianallowed , hopurpose , shareholderdescendingorder , sixty1charac , period ";
                     lcCommand = lcCommand + " order by acctcode , can , isin , hotrntype , hosettid";
-                    lcCommand = lcCommand + " ) xx order by xx.rowit , xx.hodpid , xx.hoclientid ";
                 }
                 else
                 {
                     lcCommand = lcCommand + "select trim(threetoseven) hotrntype, trim(seven) isin, trim(nameofshareholdernotmasked) anname, hodpid, hoclientid, hosettdate, apdpid, apclientid, hosettid, exchange, currency, dummy hosetttype, search, dummy hoexechgfiller, ";
-                    lcCommand = lcCommand + "dummy bencash, securited, dummy rebroker, acctinfo.serviceid, branchcode, dummy cobid, ";
+                    lcCommand = lcCommand + "dummy bencash, securited, dummy rebroker, acctinfo.serviceid, acctinfo.branchcode, dummy cobid, ";
                     lcCommand = lcCommand + "dummy coerid, shareholderdescendingorder, dateandtimestamp, dummy1, dummy2, dummy3, dummy4, dummy5, dummy6, dummy7, dummy8, dummy9, dummy10, dummy11, nametypecode5 apname, nametypecode1 apmaster, ";
-                    lcCommand = lcCommand + "dummy12, dummy13, shareholderadd1, shareholderadd2, shareholderadd3, shareholderadd4, shareholderadd5, shareholderpin, shareholderexpusername, dummy14, dummy15, dummy16, dummy17, dummy18, dummy19, dummy20, dummy21, dummy22, dummy23, dummy24, dummy25, dummy26, dummy27  ";
+                    lcCommand = lcCommand + "dummy12, dummy13, shareholderadd1, shareholderadd2, shareholderadd3, shareholderadd4, shareholderadd5, shareholderpin, shareholderexpusername, dummy14, dummy15, dummy16, dummy17, dummy18, dummy19, dummy20, dummy21, dummy22, dummy23, dummy24, dummy25, dummy26, dummy27, balshare, dppcode, custodianshortname, panupdate, can, activecode  ";
                     lcCommand = lcCommand + "from (select tbinstruction.* from tbinstruction ";
 
                     if (System.IO.File.Exists(tcImportfile) == true)
@@ -420,7 +414,7 @@ namespace Poatoobligation
 
                     if (tnIlliquidscrips == 1)
                     {
-                        lcCommand = lcCommand + "join (select isin, period from tbscripmaster where approved = 1 and period = 'T2T') sec on (acctinfo.seven = sec.isin) ";
+                        lcCommand = lcCommand + "join (select isin, period from tbscripmaster where approved = 1 and period = 'T2T') sec2 on (acctinfo.seven = sec2.isin) ";
                         lcCommand = lcCommand + "join (select isin, executiondate from tbilliquidscrips where approved = 1 and executiondate = '" + tdMarketdate.ToString("dd-MMM-yyyy") + "') bse  on (acctinfo.seven = bse.isin) ";
                     }
 
@@ -440,7 +434,7 @@ namespace Poatoobligation
 
                     lcCommand = lcCommand + " where trim(exchange) = '" + Sqlvalue(tcExchangecode) + "' and trim(currency) = '" + Sqlvalue(tcBooktypecode) + "' and offmktsales <= 640000000000 and cdslrefnumber not like 'L%' ";
 
-                    lcCommand = lcCommand + "and offmktbuy = 0 and offmktsales > 0 and isin <> 'IN61480016991' and balrpt > 0 and scripname is not null and trim(scripname) <> '*** UNPROCESSED DP SETTLEMENT ***' and shareholdercategory is not null and hodpid <> '' ";
+                    lcCommand = lcCommand + "and offmktbuy = 0 and offmktsales > 0 and acctinfo.seven <> 'IN61480016991' and balrpt > 0 and scripname is not null and trim(scripname) <> '*** UNPROCESSED DP SETTLEMENT ***' and shareholdercategory is not null and hodpid is not null ";
                     lcCommand = lcCommand + "and a17 = '" + loLdcommon.gcFirmnumber + "' and dateandtimestamp <= '" + tdPoadate.ToString("dd-MMM-yyyy") + "' and hoclientid <> '00000000' and search <> '**REMAT' and sixteen = '" + Sqlvalue(tcDpid) + "'" + lcBranchhofilter + lcBranchapfilter;
 
                     if (tnOnlySebimtfclients == 1)
@@ -458,24 +452,18 @@ namespace Poatoobligation
 
                     lcCommand = lcCommand + " and seven in ( select trim(isin) isin from tbscripdetails where fourteen=trim('" + loLdcommon.gcFirmnumber + "') and financialyear = '" + loLdcommon.gcFinancialyear + "' and fifteenf > trim(to_date(to_char(Sysdate,'dd-Mm-yyyy'))) ";
 
-                    lcCommand = lcCommand + "and period in (" + Sqllist(tcCashsettlementfilter);
+                    lcCommand = lcCommand + "and (period in (" + Sqllist(tcCashsettlementfilter);
                     lcCommand = lcCommand + ") ";
                     lcCommand = lcCommand + "or period in (" + Sqllist(tcPhysicalsettlementfilter);
                     lcCommand = lcCommand + ") ";
                     lcCommand = lcCommand + "or period in (" + Sqllist(tcDematsettlementfilter);
-                    lcCommand = lcCommand + ") ) ";
+                    lcCommand = lcCommand + ") ) ) ";
 
                     lcCommand = lcCommand + "and decode(Peakhigh, null, 0, 1) >= " + tnPeakshortage.ToString() + " ";
                     lcCommand = lcCommand + lcBranchaplist + lcBranchholist;
 
                     lcCommand = lcCommand + " and ROWit ='" + loLdcommon.gcFirmnumber + "' and acctinfo.cfiid = 'NA' ";
-                    lcCommand = lcCommand + " group by cfiid , custodianshortname , custodianname ,dpclid , hodpid , hoclientid , a11d6 , dppcode , can , name1 , add1 , add2 , add3 , city , pin , apclientid , acctinfo.boiaddate16 ,	pannumber, panupdate, search ,  bankaccountnumber , bankname , bankbranch, ";
-                    lcCommand = lcCommand + "bankaddress1 , bankaddress2 , bankaddress3 , name1 , name2 , name3 , nametypecode5 , nametypecode1, bankecsno , bankmicrno , bankifscno , hosettdate , apdpid , apclientid , hosettid , exchange , currency , seven , custodianisin , nineteen , an , a9 , cataction , captype ,  a41d1650, ";
-                    lcCommand = lcCommand + "a44 ,  a43, pandetails , full, acctinfo.dl ,	acctinfo_syh , bankpan, bankaccounttype , bankcontactperson , bankcontactphone ,	boonline , bankacctstatus , mobileinstcbop , undoonline , ";
-                    lcCommand = lcCommand + "currencycode , datestring , isrefused , cobid , coerid , hosecid , exchangename , exchangedesc , exechgname , activecode , nametypecode1 , sebifirmnumber , sebiregistrationnumber , bnf, a10 , a8 , executorname , ";
-                    lcCommand = lcCommand + "acctinfo.a13 , a5  , branchcode , mapallowed ,custodianshortname , custodianname , balrpt , the40 , hopurpose , shareholderdescendingorder , sixty1charac , period ";
                     lcCommand = lcCommand + " order by acctinfo.acctcode , can , isin , hotrntype , hosettid";
-                    lcCommand = lcCommand + " ) xx order by xx.rowit , xx.hodpid , xx.hoclientid ";
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcCommand, loLdcommon.gcConn);
