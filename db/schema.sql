@@ -205,3 +205,31 @@ CREATE TABLE tbilliquidscrips (isin varchar(12), executiondate date, approved nu
 CREATE TABLE tbscripmaster (isin varchar(12), approved numeric, period varchar(10));
 CREATE TABLE tbscripdetails (isin varchar(12), fourteen varchar(10), financialyear varchar(9), period varchar(10), fifteenf date);
 CREATE TABLE tbdepositorycodes (activecode numeric, startdate date, enddate date, a18 varchar(10), financialyear varchar(9));
+
+-- Poastocksreco
+CREATE SCHEMA asyst;
+CREATE TABLE holding_parent (branch_id varchar(10), firm_number varchar(10), custacc_id varchar(20), isin_seccode varchar(12), family_code varchar(20),
+    subfamily_code varchar(20), fint_family_parent varchar(20), fir1_family_parent varchar(20), fir2_family_parent varchar(20),
+    fir3_family_parent varchar(20), fir4_family_parent varchar(20), nominal_principal numeric, market_price numeric, streamdate_from date,
+    streamdate_to date, opening_date date, closing_date date, expiring_date date, open_quantity numeric, booked_amount numeric, average_cost numeric,
+    market_value numeric, hold_id numeric, closing_id numeric, closing_quantity numeric, closing_price numeric, closing_total_cost numeric,
+    profit_amount numeric, commission_amount numeric, exchangerate numeric, expiring_price numeric, amount_quantity numeric, net_market_rate numeric,
+    net_market_value numeric, average_move_cost numeric, in_dialog numeric, indialog_id numeric, bookedcost_amount numeric, fairvalue_rate numeric,
+    fairvalue_amount numeric, estimated_interest_amount numeric, dataver numeric, fund_id varchar(20), hold_cur_code varchar(3),
+    closing_cur_code varchar(3), profitsecurity_number varchar(20), commissionsecurity_number varchar(20), securityin_number varchar(20),
+    securityout_number varchar(20), errordescription varchar(200), info4 varchar(50), info5 varchar(50), info6 varchar(50), info7 varchar(50),
+    info8 varchar(50), info9 varchar(50), info10 varchar(50));
+CREATE TABLE custaccc (custacc_id varchar(20), firm_number varchar(10), start_date date, end_date date);
+CREATE TABLE custacc (custacc_id varchar(20));
+CREATE TABLE asyst.res_instruments (isin_seccode varchar(12), class_id numeric, class_code varchar(10), coupon_type varchar(1), currency_index varchar(10),
+    country_index varchar(10), class_type varchar(10), product_class varchar(10), subclass_type varchar(10), underlying_class_type varchar(10),
+    mortgage_type numeric, coupon_rate numeric, stairstep_type numeric, warning_level numeric);
+CREATE TABLE asyst.res_classification (class_id numeric);
+CREATE TABLE asyst.subfamily_inst (isin_seccode varchar(12), subfamily_code varchar(20), percent_alloc1 numeric, percent_alloc2 numeric);
+CREATE TABLE asyst.family_subfamily_definition_angle (firm_number varchar(10), family_code varchar(20), subfamily_code varchar(20), bond_category varchar(10),
+    dividend_or_coupon varchar(1), currency_index varchar(50), country_index varchar(50), class_type varchar(50), product_class varchar(50),
+    subclass_type varchar(50), underlying_class_type varchar(50), low_coupon_rate numeric, warning_level numeric, percent_alloc numeric);
+CREATE TABLE asyst.family_definition_angle (firm_number varchar(10), family_code varchar(20));
+CREATE TABLE asyst.branchinfo (firm_number varchar(10), branch_id varchar(10), branch_code varchar(10), parent_branch_code varchar(10), branch_active varchar(1));
+CREATE TABLE asyst.admaccess (firm_number varchar(10), user_id varchar(20), angle_access varchar(200), family_access varchar(200), dealer_access varchar(200),
+    teamleader_access varchar(200), introducer_access varchar(200), relationship_access varchar(200));
