@@ -233,3 +233,12 @@ CREATE TABLE asyst.family_definition_angle (firm_number varchar(10), family_code
 CREATE TABLE asyst.branchinfo (firm_number varchar(10), branch_id varchar(10), branch_code varchar(10), parent_branch_code varchar(10), branch_active varchar(1));
 CREATE TABLE asyst.admaccess (firm_number varchar(10), user_id varchar(20), angle_access varchar(200), family_access varchar(200), dealer_access varchar(200),
     teamleader_access varchar(200), introducer_access varchar(200), relationship_access varchar(200));
+
+-- Poabenformula
+CREATE TABLE poa_clientmaster (firm_no varchar(10), partycode varchar(20), branch_cd varchar(10), family_cd varchar(20), sub_family_cd varchar(20),
+    dealer varchar(20), fo_dealer varchar(20), team_leader varchar(20), introducer varchar(20), relationship_officer varchar(20), poa_date date,
+    active numeric(1), sebi_mtf numeric(1));
+CREATE TABLE poa_ledger (firm_no varchar(10), partycode varchar(20), branch_cd varchar(10), voucher_type varchar(10), voucher_date date, value_date date,
+    amount numeric, cleared numeric(1), transfer_mode numeric(1), fin_year numeric);
+CREATE TABLE poa_margin (firm_no varchar(10), partycode varchar(20), margin_type varchar(10), margin_date date, margin_amount numeric);
+CREATE TABLE poa_holding (firm_no varchar(10), partycode varchar(20), holding_value numeric, fo_balance numeric);

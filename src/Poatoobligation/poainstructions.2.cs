@@ -156,17 +156,17 @@ namespace Poatoobligation
                     if (loLdcommon.gnSubho == 1)
                     {
                         int subcnt;
-                        lcClientfilter = "( ";
-                        lcBranchfilter = "( ";
-                        lcBranchfilterTrn = "( ";
-                        lcFamilyfilter = "( ";
+                        lcClientfilter = "AND B.BRANCH_CD IN (''";
+                        lcBranchfilter = "AND A.BRANCH_CD IN (''";
+                        lcBranchfilterTrn = "AND BRANCH_CD IN (''";
+                        lcFamilyfilter = "AND BRANCH_CD IN (''";
                         subcnt = 0;
                         for (subcnt = 0; subcnt <= loLdcommon.gaSubbranchho.Length - 1; subcnt++)
                         {
-                            lcClientfilter = lcClientfilter + ",'" + loLdcommon.gaSubbranchho[subcnt] + "') ";
-                            lcBranchfilter = lcBranchfilter + ",'" + loLdcommon.gaSubbranchho[subcnt] + "') ";
-                            lcBranchfilterTrn = lcBranchfilterTrn + ",'" + loLdcommon.gaSubbranchho[subcnt] + "') ";
-                            lcFamilyfilter = lcFamilyfilter + ",'" + loLdcommon.gaSubbranchho[subcnt] + "') ";
+                            lcClientfilter = lcClientfilter + ",'" + loLdcommon.gaSubbranchho[subcnt] + "'";
+                            lcBranchfilter = lcBranchfilter + ",'" + loLdcommon.gaSubbranchho[subcnt] + "'";
+                            lcBranchfilterTrn = lcBranchfilterTrn + ",'" + loLdcommon.gaSubbranchho[subcnt] + "'";
+                            lcFamilyfilter = lcFamilyfilter + ",'" + loLdcommon.gaSubbranchho[subcnt] + "'";
                             if (subcnt + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                             {
                                 if (loLdcommon.gaSubbranchho[subcnt + 1].Trim() != string.Empty)
@@ -190,7 +190,7 @@ namespace Poatoobligation
                         if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                         {
                             subcnt = 0;
-                            lcFobal += "( ";
+                            lcFobal += "AND ( ";
                             for (subcnt = 0; subcnt <= loLdcommon.gaSubbranchcode.Length - 1; subcnt++)
                             {
                                 if (loLdcommon.gnFamilyfilter == 1)
@@ -229,7 +229,7 @@ namespace Poatoobligation
                                     }
                                     else
                                     {
-                                        lcFobal += ")";
+                                        lcFobal += " 1=0)";
                                         break;
                                     }
                                 }
@@ -245,136 +245,136 @@ namespace Poatoobligation
                     }
                 }
 
-                lcSqlstr = "";
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + tdPoadate.ToString("dd/MM/yyyy") + "";
+                lcSqlstr = "SELECT T.PARTYCODE, NVL(SUM(T.AMOUNT), 0) PARTYLEDGER FROM (";
+                lcSqlstr = lcSqlstr + "SELECT P.PARTYCODE, 0 AMOUNT FROM POA_CLIENTMASTER P WHERE P.FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND P.POA_DATE <= TO_DATE('" + tdPoadate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr += " AND P.ACTIVE = 1";
+                if (tnIgnoreSebimtf == 1)
+                {
+                    lcSqlstr += " AND NVL(P.SEBI_MTF, 0) = 0";
+                }
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT L.PARTYCODE, L.AMOUNT FROM POA_LEDGER L WHERE L.FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND L.VOUCHER_DATE BETWEEN TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr = lcSqlstr + " AND TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr += " AND L.VOUCHER_TYPE = 'BILL'";
+                if (tnIgnoreSebimtf == 1)
+                {
+                    lcSqlstr += " AND L.PARTYCODE NOT IN (SELECT S.PARTYCODE FROM POA_CLIENTMASTER S WHERE S.SEBI_MTF = 1)";
+                }
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT L.PARTYCODE, L.AMOUNT FROM POA_LEDGER L WHERE L.FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND L.VOUCHER_DATE BETWEEN TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr = lcSqlstr + " AND TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr += " AND L.VOUCHER_TYPE = 'RECEIPT'";
+                if (tnIgnoreSebimtf == 1)
+                {
+                    lcSqlstr += " AND L.PARTYCODE NOT IN (SELECT S.PARTYCODE FROM POA_CLIENTMASTER S WHERE S.SEBI_MTF = 1)";
+                }
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT A.PARTYCODE, A.AMOUNT FROM POA_LEDGER A WHERE A.FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND A.VOUCHER_DATE BETWEEN TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr = lcSqlstr + " AND TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr += " AND A.VOUCHER_TYPE = 'PAYMENT'";
+                lcSqlstr = lcSqlstr + " " + lcBranchfilter;
+                lcSqlstr += " ";
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT L.PARTYCODE, L.AMOUNT FROM POA_LEDGER L WHERE L.FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND L.VOUCHER_DATE BETWEEN TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr = lcSqlstr + " AND TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr += " AND L.VOUCHER_TYPE = 'JOURNAL'";
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT PARTYCODE, AMOUNT FROM POA_LEDGER WHERE FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND VOUCHER_DATE BETWEEN TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr = lcSqlstr + " AND TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr += " AND VOUCHER_TYPE = 'DEBITNOTE'";
+                lcSqlstr = lcSqlstr + " " + lcBranchfilterTrn;
+                lcSqlstr += " ";
+                if (tnIgnoreSebimtf == 1)
+                {
+                    lcSqlstr += " AND PARTYCODE NOT IN (SELECT S.PARTYCODE FROM POA_CLIENTMASTER S WHERE S.SEBI_MTF = 1)";
+                }
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT PARTYCODE, AMOUNT FROM POA_LEDGER WHERE FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND VOUCHER_DATE BETWEEN TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr = lcSqlstr + " AND TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr += " AND VOUCHER_TYPE = 'CREDITNOTE'";
+                lcSqlstr = lcSqlstr + " " + lcBranchfilterTrn;
+                lcSqlstr += " ";
+                if (tnIgnoreSebimtf == 1)
+                {
+                    lcSqlstr += " AND PARTYCODE NOT IN (SELECT S.PARTYCODE FROM POA_CLIENTMASTER S WHERE S.SEBI_MTF = 1)";
+                }
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT L.PARTYCODE, L.AMOUNT FROM POA_LEDGER L WHERE L.FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND L.VOUCHER_DATE BETWEEN TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr = lcSqlstr + " AND TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr += " AND L.VOUCHER_TYPE = 'CHEQUE'";
+                lcSqlstr = lcSqlstr + " AND L.VALUE_DATE <= TO_DATE('" + tdTransactiondate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
                 lcSqlstr += "";
                 if (tnIgnoreSebimtf == 1)
                 {
-                    lcSqlstr += "";
+                    lcSqlstr += " AND L.PARTYCODE NOT IN (SELECT S.PARTYCODE FROM POA_CLIENTMASTER S WHERE S.SEBI_MTF = 1)";
                 }
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr += "";
-                if (tnIgnoreSebimtf == 1)
-                {
-                    lcSqlstr += "";
-                }
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr += "";
-                if (tnIgnoreSebimtf == 1)
-                {
-                    lcSqlstr += "";
-                }
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + lcBranchfilter;
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + lcBranchfilterTrn;
-                lcSqlstr += "";
-                if (tnIgnoreSebimtf == 1)
-                {
-                    lcSqlstr += "";
-                }
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + lcBranchfilterTrn;
-                lcSqlstr += "";
-                if (tnIgnoreSebimtf == 1)
-                {
-                    lcSqlstr += "";
-                }
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + tdTransactiondate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr += "";
-                if (tnIgnoreSebimtf == 1)
-                {
-                    lcSqlstr += "";
-                }
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + tdEffectivedate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr = lcSqlstr + "" + lcBranchfilterTrn;
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + tdEffectivedate.ToString("dd/MM/yyyy") + "";
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT PARTYCODE, AMOUNT FROM POA_LEDGER WHERE FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND VOUCHER_TYPE NOT IN ('OPENING', 'DEPOSIT') AND VOUCHER_DATE < TO_DATE('" + tdEffectivedate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr = lcSqlstr + " " + lcBranchfilterTrn;
+                lcSqlstr += " ";
+                lcSqlstr = lcSqlstr + " AND (VALUE_DATE IS NULL OR VALUE_DATE < TO_DATE('" + tdEffectivedate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY'))";
                 lcSqlstr += "";
                 if (tnClearbalance == 1)
                 {
                     if (tnTransfermodeclearance == 0)
                     {
-                        lcSqlstr += "";
+                        lcSqlstr += " AND CLEARED = 1";
                     }
                     else
                     {
-                        lcSqlstr += "";
+                        lcSqlstr += " AND (CLEARED = 1 OR TRANSFER_MODE = 1)";
                     }
                 }
-                lcSqlstr += "";
+                lcSqlstr += " UNION ALL SELECT L.PARTYCODE, L.AMOUNT FROM POA_LEDGER L, POA_CLIENTMASTER B WHERE B.FIRM_NO = L.FIRM_NO AND B.PARTYCODE = L.PARTYCODE AND L.VOUCHER_TYPE = 'DEPOSIT'";
                 if (tnClearbalance == 1)
                 {
                     if (tnTransfermodeclearance == 0)
                     {
-                        lcSqlstr += "";
+                        lcSqlstr += " AND L.CLEARED = 1";
                     }
                     else
                     {
-                        lcSqlstr += "";
+                        lcSqlstr += " AND (L.CLEARED = 1 OR L.TRANSFER_MODE = 1)";
                     }
                 }
-                lcSqlstr += "";
+                lcSqlstr += " AND L.AMOUNT <> 0";
                 if (tnTransfermodeclearance == 1)
                 {
-                    lcSqlstr += "";
+                    lcSqlstr += " AND NVL(L.TRANSFER_MODE, 0) = 1";
                 }
                 if (tnIgnoreSebimtf == 1)
                 {
-                    lcSqlstr += "";
+                    lcSqlstr += " AND NVL(B.SEBI_MTF, 0) = 0";
                 }
-                lcSqlstr = lcSqlstr + "" + tdFinupto.ToString("dd/MM/yyyy") + "";
+                lcSqlstr = lcSqlstr + " AND L.VOUCHER_DATE <= TO_DATE('" + tdFinupto.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
                 if (tnIncludefobal == 0)
                 {
-                    lcSqlstr = lcSqlstr + "" + lcClientfilter;
+                    lcSqlstr = lcSqlstr + " " + lcClientfilter;
                 }
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gnFinancialyear.ToString() + "";
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT PARTYCODE, AMOUNT FROM POA_LEDGER WHERE VOUCHER_TYPE = 'OPENING' AND FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND FIN_YEAR = " + loLdcommon.gnFinancialyear.ToString() + "";
+                lcSqlstr += " ";
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT M.PARTYCODE, -M.MARGIN_AMOUNT FROM POA_MARGIN M WHERE M.MARGIN_TYPE = 'FINANCE' AND M.FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND 1 = " + tnIncludemargin.ToString() + "";
+                lcSqlstr += " ";
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT M.PARTYCODE, -M.MARGIN_AMOUNT FROM POA_MARGIN M WHERE M.MARGIN_TYPE = 'SPAN' AND M.FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr = lcSqlstr + " AND M.MARGIN_DATE = TO_DATE('" + tdSpandate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
+                lcSqlstr += " ";
+                lcSqlstr = lcSqlstr + " UNION ALL SELECT H.PARTYCODE, CASE WHEN 1 = " + tnIncludefobal.ToString();
+                lcSqlstr += " THEN H.FO_BALANCE ELSE 0 END";
+                lcSqlstr = lcSqlstr + " + H.HOLDING_VALUE * (CASE WHEN " + tnHaircut.ToString() + " > 100";
+                lcSqlstr = lcSqlstr + " THEN 0 ELSE 100 - " + tnHaircut.ToString() + " END) / 100";
+                lcSqlstr += " FROM POA_HOLDING H WHERE H.HOLDING_VALUE >";
+                lcSqlstr = lcSqlstr + " " + tnIgnorevalfactor.ToString() + "";
                 lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + tnIncludemargin.ToString() + "";
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + tdSpandate.ToString("dd/MM/yyyy") + "";
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + tnIncludefobal.ToString();
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + tnHaircut.ToString() + "";
-                lcSqlstr = lcSqlstr + "" + tnHaircut.ToString() + "";
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + tnIgnorevalfactor.ToString() + "";
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr += "";
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "";
-                lcSqlstr = lcSqlstr + "" + loLdcommon.gcFirmnumber + "" + lcFamilyfilter + lcFobal;
-                lcSqlstr += "";
+                lcSqlstr = lcSqlstr + " AND H.FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
+                lcSqlstr += ") T INNER JOIN POA_CLIENTMASTER C ON (C.PARTYCODE = T.PARTYCODE)";
+                lcSqlstr = lcSqlstr + " WHERE C.FIRM_NO = '" + loLdcommon.gcFirmnumber + "' AND C.ACTIVE = 1";
+                lcSqlstr += " AND T.PARTYCODE NOT IN (SELECT PARTYCODE FROM POA_LEDGER WHERE VOUCHER_TYPE = 'HOLD'";
+                lcSqlstr = lcSqlstr + " AND FIRM_NO = '" + loLdcommon.gcFirmnumber + "')";
+                lcSqlstr = lcSqlstr + " AND T.PARTYCODE IN (SELECT PARTYCODE FROM POA_CLIENTMASTER WHERE FIRM_NO = '" + loLdcommon.gcFirmnumber + "' " + lcFamilyfilter + lcFobal;
+                lcSqlstr += ") GROUP BY T.PARTYCODE";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(dtSpanrisk);
