@@ -242,3 +242,16 @@ CREATE TABLE poa_ledger (firm_no varchar(10), partycode varchar(20), branch_cd v
     amount numeric, cleared numeric(1), transfer_mode numeric(1), fin_year numeric);
 CREATE TABLE poa_margin (firm_no varchar(10), partycode varchar(20), margin_type varchar(10), margin_date date, margin_amount numeric);
 CREATE TABLE poa_holding (firm_no varchar(10), partycode varchar(20), holding_value numeric, fo_balance numeric);
+
+-- NbfcPoatomarketinstruction
+CREATE TABLE sett_party (party_code varchar(20), name varchar(100), firmnumber varchar(10), dpid varchar(16), active varchar(1), trade_date date,
+    telno varchar(20), poa varchar(1), lasclient varchar(1), branch varchar(10), branch_cd varchar(10), family varchar(20), subfamily varchar(20),
+    dealer varchar(20), currentdealer varchar(20), teamleader varchar(20), introducer varchar(20), relationship varchar(20), acno varchar(16),
+    panno varchar(10), aaccno varchar(20));
+CREATE TABLE sett_mast (tran_cat varchar(10), billrefno varchar(20), slipprefix varchar(10), slipno varchar(20), party_code varchar(20),
+    firmnumber varchar(10), tradebustype varchar(1), sec_type varchar(1), finyear varchar(9), settno varchar(10));
+CREATE TABLE sett_trn (slipprefix varchar(10), slipno varchar(20), party_code varchar(20), trdqty numeric, trdrate numeric, isin_code varchar(12));
+CREATE TABLE sett_isin (isin_code varchar(12), name varchar(100));
+CREATE TABLE sett_settlement (settno varchar(10));
+CREATE TABLE sett_poa (party_code varchar(20), firmnumber varchar(10), status varchar(1));
+CREATE TABLE typemaster (productid numeric, firmnumber varchar(10), finyear varchar(9));

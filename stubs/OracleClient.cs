@@ -19,6 +19,25 @@ namespace Oracle.ManagedDataAccess.Client
     {
         internal readonly NpgsqlConnection PgConnection;
         internal OracleTransaction CurrentTransaction;
+        private HashSet<string> maProcedures;
+
+        // Names of the server's procedures (CALL in a block; functions get PERFORM).
+        internal HashSet<string> Procedures
+        {
+            get
+            {
+                if (maProcedures != null) return maProcedures;
+                var laNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                using var loQuery = new NpgsqlCommand("SELECT n.nspname || '.' || p.proname, p.proname FROM pg_proc p JOIN pg_namespace n ON n.oid = p.pronamespace WHERE p.prokind = 'p'", PgConnection);
+                using NpgsqlDataReader loReader = loQuery.ExecuteReader();
+                while (loReader.Read())
+                {
+                    laNames.Add(loReader.GetString(0));
+                    laNames.Add(loReader.GetString(1));
+                }
+                return maProcedures = laNames;
+            }
+        }
 
         public OracleConnection(string connectionString)
         {
@@ -224,7 +243,7 @@ namespace Oracle.ManagedDataAccess.Client
             bool llBlock = OracleSql.IsBlock(CommandText);
             var laBound = new List<OracleParameter>();
             var laByName = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-            string lcSql = OracleSql.Translate(CommandText, tcName =>
+            string lcSql = OracleSql.Translate(CommandText, llBlock ? Connection.Procedures : null, tcName =>
             {
                 OracleParameter loParameter;
                 if (BindByName)
@@ -304,44 +323,77 @@ namespace Oracle.ManagedDataAccess.Client
             if (llOpened) loConnection.Open();
             try
             {
+                if (OracleSql.IsBlock(SelectCommand.CommandText)) return FillBlock(toTable);
                 using NpgsqlCommand loCommand = SelectCommand.Prepare(out List<OracleParameter> laBound);
                 OracleCommand.SetValues(loCommand, laBound, -1);
                 using NpgsqlDataReader loReader = loCommand.ExecuteReader();
-                var laColumns = new DataColumn[loReader.FieldCount];
-                var laSeen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                for (int i = 0; i < loReader.FieldCount; i++)
-                {
-                    string lcName = loReader.GetName(i);
-                    if (lcName == lcName.ToLowerInvariant()) lcName = lcName.ToUpperInvariant();
-                    string lcUnique = lcName;
-                    for (int n = 1; !laSeen.Add(lcUnique); n++) lcUnique = lcName + n;
-                    Type loType = loReader.GetFieldType(i);
-                    if (loType == typeof(short) || loType == typeof(int) || loType == typeof(long)) loType = typeof(decimal);
-                    if (loType == typeof(DateOnly)) loType = typeof(DateTime);
-                    laColumns[i] = toTable.Columns.Contains(lcUnique) ? toTable.Columns[lcUnique] : toTable.Columns.Add(lcUnique, loType);
-                }
-                int lnRows = 0;
-                while (loReader.Read())
-                {
-                    DataRow loRow = toTable.NewRow();
-                    for (int i = 0; i < laColumns.Length; i++)
-                    {
-                        object loValue = loReader.GetValue(i);
-                        if (loValue is DBNull) continue;
-                        if (loValue is DateOnly ldDate) loValue = ldDate.ToDateTime(TimeOnly.MinValue);
-                        if (laColumns[i].DataType == typeof(decimal) && !(loValue is decimal)) loValue = Convert.ToDecimal(loValue, CultureInfo.InvariantCulture);
-                        loRow[laColumns[i]] = loValue;
-                    }
-                    toTable.Rows.Add(loRow);
-                    loRow.AcceptChanges();
-                    lnRows++;
-                }
-                return lnRows;
+                return Load(toTable, loReader);
             }
             finally
             {
                 if (llOpened) loConnection.Close();
             }
+        }
+
+        // A block's result (dbms_sql.return_result) is the cursor it opened, fetched within the
+        // transaction that ran the block.
+        private int FillBlock(DataTable toTable)
+        {
+            NpgsqlConnection loPg = SelectCommand.Connection.PgConnection;
+            NpgsqlTransaction loOwn = SelectCommand.Connection.CurrentTransaction == null ? loPg.BeginTransaction() : null;
+            try
+            {
+                using (NpgsqlCommand loBlock = SelectCommand.Prepare(out _)) loBlock.ExecuteNonQuery();
+                int lnRows = 0;
+                foreach (string lcCursor in OracleSql.ReturnedCursors(SelectCommand.CommandText))
+                {
+                    using var loFetch = new NpgsqlCommand("FETCH ALL FROM " + lcCursor, loPg);
+                    using NpgsqlDataReader loReader = loFetch.ExecuteReader();
+                    lnRows = Load(toTable, loReader);
+                    break;
+                }
+                loOwn?.Commit();
+                return lnRows;
+            }
+            catch
+            {
+                loOwn?.Rollback();
+                throw;
+            }
+        }
+
+        private static int Load(DataTable toTable, NpgsqlDataReader toReader)
+        {
+            var laColumns = new DataColumn[toReader.FieldCount];
+            var laSeen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 0; i < toReader.FieldCount; i++)
+            {
+                string lcName = toReader.GetName(i);
+                if (lcName == lcName.ToLowerInvariant()) lcName = lcName.ToUpperInvariant();
+                string lcUnique = lcName;
+                for (int n = 1; !laSeen.Add(lcUnique); n++) lcUnique = lcName + n;
+                Type loType = toReader.GetFieldType(i);
+                if (loType == typeof(short) || loType == typeof(int) || loType == typeof(long)) loType = typeof(decimal);
+                if (loType == typeof(DateOnly)) loType = typeof(DateTime);
+                laColumns[i] = toTable.Columns.Contains(lcUnique) ? toTable.Columns[lcUnique] : toTable.Columns.Add(lcUnique, loType);
+            }
+            int lnRows = 0;
+            while (toReader.Read())
+            {
+                DataRow loRow = toTable.NewRow();
+                for (int i = 0; i < laColumns.Length; i++)
+                {
+                    object loValue = toReader.GetValue(i);
+                    if (loValue is DBNull) continue;
+                    if (loValue is DateOnly ldDate) loValue = ldDate.ToDateTime(TimeOnly.MinValue);
+                    if (laColumns[i].DataType == typeof(decimal) && !(loValue is decimal)) loValue = Convert.ToDecimal(loValue, CultureInfo.InvariantCulture);
+                    loRow[laColumns[i]] = loValue;
+                }
+                toTable.Rows.Add(loRow);
+                loRow.AcceptChanges();
+                lnRows++;
+            }
+            return lnRows;
         }
     }
 }

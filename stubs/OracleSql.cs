@@ -13,7 +13,7 @@ namespace Oracle.ManagedDataAccess.Client
     {
         private const char Mark = '\u0001';
 
-        internal static string Translate(string tcSql, Func<string, string> toBind)
+        internal static string Translate(string tcSql, ISet<string> taProcedures, Func<string, string> toBind)
         {
             var laLiterals = new List<string>();
             string lcSql = Mask(tcSql ?? "", laLiterals);
@@ -32,7 +32,7 @@ namespace Oracle.ManagedDataAccess.Client
             lcSql = Rownum(lcSql);
             lcSql = FromAlias(lcSql);
 
-            if (IsBlock(tcSql)) lcSql = Block(lcSql);
+            if (IsBlock(tcSql)) lcSql = Block(lcSql, taProcedures);
 
             // :name placeholders become $n (or the values themselves in a block)
             lcSql = Regex.Replace(lcSql, @"(?<![:\w]):(\w+)", m => toBind(m.Groups[1].Value));
@@ -56,12 +56,35 @@ namespace Oracle.ManagedDataAccess.Client
 
         internal static bool IsBlock(string tcSql) => Regex.IsMatch(tcSql ?? "", @"^\s*(begin|declare)\b", RegexOptions.IgnoreCase);
 
-        // Anonymous block -> DO block; a procedure-call statement gets PERFORM.
-        private static readonly Regex moCall = new Regex(@"(^|;|\bbegin\b|\bthen\b|\belse\b|\bloop\b)(\s*)(?!(?:insert|update|delete|select|merge|with|if|elsif|for|while|return|raise|null|exit|open|close|fetch|execute|perform|call|commit|rollback|end|begin|declare|loop)\b)([A-Za-z_][\w$]*(?:\.[A-Za-z_][\w$]*)?\s*\()", RegexOptions.IgnoreCase);
+        // Anonymous block -> DO block: a procedure-call statement gets CALL (a function PERFORM), a FOR loop
+        // variable is declared as a record, a SYS_REFCURSOR is named after its variable and the
+        // dbms_sql.return_result call is left to the caller, who fetches that cursor after the block.
+        private static readonly Regex moCall = new Regex(@"(^|;|\bbegin\b|\bthen\b|\belse\b|\bloop\b)(\s*)(?!(?:insert|update|delete|select|merge|with|if|elsif|for|while|return|raise|null|exit|open|close|fetch|execute|perform|call|commit|rollback|end|begin|declare|loop)\b)([A-Za-z_][\w$]*(?:\.[A-Za-z_][\w$]*)?)(\s*\()", RegexOptions.IgnoreCase);
+        private static readonly Regex moReturn = new Regex(@"\bdbms_sql\.return_result\s*\(\s*(\w+)\s*\)\s*;", RegexOptions.IgnoreCase);
 
-        private static string Block(string tcSql)
+        private static string Block(string tcSql, ISet<string> taProcedures)
         {
-            return "DO $do$ " + moCall.Replace(tcSql.Trim(), "$1$2PERFORM $3") + " $do$";
+            string lcSql = moReturn.Replace(tcSql.Trim(), "");
+            lcSql = Regex.Replace(lcSql, @"\b(\w+)\s+sys_refcursor\s*;", "$1 refcursor := '$1';", RegexOptions.IgnoreCase);
+            lcSql = moCall.Replace(lcSql, m => m.Groups[1].Value + m.Groups[2].Value
+                + (taProcedures != null && taProcedures.Contains(m.Groups[3].Value) ? "CALL " : "PERFORM ") + m.Groups[3].Value + m.Groups[4].Value);
+            var laRecords = new List<string>();
+            foreach (Match loFor in Regex.Matches(lcSql, @"\bfor\s+(\w+)\s+in\s*\(", RegexOptions.IgnoreCase))
+                if (!laRecords.Contains(loFor.Groups[1].Value.ToLowerInvariant())) laRecords.Add(loFor.Groups[1].Value.ToLowerInvariant());
+            if (laRecords.Count > 0)
+            {
+                string lcRecords = " " + string.Join(" ", laRecords.ConvertAll(o => o + " record;")) + " ";
+                lcSql = Regex.IsMatch(lcSql, @"^declare\b", RegexOptions.IgnoreCase) ? "DECLARE" + lcRecords + lcSql.Substring(7) : "DECLARE" + lcRecords + lcSql;
+            }
+            return "DO $do$ " + lcSql + " $do$";
+        }
+
+        // The cursors a block hands back with dbms_sql.return_result.
+        internal static List<string> ReturnedCursors(string tcSql)
+        {
+            var laCursors = new List<string>();
+            foreach (Match loMatch in moReturn.Matches(Mask(tcSql ?? "", new List<string>()))) laCursors.Add(loMatch.Groups[1].Value);
+            return laCursors;
         }
 
         // A bound value written into a block as a literal, as Oracle would convert it.

@@ -35,3 +35,11 @@ CREATE FUNCTION pkg_sepg_rmsupload.sp_upd_picklockqty(numeric, text, text, text)
 CREATE FUNCTION public.usersegmentrights(numeric, text, text, text, text) RETURNS text LANGUAGE sql AS 'SELECT ''Y''::text';
 CREATE FUNCTION public.productcontrol(numeric, text, text, text) RETURNS text LANGUAGE sql AS 'SELECT ''Y''::text';
 CREATE FUNCTION public.exchangecontrol(text, numeric, text) RETURNS text LANGUAGE sql AS 'SELECT ''Y''::text';
+
+-- CLOB and the DBMS_LOB calls the project's blocks make (orafce has no DBMS_LOB).
+CREATE DOMAIN public.clob AS text;
+CREATE SCHEMA dbms_lob;
+CREATE PROCEDURE dbms_lob.createtemporary(INOUT lob_loc clob, cache boolean, dur integer DEFAULT 10) LANGUAGE plpgsql AS
+$$ BEGIN lob_loc := ''; END $$;
+CREATE PROCEDURE dbms_lob.append(INOUT dest_lob clob, src_lob text) LANGUAGE plpgsql AS
+$$ BEGIN dest_lob := pg_catalog.concat(dest_lob, src_lob); END $$;

@@ -344,7 +344,7 @@ namespace Poatoobligation
 
                 tcCommand =
                     " Declare " +
-                    " lbpdata clob; " +
+                    " lbpdata clob; lcinst sys_refcursor; " +
                     " Begin " +
                     " dbms_lob.createtemporary(lbpdata,True); ";
 
@@ -353,7 +353,7 @@ namespace Poatoobligation
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Report',12,' ')||rpad('1.0',5,' ')||rpad(' ',51,' ') " +
                                 " ||rpad('CDSL',20,' ')||rpad('ISSLCV1',20,' ')||rpad(' ',156,' ')||rpad(' ',20,' ')||rpad(' ',20,' ') " +
-                                " ||rpad(' ',80,' '))||chr(10); ";
+                                " ||rpad(' ',80,' ')||chr(10)); ";
 
                     if (tnProductpickup == 1)
                     {
@@ -361,16 +361,16 @@ namespace Poatoobligation
                                     " dbms_lob.append(lbpdata,'00'||rpad('Header',12,' ') " +
                                     " ||rpad('Balance',20,' ')||rpad(' ',27,' ')||rpad(' ',3,' ') " +
                                     " ||lpad('0',10,'0')||rpad(' ',10,' ')||rpad(' ',20,' ')||rpad('H',1,' ') " +
-                                    " ||rpad(' ',33,' '))||chr(10); ";
+                                    " ||rpad(' ',33,' ')||chr(10)); ";
                     }
                     else
                     {
                         tcCommand = tcCommand +
-                                    " dbms_lob.append(lbpdata,'00'||rpad(' ',12,' ')||rpad(' ',1488,' '))||chr(10); ";
+                                    " dbms_lob.append(lbpdata,'00'||rpad(' ',12,' ')||rpad(' ',1488,' ')||chr(10)); ";
                     }
 
                     tcCommand = tcCommand +
-                                " dbms_lob.append(lbpdata,'10'||rpad('PRFDTLS',12,' ')||rpad(' ',1500,' '))||chr(10); " +
+                                " dbms_lob.append(lbpdata,'10'||rpad('PRFDTLS',12,' ')||rpad(' ',1500,' ')||chr(10)); " +
                                 " For lrec In (Select Party.party_code From Sett_party Party Where Party.firmnumber=:firmnumber" +
                                 lcFamilycondition + lcaccbalftr;
 
@@ -386,32 +386,32 @@ namespace Poatoobligation
                     else
                     {
                         tcCommand = tcCommand +
-                                    " and Party.dpid='" + tcDpid.Trim() + "'";
+                                    " and Party.dpid='" + tcDpid.Trim() + "') Loop ";
                     }
 
                     tcCommand = tcCommand +
-                                " dbms_lob.append(lbpdata,'11'||rpad('CC',2,' ')||rpad(' ',1500,' '))||chr(10); " +
+                                " dbms_lob.append(lbpdata,'11'||rpad('CC',2,' ')||rpad(' ',1500,' ')||chr(10)); " +
                                 " dbms_lob.append(lbpdata,'66'||rpad('TradeData',8,' ') " +
                                 " ||rpad(' ',20,' ')||rpad('1',1,'0') " +
-                                " ||rpad('TransList',300,' ')||rpad(' ',1180,' '))||chr(10); ";
+                                " ||rpad('TransList',300,' ')||rpad(' ',1180,' ')||chr(10)); ";
 
                     if (tnProductpickup == 1)
                     {
                         tcCommand = tcCommand +
-                                    " dbms_lob.append(lbpdata,'00'||rpad('Footer',12,' ')||rpad(' ',1488,' '))||chr(10); ";
+                                    " dbms_lob.append(lbpdata,'00'||rpad('Footer',12,' ')||rpad(' ',1488,' ')||chr(10)); ";
                     }
 
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Report',12,' ')||rpad('1.0',5,' ')||rpad(' ',51,' ') " +
                                 " ||rpad('NSDL',20,' ')||rpad('ISSLCV1',20,' ')||rpad(' ',156,' ')||rpad(' ',20,' ')||rpad(' ',20,' ') " +
-                                " ||rpad(' ',80,' '))||chr(10); End Loop; ";
+                                " ||rpad(' ',80,' ')||chr(10)); End Loop; ";
                 }
 
 
                 tcCommand = tcCommand +
                             " dbms_lob.append(lbpdata,'00'||rpad('Report',12,' ')||rpad('1.0',5,' ')||rpad(' ',51,' ') " +
                             " ||rpad('NSDL',20,' ')||rpad('ISSLCV1',20,' ')||rpad(' ',156,' ')||rpad(' ',20,' ')||rpad(' ',20,' ') " +
-                            " ||rpad(' ',80,' '))||chr(10); ";
+                            " ||rpad(' ',80,' ')||chr(10)); ";
 
 
                 if (tnProductpickup == 1)
@@ -421,16 +421,16 @@ namespace Poatoobligation
                                 " ||rpad('Balance',20,' ')||rpad(' ',27,' ')||rpad(' ',3,' ') " +
                                 " ||rpad('H',1,' ')||lpad('0',10,'0')||rpad(' ',10,' ') " +
                                 " ||rpad(' ',20,' ')||rpad(' ',40,' ')||rpad('H',1,' ') " +
-                                " ||rpad(' ',33,' '))||chr(10); ";
+                                " ||rpad(' ',33,' ')||chr(10)); ";
                 }
                 else
                 {
                     tcCommand = tcCommand +
-                                " dbms_lob.append(lbpdata,'00'||rpad(' ',12,' ')||rpad(' ',2068,' '))||chr(10); ";
+                                " dbms_lob.append(lbpdata,'00'||rpad(' ',12,' ')||rpad(' ',2068,' ')||chr(10)); ";
                 }
 
                 tcCommand = tcCommand +
-                            " dbms_lob.append(lbpdata,'10'||rpad('PRFDTLS',12,' ')||rpad(' ',2068,' '))||chr(10); ";
+                            " dbms_lob.append(lbpdata,'10'||rpad('PRFDTLS',12,' ')||rpad(' ',2068,' ')||chr(10)); ";
 
                 tcCommand = tcCommand +
                             " For lrec In (Select Party.party_code From Sett_party Party Where Party.firmnumber=:firmnumber";
@@ -447,22 +447,21 @@ namespace Poatoobligation
                 }
 
                 tcCommand = tcCommand +
-                            " dbms_lob.append(lbpdata,'11'||rpad('CC',2,' ')||rpad(' ',2068,' '))||chr(10); " +
-                            " dbms_lob.append(lbpdata,'33'||rpad('SRDPDTLS',2,' ')||rpad(' ',20,' ')||rpad(' ',2012,' '))||chr(10); ";
+                            " and Party.active='Y' " + lcFamilycondition + lcaccbalftr + " ) Loop ";
 
                 tcCommand = tcCommand +
-                            " and Party.active='Y' " + lcFamilycondition + lcaccbalftr;
+                            " dbms_lob.append(lbpdata,'11'||rpad('CC',2,' ')||rpad(' ',2068,' ')||chr(10)); " +
+                            " dbms_lob.append(lbpdata,'33'||rpad('SRDPDTLS',2,' ')||rpad(' ',20,' ')||rpad(' ',2012,' ')||chr(10)); ";
 
                 tcCommand = tcCommand +
-                            " ) Loop " +
                             " dbms_lob.append(lbpdata,'44'||rpad('FRClient',8,' ') " +
-                            " ||rpad(' ',20,' ')||rpad(' ',372,' ')||rpad(' ',1640,' '))||chr(10); ";
+                            " ||rpad(' ',20,' ')||rpad(' ',372,' ')||rpad(' ',1640,' ')||chr(10)); ";
 
                 if (tnProductpickup == 1)
                 {
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Footer',12,' ') " +
-                                " ||rpad(' ',2068,' '))||chr(10); ";
+                                " ||rpad(' ',2068,' ')||chr(10)); ";
                 }
 
                 tcCommand = tcCommand +
@@ -471,12 +470,12 @@ namespace Poatoobligation
                             " ||rpad('R',1,' ')||lpad('0',15,'0') " +
                             " ||lpad('0',15,'0')||lpad('0',15,'0') " +
                             " ||lpad('0',10,'0') " +
-                            " ||rpad(' ',600,' ')||rpad(' ',1000,' '))||chr(10); " +
+                            " ||rpad(' ',600,' ')||rpad(' ',1000,' ')||chr(10)); " +
                             " dbms_lob.append(lbpdata,'66'||rpad('TradeData',8,' ') " +
                             " ||rpad(' ',20,' ')||rpad('1',1,'0') " +
                             " ||rpad('TransList',300,' ') " +
                             " ||rpad(' ',48,' ')||rpad(' ',396,' ')||rpad(' ',396,' ')||rpad(' ',396,' ') " +
-                            " ||rpad(' ',48,' '))||chr(10); ";
+                            " ||rpad(' ',48,' ')||chr(10)); ";
 
                 if (tnSpicepoa == 1)
                 {
@@ -487,26 +486,26 @@ namespace Poatoobligation
                     tcCommand = tcCommand +
                                 " ||rpad(:firmnumber";
                     tcCommand = tcCommand +
-                                ",13,' ')||rpad(' ',10,' ')||rpad(' ',1307,' ')||rpad(' ',50,' '))||chr(10); " +
+                                ",13,' ')||rpad(' ',10,' ')||rpad(' ',1307,' ')||rpad(' ',50,' ')||chr(10)); " +
                                 " dbms_lob.append(lbpdata,'66'||rpad('TradeData',8,' ') " +
                                 " ||rpad(' ',48,' ')||rpad(' ',396,' ')||rpad(' ',396,' ')||rpad(' ',396,' ') " +
-                                " ||rpad(' ',48,' '))||chr(10); ";
+                                " ||rpad(' ',48,' ')||chr(10)); ";
                 }
 
                 tcCommand = tcCommand +
                             " dbms_lob.append(lbpdata,'00'||rpad('Report',12,' ')||rpad('1.0',5,' ')||rpad(' ',51,' ') " +
                             " ||rpad('NSDL',20,' ')||rpad('ISSLDV1',20,' ')||rpad(' ',156,' ')||rpad(' ',20,' ')||rpad(' ',20,' ') " +
-                            " ||rpad(' ',80,' '))||chr(10); End Loop; " +
+                            " ||rpad(' ',80,' ')||chr(10)); End Loop; " +
                             " For lrec In (Select Party.party_code From Sett_party Party Where Party.firmnumber=:firmnumber";
 
                 tcCommand = tcCommand +
                             " ) Loop " +
-                            " dbms_lob.append(lbpdata,'10'||rpad('PRFMF',12,' ')||rpad(' ',2068,' '))||chr(10); " +
-                            " dbms_lob.append(lbpdata,'11'||rpad('CC',2,' ')||rpad(' ',2068,' '))||chr(10); " +
+                            " dbms_lob.append(lbpdata,'10'||rpad('PRFMF',12,' ')||rpad(' ',2068,' ')||chr(10)); " +
+                            " dbms_lob.append(lbpdata,'11'||rpad('CC',2,' ')||rpad(' ',2068,' ')||chr(10)); " +
                             " dbms_lob.append(lbpdata,'22'||rpad('SR',5,' ')||rpad(' ',100,' ') " +
                             " ||rpad(' ',60,' ')||lpad('0',15,'0') " +
                             " ||rpad(' ',25,' ')||rpad('GMCMN',10,' ') " +
-                            " ||rpad(' ',200,' '))||chr(10); End Loop; ";
+                            " ||rpad(' ',200,' ')||chr(10)); End Loop; ";
 
                 tcCommand = tcCommand +
                             " For lrec In (Select Party.party_code From Sett_party Party Where Party.firmnumber=:securitiesfirmnumber" +
@@ -518,32 +517,32 @@ namespace Poatoobligation
                 tcCommand = tcCommand +
                             " ) Loop " +
                             " dbms_lob.append(lbpdata,'44'||rpad('FRClient',8,' ') " +
-                            " ||rpad(' ',20,' ')||rpad(' ',372,' ')||rpad(' ',1640,' '))||chr(10); " +
+                            " ||rpad(' ',20,' ')||rpad(' ',372,' ')||rpad(' ',1640,' ')||chr(10)); " +
                             " dbms_lob.append(lbpdata,'55'||rpad('FromFRClient',11,' ') " +
                             " ||rpad(' ',20,' ')||lpad('0',15,'0') " +
                             " ||rpad('R',1,' ')||lpad('0',15,'0') " +
                             " ||lpad('0',15,'0')||lpad('0',15,'0') " +
                             " ||lpad('0',10,'0') " +
-                            " ||rpad(' ',600,' ')||rpad(' ',1000,' '))||chr(10); ";
+                            " ||rpad(' ',600,' ')||rpad(' ',1000,' ')||chr(10)); ";
 
                 if (tnProductpickup == 1)
                 {
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Footer',12,' ') " +
-                                " ||rpad(' ',2068,' '))||chr(10); ";
+                                " ||rpad(' ',2068,' ')||chr(10)); ";
                 }
 
                 tcCommand = tcCommand +
                             " dbms_lob.append(lbpdata,'66'||rpad('TradeData',8,' ') " +
                             " ||rpad(' ',20,' ')||rpad('1',1,'0') " +
-                            " ||rpad('TransList',300,' ')||rpad(' ',1740,' '))||chr(10); End Loop; ";
+                            " ||rpad('TransList',300,' ')||rpad(' ',1740,' ')||chr(10)); End Loop; ";
 
                 if (tnProductpickup == 1)
                 {
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Header',12,' ') " +
                                 " ||rpad('Balance',20,' ')||rpad(' ',27,' ')||rpad(' ',3,' ') " +
-                                " ||rpad(' ',33,' '))||chr(10); ";
+                                " ||rpad(' ',33,' ')||chr(10)); ";
                 }
 
                 tcCommand = tcCommand +
@@ -552,7 +551,7 @@ namespace Poatoobligation
                             " ||rpad('50',2,'0')||rpad(' ',50,' ')||rpad('-1',2,'0')||rpad(' ',10,' ') " +
                             " ||rpad(' ',5,' ')||rpad(' ',20,' ') " +
                             " ||rpad(' ',20,' ')||rpad(' ',20,' ')||rpad(' ',70,' ')||rpad('INRXXXXXXXXXX',11,' ') " +
-                            " ||rpad(' ',10,' '))||chr(10); " +
+                            " ||rpad(' ',10,' ')||chr(10)); " +
                             " For lrec In (Select setmast.party_code From Sett_mast setmast Where setmast.firmnumber=:securitiesfirmnumber";
 
                 tcCommand = tcCommand +
@@ -572,25 +571,25 @@ namespace Poatoobligation
                             " )) Loop " +
                             " dbms_lob.append(lbpdata,'88'||rpad('UnderTrade',9,' ')||rpad(' ',10,' ')||rpad(' ',20,' ')||rpad(' ',20,' ')||rpad(' ',50,' ') " +
                             " ||rpad(' ',64,' ')||rpad(' ',5,' ')||rpad(' ',5,' ')||rpad(' ',5,' ')||rpad(' ',20,' ')||rpad(' ',20,' ')||rpad(' ',20,' ') " +
-                            " ||rpad(' ',70,' ')||rpad(' ',10,' ')||rpad(' ',10,' '))||chr(10); ";
+                            " ||rpad(' ',70,' ')||rpad(' ',10,' ')||rpad(' ',10,' ')||chr(10)); ";
 
                 if (tnProductpickup == 1)
                 {
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Footer',12,' ') " +
-                                " ||rpad(' ',2068,' '))||chr(10); ";
+                                " ||rpad(' ',2068,' ')||chr(10)); ";
                 }
 
                 tcCommand = tcCommand +
                             " dbms_lob.append(lbpdata,'66'||rpad('TradeData',8,' ') " +
                             " ||rpad(' ',20,' ')||rpad('1',1,'0') " +
-                            " ||rpad('TransList',300,' ')||rpad(' ',1740,' '))||chr(10); ";
+                            " ||rpad('TransList',300,' ')||rpad(' ',1740,' ')||chr(10)); ";
 
                 if (tnProductpickup == 1)
                 {
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Header',12,' ') " +
-                                " ||rpad(' ',33,' '))||chr(10); ";
+                                " ||rpad(' ',33,' ')||chr(10)); ";
                 }
 
                 tcCommand = tcCommand +
@@ -607,13 +606,13 @@ namespace Poatoobligation
                 tcCommand = tcCommand +
                             ")) Loop " +
                             " dbms_lob.append(lbpdata,'88'||rpad('UnderTrade',9,' ')||rpad(' ',10,' ')||rpad(' ',20,' ')||rpad(' ',20,' ')||rpad(' ',50,' ') " +
-                            " ||rpad(' ',70,' ')||rpad(' ',10,' ')||rpad(' ',10,' '))||chr(10); ";
+                            " ||rpad(' ',70,' ')||rpad(' ',10,' ')||rpad(' ',10,' ')||chr(10)); ";
 
                 if (tnProductpickup == 1)
                 {
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Footer',12,' ') " +
-                                " ||rpad(' ',2068,' '))||chr(10); ";
+                                " ||rpad(' ',2068,' ')||chr(10)); ";
                 }
 
                 tcCommand = tcCommand +
@@ -630,13 +629,13 @@ namespace Poatoobligation
                 tcCommand = tcCommand +
                             ")) Loop " +
                             " dbms_lob.append(lbpdata,'88'||rpad('UnderTrade',9,' ')||rpad(' ',10,' ')||rpad(' ',20,' ')||rpad(' ',20,' ')||rpad(' ',50,' ') " +
-                            " ||rpad(' ',70,' ')||rpad(' ',10,' ')||rpad(' ',10,' '))||chr(10); ";
+                            " ||rpad(' ',70,' ')||rpad(' ',10,' ')||rpad(' ',10,' ')||chr(10)); ";
 
                 if (tnProductpickup == 1)
                 {
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Footer',12,' ') " +
-                                " ||rpad(' ',2068,' '))||chr(10); ";
+                                " ||rpad(' ',2068,' ')||chr(10)); ";
                 }
 
                 tcCommand = tcCommand +
@@ -658,43 +657,43 @@ namespace Poatoobligation
                 tcCommand = tcCommand +
                             ")) Loop " +
                             " dbms_lob.append(lbpdata,'88'||rpad('UnderTrade',9,' ')||rpad(' ',10,' ')||rpad(' ',20,' ')||rpad(' ',20,' ')||rpad(' ',50,' ') " +
-                            " ||rpad(' ',70,' ')||rpad(' ',10,' ')||rpad(' ',10,' '))||chr(10); ";
+                            " ||rpad(' ',70,' ')||rpad(' ',10,' ')||rpad(' ',10,' ')||chr(10)); ";
 
                 if (tnProductpickup == 1)
                 {
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Footer',12,' ') " +
-                                " ||rpad(' ',2068,' '))||chr(10); ";
+                                " ||rpad(' ',2068,' ')||chr(10)); ";
                 }
 
                 tcCommand = tcCommand +
                             " End Loop; " +
                             " dbms_lob.append(lbpdata,'00'||rpad('Report',12,' ')||rpad('1.0',5,' ')||rpad(' ',51,' ') " +
                             " ||rpad('ISSLDV1',20,' ')||rpad(' ',156,' ')||rpad(' ',20,' ')||rpad(' ',20,' ') " +
-                            " ||rpad(' ',80,' '))||chr(10); ";
+                            " ||rpad(' ',80,' ')||chr(10)); ";
 
                 if (tnProductpickup == 1)
                 {
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Header',12,' ') " +
-                                " ||rpad(' ',33,' '))||chr(10); ";
+                                " ||rpad(' ',33,' ')||chr(10)); ";
                 }
 
                 tcCommand = tcCommand +
-                            " dbms_lob.append(lbpdata,'10'||rpad('PRFDTLS',12,' ')||rpad(' ',2068,' '))||chr(10); " +
-                            " dbms_lob.append(lbpdata,'11'||rpad('CC',2,' ')||rpad(' ',2068,' '))||chr(10); ";
+                            " dbms_lob.append(lbpdata,'10'||rpad('PRFDTLS',12,' ')||rpad(' ',2068,' ')||chr(10)); " +
+                            " dbms_lob.append(lbpdata,'11'||rpad('CC',2,' ')||rpad(' ',2068,' ')||chr(10)); ";
 
                 tcCommand = tcCommand +
                             " dbms_lob.append(lbpdata,'00'||rpad('" + tcDepository + "',20,' ') ";
 
                 tcCommand = tcCommand +
-                            " ||rpad(' ',1488,' '))||chr(10); ";
+                            " ||rpad(' ',1488,' ')||chr(10)); ";
 
                 if (tnProductpickup == 1)
                 {
                     tcCommand = tcCommand +
                                 " dbms_lob.append(lbpdata,'00'||rpad('Footer',12,' ') " +
-                                " ||rpad(' ',2068,' '))||chr(10); ";
+                                " ||rpad(' ',2068,' ')||chr(10)); ";
                 }
 
                 if (tnCheckholding == 1)
@@ -816,7 +815,7 @@ namespace Poatoobligation
                             " ||rpad(:firmnumber";
 
                 tcCommand = tcCommand +
-                            ",10,' '))||chr(10); " +
+                            ",10,' ')||chr(10)); " +
                             " For lrec In (Select Party.party_code, Party.telno From Sett_party Party Where 1=1 " +
                             lcFamilycondition + lcaccbalftr;
 
@@ -904,11 +903,18 @@ namespace Poatoobligation
                 tcCommand = tcCommand +
                             " ||rpad(' ',20,' ')||rpad(' ',16,' ')||rpad(' ',10,' ')||rpad(' ',1,' ') " +
                             " ||rpad(' ',3,' ')||rpad(' ',13,' ')||rpad(' ',13,' ')||rpad(' ',120,' ') " +
-                            " ||rpad(' ',128,' ')||rpad(' ',1,' ')||rpad(' ',11,' ')||rpad(' ',38,' ')||rpad(' ',39,' '))||chr(10); " +
+                            " ||rpad(' ',128,' ')||rpad(' ',1,' ')||rpad(' ',11,' ')||rpad(' ',38,' ')||rpad(' ',39,' ')||chr(10)); " +
                             " End Loop; " +
                             " dbms_lob.append(lbpdata,'0'||rpad(' ',14,' ') " +
-                            " ||rpad('EOD',3,' ')||lpad('999999',6,'0')||rpad(' ',2068,' '))||chr(10); " +
-                            " End; ";
+                            " ||rpad('EOD',3,' ')||lpad('999999',6,'0')||rpad(' ',2068,' ')||chr(10)); " +
+                            " Open lcinst For Select Party.dpid As party_id, Party.acno As party_acno, setmast.billrefno, setmast.party_code, " +
+                            " settrn.trdqty As instqty, dp.Cmbpid As party_memcode, settrn.isin_code, dp.Usercode As party_usercode, " +
+                            " Party.panno As party_panno, Party.aaccno As party_aaccno, setmast.settno As setlno, '' As files_records " +
+                            " From Sett_mast setmast, Sett_trn settrn, Sett_party Party, sett_dp dp " +
+                            " Where setmast.slipprefix=settrn.slipprefix and setmast.slipno=settrn.slipno and setmast.party_code=settrn.party_code " +
+                            " and setmast.party_code=Party.party_code and dp.dpid='" + tcDpid + "' and setmast.firmnumber=:securitiesfirmnumber " +
+                            " and setmast.tradebustype='D' and setmast.settno In (:cashsettlementfilter, :physicalsettlementfilter, :dematsettlementfilter) " +
+                            lcBranchcondition + " Order By setmast.settno, setmast.party_code, setmast.billrefno; dbms_sql.return_result(lcinst); End; ";
 
 
                 OracleCommand loInstructioncommand = new OracleCommand(tcCommand, loLdcommon.gcConn);
@@ -995,7 +1001,7 @@ namespace Poatoobligation
                             Convert.ToString(dtInstruction.Rows[loCnt]["party_id"]).Trim() +
                             Convert.ToString(dtInstruction.Rows[loCnt]["party_acno"]).Trim(),
                             Convert.ToString(dtInstruction.Rows[loCnt]["billrefno"]).Trim(),
-                            Convert.ToString(dtInstruction.Rows[loCnt]["party_code"])
+                            Convert.ToString(dtInstruction.Rows[loCnt]["isin_code"])
                         });
 
                         if (drResponse != null)
