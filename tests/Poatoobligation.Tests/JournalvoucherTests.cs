@@ -83,8 +83,8 @@ namespace Poatoobligation.Tests
             Db.Xmlfile("origin,service_amount:Double,service_tax:Double,block_quantity:Double,narrow_code",
                 new object[] { "P1", tnService, 18, 100, "N1" }, new object[] { "P1", tnService, 18, 100, "N1" }, new object[] { "P2", tnService, 18, 100, "N1" });
 
-        private DataTable Blockfinance(Ldcommon.ldclasslibrary loLdcommon, string tcFile, out string tcOutput, string tcDebitac = "D001") =>
-            new poainstructions().jvforblockfinance(loLdcommon, tcFile, mcFolder, 1, new DateTime(2024, 1, 15), "JV001", "BLK", "NSE",
+        private DataTable Blockfinance(Ldcommon.ldclasslibrary loLdcommon, string tcFile, out string tcOutput, string tcDebitac = "D001", string tcFolder = null) =>
+            new poainstructions().jvforblockfinance(loLdcommon, tcFile, tcFolder ?? mcFolder, 1, new DateTime(2024, 1, 15), "JV001", "BLK", "NSE",
                 "", "", "", "", tcDebitac, out tcOutput, "", new Ldmasters.ldclasslibrary());
 
         [Fact]
@@ -117,6 +117,10 @@ namespace Poatoobligation.Tests
             loLdcommon = Session();
             Assert.Null(Blockfinance(loLdcommon, "/tmp/no-such-block.xml", out _));
             Assert.Equal("Please select valid Xml file (/tmp/no-such-block.xml)", loLdcommon.gcErrormessage);
+
+            loLdcommon = Session();
+            Assert.Null(Blockfinance(loLdcommon, Blockfile(2), out _, tcFolder: "/dev/null/poa/"));
+            Assert.StartsWith("Unable to create directory /dev/null/poa/", loLdcommon.gcErrormessage);
 
             loLdcommon = Session();
             Assert.Null(Blockfinance(loLdcommon, Blockfile(0), out _));
