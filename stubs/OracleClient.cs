@@ -178,11 +178,6 @@ namespace Oracle.ManagedDataAccess.Client
                 toPg.NpgsqlDbType = NpgsqlDbType.Timestamp;
                 toPg.Value = DateTime.SpecifyKind(ldValue, DateTimeKind.Unspecified);
             }
-            else if (toValue is bool llValue)
-            {
-                toPg.NpgsqlDbType = NpgsqlDbType.Numeric;
-                toPg.Value = llValue ? 1m : 0m;
-            }
             else
             {
                 toPg.NpgsqlDbType = NpgsqlDbType.Numeric;
@@ -199,7 +194,6 @@ namespace Oracle.ManagedDataAccess.Client
 
         public int Count => maItems.Count;
         public OracleParameter this[int tnIndex] => maItems[tnIndex];
-        public OracleParameter this[string tcName] => Find(tcName) ?? throw new IndexOutOfRangeException(tcName);
 
         public OracleParameter Add(OracleParameter toParameter) { maItems.Add(toParameter); return toParameter; }
         public OracleParameter Add(string tcName, object toValue) => Add(new OracleParameter(tcName, toValue));
