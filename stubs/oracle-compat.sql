@@ -20,9 +20,13 @@ CREATE FUNCTION pg_catalog.btrim(timestamp) RETURNS timestamp LANGUAGE sql IMMUT
 CREATE FUNCTION oracle.text_eq_numeric(text, numeric) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1::numeric = $2';
 CREATE OPERATOR oracle.= (LEFTARG = text, RIGHTARG = numeric, FUNCTION = oracle.text_eq_numeric);
 
--- || treats NULL as an empty string.
+-- || treats NULL as an empty string, whatever the operand's type.
 CREATE FUNCTION oracle.nullsafe_concat(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.concat($1, $2)';
 CREATE OPERATOR oracle.|| (LEFTARG = text, RIGHTARG = text, FUNCTION = oracle.nullsafe_concat);
+CREATE FUNCTION oracle.nullsafe_concat(text, anynonarray) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.concat($1, $2)';
+CREATE FUNCTION oracle.nullsafe_concat(anynonarray, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.concat($1, $2)';
+CREATE OPERATOR oracle.|| (LEFTARG = text, RIGHTARG = anynonarray, FUNCTION = oracle.nullsafe_concat);
+CREATE OPERATOR oracle.|| (LEFTARG = anynonarray, RIGHTARG = text, FUNCTION = oracle.nullsafe_concat);
 
 -- TO_CHAR of a string gives the string ('' is NULL).
 CREATE FUNCTION oracle.to_char(text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT NULLIF($1, '''')';

@@ -24,7 +24,7 @@ namespace Poatoobligation.Tests
                     + "shareholdercategory, a3, a11d4, a17, acctcode, dppcode, rowit, peakhigh, balrpt, cfiid, balshare, custodianshortname, panupdate, can) VALUES "
                     + "('1000', 'INE002A01018', 'INE002A01018', 'CPSTRD', 'IN300001', 'IN300001', '10001234', '10001234', TO_DATE('10-04-2024','dd-mm-yyyy'), "
                     + "TO_DATE('10-04-2024','dd-mm-yyyy'), 'IN301111', 'DELIVERY', 'NSE', 'CM', 'SRCH', 'B01', 'B01', '1', 100, 0, 'X1', 'RELIANCE', 'IND', 'NA', "
-                    + "'0000', '001', 'B01C0001', 'DPP1', '001', 1, 5, 'NA', 100, 'CUST', 'Y', 'CAN1')");
+                    + "'0000', '001', 'B01C0001', 'DPP1', '001', NULL, 5, 'NA', 100, 'CUST', 'Y', 'CAN1')");
         }
 
         private static DataTable Instructions(Ldcommon.ldclasslibrary loLdcommon, int tnAngle, string tcImportfile = "/tmp/no-such-import.xml",

@@ -31,6 +31,9 @@ namespace Poatoobligation.Tests
         [Fact]
         public void Nbfcmarket_lists_the_instructions_of_the_settlements()
         {
+            Db.Exec("INSERT INTO sett_party (party_code, firmnumber, dpid, active, trade_date, poa, acno) VALUES ('P2', '001', '99887766', 'Y', TO_DATE('01-12-2024','dd-mm-yyyy'), 'Y', '00000002')",
+                "INSERT INTO sett_mast VALUES ('T', 'BR1', 'S', '2', 'P2', '001', 'D', 'D', '2024-2025', '2024123')",
+                "INSERT INTO sett_trn VALUES ('S', '2', 'P2', 50, 10, 'INE002A01018')");
             var loLdcommon = Db.Session();
             DataTable loRows = Instructions(loLdcommon);
 

@@ -912,7 +912,7 @@ namespace Poatoobligation
                             " Party.panno As party_panno, Party.aaccno As party_aaccno, setmast.settno As setlno, '' As files_records " +
                             " From Sett_mast setmast, Sett_trn settrn, Sett_party Party, sett_dp dp " +
                             " Where setmast.slipprefix=settrn.slipprefix and setmast.slipno=settrn.slipno and setmast.party_code=settrn.party_code " +
-                            " and setmast.party_code=Party.party_code and dp.dpid='" + tcDpid + "' and setmast.firmnumber=:securitiesfirmnumber " +
+                            " and setmast.party_code=Party.party_code and dp.dpid='" + tcDpid + "' and Party.dpid like '" + (tnMultidp == 1 ? tcDpid.Trim().Substring(0, 2) : tcDpid.Trim()) + "%' and setmast.firmnumber=:securitiesfirmnumber " +
                             " and setmast.tradebustype='D' and setmast.settno In (:cashsettlementfilter, :physicalsettlementfilter, :dematsettlementfilter) " +
                             lcBranchcondition + " Order By setmast.settno, setmast.party_code, setmast.billrefno; dbms_sql.return_result(lcinst); End; ";
 
