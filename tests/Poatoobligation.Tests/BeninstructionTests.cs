@@ -28,10 +28,10 @@ namespace Poatoobligation.Tests
         }
 
         private static DataTable Instructions(Ldcommon.ldclasslibrary loLdcommon, int tnAngle, string tcImportfile = "/tmp/no-such-import.xml",
-            string tcDepository = "NSDL", string tcDpid = "IN300001", int tnYearsahead = 0) =>
+            string tcDepository = "NSDL", string tcDpid = "IN300001", int tnYearsahead = 0, string tcPhysical = "P") =>
             new poainstructions().poatobeninstruction(1, new DateTime(2024, 4, 15), tcDpid, tcDepository, "", new DateTime(2024, 12, 10).AddYears(tnYearsahead), loLdcommon,
                 new LdAddon.ldclasslibrary(), new Ldmasters.ldclasslibrary(), 0, 0, "IN309999", "12345678", new DateTime(2024, 4, 15), new DateTime(2024, 4, 15),
-                "NSE", "CM", 0, 0, 0, tnAngle, tcImportfile, 0, "N,T", "P", "D", 0);
+                "NSE", "CM", 0, 0, 0, tnAngle, tcImportfile, 0, "N,T", tcPhysical, "D", 0);
 
         private static Ldcommon.ldclasslibrary Headoffice()
         {
@@ -52,6 +52,9 @@ namespace Poatoobligation.Tests
                 Assert.Equal(Activecode, loRows.Rows[0]["ACTIVECODE"]);
                 Assert.Equal(ConnectionState.Closed, loLdcommon.gcConn.State);
             }
+
+            var loSession = Headoffice();
+            Assert.Single(Instructions(loSession, 0, tcPhysical: "").Rows);
         }
 
         [Fact]

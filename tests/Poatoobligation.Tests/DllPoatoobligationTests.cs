@@ -28,7 +28,7 @@ namespace Poatoobligation.Tests
 
             DataTable loResult = new poainstructions().poatobenSms(loLdcommon, Smsfile());
 
-            Assert.Equal("Dear client, Pledge of shares worth Rs.C1 for D5 Unit(s) of A&amp;B Ltd(INE000A01010 for IN300000 with 500 for L1D", loResult.Rows[0]["advisories"]);
+            Assert.Equal("Dear client, Pledge of shares worth Rs.500 for 5 Unit(s) of A&amp;B Ltd(INE000A01010 for IN300000 with C1 for L1D", loResult.Rows[0]["advisories"]);
             Assert.Equal("keep", loResult.Rows[1]["advisories"]);
             Assert.Equal("Data of 2", loLdcommon.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loLdcommon.gcConn.State);

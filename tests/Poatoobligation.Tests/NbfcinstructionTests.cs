@@ -41,6 +41,8 @@ namespace Poatoobligation.Tests
         [Fact]
         public void Offtoben_lists_the_548_instructions_with_their_narration()
         {
+            Db.Exec("INSERT INTO instrmaster (firmnumber, stdcode, campi, campp, dpid, dpcode, campr, campv, benid, benaccno, cdslsecu, clientid, campa, campb, "
+                + "exchange, depository, branchid) VALUES ('01', '548', 'INE002', 150, 'IN300', 'DPC1', 7, 10, 'BEN1', 'BACC2', 'SF01', 'CL1', 'FAM1', SYSDATE, '01', 'NSDL', 'BR01')");
             var loLdcommon = Session();
             DataTable loRows = Offtoben(loLdcommon);
 
@@ -61,6 +63,19 @@ namespace Poatoobligation.Tests
             loLdcommon.gaSubbranchho = new[] { "BR02", "BR01", "" };
             loLdcommon.gnDealerfilter = 1;
             loLdcommon.gaSubbranchcode = new[] { "D1", "" };
+            Assert.Null(Offtoben(loLdcommon));
+            Assert.Equal("No Rows to Process", loLdcommon.gcErrormessage);
+
+            loLdcommon = Session("B0000000001");
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "BR02", "BR01" };
+            Assert.Single(Offtoben(loLdcommon).Rows);
+
+            loLdcommon = Session("B0000000001");
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "BR01" };
+            loLdcommon.gnDealerfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "D1", "D2" };
             Assert.Null(Offtoben(loLdcommon));
             Assert.Equal("No Rows to Process", loLdcommon.gcErrormessage);
         }
@@ -105,7 +120,7 @@ namespace Poatoobligation.Tests
             var loLdcommon = Session("H");
             DataTable loRows = Tonbfc(loLdcommon);
 
-            Assert.Equal("NO OF BENEFICIARY POA UPLOADED IS : 2", loLdcommon.gcErrormessage);
+            Assert.Equal("NO OF BENEFICIARY POA UPLOADED IS : 1", loLdcommon.gcErrormessage);
             DataRow loRow = loRows.Rows[0];
             Assert.Equal(new object[] { 100m, 50m, " 00000", " STREET   PUNE", DBNull.Value },
                 new[] { loRow["BALANCE"], loRow["MARKETCAP_QTY"], loRow["POANO"], loRow["BENADDRESS"], loRow["POATYPE"] });
@@ -119,14 +134,16 @@ namespace Poatoobligation.Tests
             loLdcommon.gaSubbranchho = new[] { "H3", "H2", "" };
             loLdcommon.gnFamilyfilter = 1;
             loLdcommon.gaSubbranchcode = new[] { "F1", "" };
-            Assert.Equal(2, Tonbfc(loLdcommon).Rows.Count);
+            Assert.Single(Tonbfc(loLdcommon).Rows);
 
             loLdcommon = Session("H1");
             loLdcommon.gcBranchcode = "IN3";
-            Assert.Equal(2, Tonbfc(loLdcommon).Rows.Count);
+            Assert.Single(Tonbfc(loLdcommon).Rows);
 
             Db.Exec("UPDATE primaryholdermaster SET approvedscrips_closing_dt = TO_DATE('01-01-2024','dd-mm-yyyy')");
-            Assert.Single(Tonbfc(Session("H")).Rows);
+            loLdcommon = Session("H");
+            Assert.Null(Tonbfc(loLdcommon));
+            Assert.Equal("No BENEFICIARY AVAILABLE TO INSERT THE POA", loLdcommon.gcErrormessage);
         }
 
         [Fact]

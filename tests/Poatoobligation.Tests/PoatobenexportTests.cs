@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Poatoobligation.Tests
@@ -19,13 +20,18 @@ namespace Poatoobligation.Tests
         }
 
         private static string Benefitfile(double tnSecond = 2.5) =>
-            Db.Xmlfile("actualvolume:Double,pendingholding:Double,benpocket,accode,dpexchangecode,pendingvolume,scripname,scripcode,scripdesc,isin,boid,poadpid,transfercharges",
-                new object[] { 10, 100, "1201090000012345", "12345678", "X1", "100", "ACME", "S1", "ACME LTD", "INE001A01010", "B1", "P1", "" },
-                new object[] { tnSecond, 100, "1201090000012346", "12345679", "X2", "100", "BETA", "S2", "BETA LTD", "INE002A01010", "B2", "P2", "" });
+            Db.Xmlfile("actualvolume:Double,pendingholding:Double,benpocket,accode,dpexchangecode,pendingvolume,scripname,scripcode,scripdesc,isin,boid,poadpid,transfercharges,ex_prexchangecode,dpidno,dpclientid,settlementno,settlementtype",
+                new object[] { 10, 100, "1201090000012345", "12345678", "X1", "100", "ACME", "S1", "ACME LTD", "INE001A01010", "B1", "P1", "", "E", "D", "C", "S", "T" },
+                new object[] { tnSecond, 100, "1201090000012346", "12345679", "X2", "100", "BETA", "S2", "BETA LTD", "INE002A01010", "B2", "P2", "", "E", "D", "C", "S", "T" });
 
-        private DataTable Export(Ldcommon.ldclasslibrary loLdcommon, string tcFile, string tcDepository = "CDSL", string tcSubject = "", long tnCheque = 123456, int tnSpicePoa = 0) =>
+        private static string Pocketfile(int tnRows) =>
+            Db.Xmlfile("actualvolume:Double,pendingholding:Double,benpocket,accode,scripcode",
+                Enumerable.Range(1, tnRows).Select(i => new object[] { 1, 100, "1201090000012345", "12345678", "S1" }).ToArray());
+
+        private DataTable Export(Ldcommon.ldclasslibrary loLdcommon, string tcFile, string tcDepository = "CDSL", string tcSubject = "", long tnCheque = 123456, int tnSpicePoa = 0,
+            string tcPoadpid = "", int tnDirectexport = 1) =>
             new poainstructions().Poatobenexport(tcSubject, loLdcommon, new LdAddon.ldclasslibrary(), "IN300123", tcDepository, tcDepository, tcFile,
-                new DateTime(2024, 12, 10), "NSE", "BT", "BC", 2024123, "P", tnSpicePoa, tnCheque, "", 1, 0, "DPC", 0, mcFolder, "01", "Reason", 0, 0, "", "PDC");
+                new DateTime(2024, 12, 10), "NSE", "BT", "BC", 2024123, "P", tnSpicePoa, tnCheque, tcPoadpid, tnDirectexport, 0, "DPC", 0, mcFolder, "01", "Reason", 0, 0, "", "PDC");
 
         [Fact]
         public void Benexport_cdsl_writes_the_instruction_file_and_advances_the_book()
@@ -58,10 +64,28 @@ namespace Poatoobligation.Tests
             Assert.StartsWith("300123SYSTEM00000200041" + "10DecORG", File.ReadAllText(lcFile));
             Assert.Equal(5m, Db.Query("SELECT lastdot FROM rscorporation.sfs_exchangebook").Rows[0]["lastdot"]);
 
+            loLdcommon = Db.Session();
+            loFiles = Export(loLdcommon, Benefitfile(), "NSDL", tnDirectexport: 0);
+            Assert.Equal(mcFolder + "\\P\\BC\\2024123\\10-Dec-2024\\awe.txt", loFiles.Rows[0]["NAMEOFFILE"]);
+
             Db.Exec("DELETE FROM fw2_gencertbook");
             loLdcommon = Db.Session();
             Assert.Null(Export(loLdcommon, Benefitfile(), "NSDL"));
             Assert.Equal("Unable to find a General Benefits Book. Pls contact Head Office immediately...", loLdcommon.gcErrormessage);
+        }
+
+        [Fact]
+        public void Benexport_unknown_pocket_takes_a_new_instruction_number_every_99_records()
+        {
+            var loLdcommon = Db.Session();
+            DataTable loFiles = Export(loLdcommon, Pocketfile(100), "NSDL", tcPoadpid: "UNKNOWNSP2");
+
+            Assert.Equal(4, loFiles.Rows.Count);
+            Assert.EndsWith("BENU1000000001U10001006", File.ReadAllLines((string)loFiles.Rows[2]["NAMEOFFILE"])[0]);
+            Assert.Equal(7m, Db.Query("SELECT lastdot FROM rscorporation.sfs_exchangebook").Rows[0]["lastdot"]);
+
+            loLdcommon = Db.Session();
+            Assert.Equal(2, Export(loLdcommon, Pocketfile(99), "NSDL", tcPoadpid: "UNKNOWNSP2").Rows.Count);
         }
 
         [Fact]

@@ -203,6 +203,10 @@ namespace Poatoobligation
 										break;
 									}
 								}
+								else
+								{
+									FilterBranch = FilterBranch + ")";
+								}
 							}
 
 							if ((loLdcommon.gnFamilyfilter) == 1 || (loLdcommon.gnSubFamilyfilter) == 1
@@ -257,6 +261,10 @@ namespace Poatoobligation
 											break;
 										}
 									}
+									else
+									{
+										FilterFamily = FilterFamily + ")";
+									}
 								}
 							}
 						}
@@ -282,11 +290,11 @@ namespace Poatoobligation
 				lcCommand = lcCommand + " and cl.dpid=dp.dpid ";
                 lcCommand = lcCommand + " and (i.campa=fam.familyid(+)) ";
 				lcCommand = lcCommand + " and i.cdslsecu=:tcSecuritiesfirmno ";
-                lcCommand = lcCommand + " and trunc(i.campb) = '" + tdPoadate.ToString("dd-MMM-yyyy") + "' ";
+                lcCommand = lcCommand + " and trunc(i.campb) = to_date('" + tdPoadate.ToString("dd-MM-yyyy") + "','dd-mm-yyyy') ";
                 lcCommand = lcCommand + " and i.exchange=:firmnumber ";
                 if (FilterBranch != String.Empty) lcCommand = lcCommand + " and (" + FilterBranch + ") ";
                 if (FilterFamily != String.Empty) lcCommand = lcCommand + " and (" + FilterFamily + ") ";
-                lcCommand = lcCommand + " and (i.benid=:tcBendpid or i.benid=:tcBendpcode ) ";
+                lcCommand = lcCommand + " and (i.benid=:tcBendpid and i.benaccno=:tcBendpcode ) ";
                 lcCommand = lcCommand + " and (i.schemecode='DELIVERY' OR i.schemecode IS NULL OR i.schemecode='' )";
 				lcCommand = lcCommand + " and i.campr = ( ";
 				lcCommand = lcCommand + "                 select MAX (campr) ";
@@ -419,7 +427,7 @@ namespace Poatoobligation
 				{
 					if (Regex.Match(exc.StackTrace, @":line \d+").Index > 0)
 					{
-						lnfinal = Convert.ToInt32(exc.StackTrace.Substring(exc.StackTrace.IndexOf(@":line ", 0) + 6));
+						lnfinal = Convert.ToInt32(Regex.Match(exc.StackTrace, @":line \d+").Value.Substring(6));
 					}
 				}
 

@@ -611,7 +611,7 @@ namespace Poatoobligation
                             return null;
                         }
                         lnInstructno = Convert.ToInt32(loRow["lastupdateno"]) + Convert.ToInt32(loRow["lastdot"]);
-                        loRow["lastdot"] = Convert.ToInt32(loRow["lastdot"]) + 1;
+                        loRow["lastdot"] = Convert.ToInt32(loRow["lastdot"]) + (lnRecordserial + 98) / 99;
                         moCommand.CommandType = CommandType.Text;
                         moTrans = loLdcommon.gcConn.BeginTransaction();
                         moCommand.Transaction = moTrans;
@@ -663,6 +663,7 @@ namespace Poatoobligation
                                     loLdcommon.gcConn.Close();
                                 }
                                 loStream.Close();
+                                loStream1.Close();
                                 return null;
                             }
                             if (Convert.ToDouble(loTable.Rows[i]["actualvolume"]) > Math.Abs(Convert.ToDouble(loTable.Rows[i]["pendingholding"])))
@@ -673,6 +674,7 @@ namespace Poatoobligation
                                     loLdcommon.gcConn.Close();
                                 }
                                 loStream.Close();
+                                loStream1.Close();
                                 return null;
                             }
                             if (Convert.ToDouble(loTable.Rows[i]["actualvolume"]) != 0)
@@ -695,7 +697,7 @@ namespace Poatoobligation
                                     lnFilecounter = 1;
                                     lnCounter = lnCounter + 1;
                                     lnInstructno = lnInstructno + 1;
-                                    if (i <= loTable.Rows.Count - 1)
+                                    if (lnPocounter + 99 < lnRecordserial)
                                     {
                                         lcFile = lcPath + "\\" + tcExchangecode.Trim() + "\\" + tcBooktype.Trim() + "\\" + tnSettlement.ToString() + "\\" + System.IO.Path.GetRandomFileName() + ".txt";
                                         loStream1 = new StreamWriter(lcFile);
@@ -714,7 +716,7 @@ namespace Poatoobligation
                                         AddRows["EXECUTED"] = 0;
                                         loGenbenbook.Rows.Add(AddRows);
                                         loStream.WriteLine("01" + tcPoadpid.Trim().ToUpper() + tcDpid.Trim() + DateTime.Now.ToString("dd-MMM-yyyy") + lnInstructno.ToString().Trim().PadLeft(7, '0') + lnTempcounter.ToString().Trim().PadLeft(9, '0'));
-                                        loStream1.WriteLine(Constants.Slipbookending + DateTime.Now.ToString("dd-MMM-yyyy") + "BENU2" + lnTempcounter.ToString().Trim().PadLeft(9, '0') + "U2" + lnInstructno.ToString().Trim().PadLeft(7, '0'));
+                                        loStream1.WriteLine(Constants.Slipbookending + DateTime.Now.ToString("dd-MMM-yyyy") + (tcPoadpid.Trim() == Constants.pocketid_UNKNOWNSHAREPOCKET2 ? "BENU1" : "BENU2") + lnTempcounter.ToString().Trim().PadLeft(9, '0') + (tcPoadpid.Trim() == Constants.pocketid_UNKNOWNSHAREPOCKET2 ? "U1" : "U2") + lnInstructno.ToString().Trim().PadLeft(7, '0'));
                                     }
                                 }
                             }
@@ -923,7 +925,7 @@ namespace Poatoobligation
                     }
                     else if (((lcPct == Constants.NSDL) & ((lcDepository == Constants.NSDL) & (tnDirectexport == 0))) | ((lcPct == Constants.NSDL) & ((lcDepository == Constants.CDSL) & (tnDirectexport == 0))))
                     {
-                        temfilename = lcPath + "\\" + tcExchangeOperation.Trim() + "\\" + tcBooktypecode.Trim() + "\\" + Convert.ToString(tnSettlement) + "\\" + System.IO.Path.GetRandomFileName() + "\\" + date + "\\awe.txt";
+                        temfilename = lcPath + "\\" + tcExchangeOperation.Trim() + "\\" + tcBooktypecode.Trim() + "\\" + Convert.ToString(tnSettlement) + "\\" + date + "\\awe.txt";
                         AddRows = loGenbenbook.NewRow();
                         AddRows["NAMEOFFILE"] = temfilename;
                         AddRows["EXECUTED"] = 0;
@@ -1186,7 +1188,7 @@ namespace Poatoobligation
                 {
                     if (Regex.Match(loExc.StackTrace, ":line ").Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(loExc.StackTrace.Substring(loExc.StackTrace.IndexOf(":line ", 0) + 6));
+                        lnLinenumber = Convert.ToInt32(Regex.Match(loExc.StackTrace, @":line \d+").Value.Substring(6));
                     }
                 }
                 loLdcommon.gcErrormessage = " Err!Desc:= " + loExc.Message + Environment.NewLine + " At Frm/Cls/Mth :" + MethodBase.GetCurrentMethod().Name + " At Line No:" + lnLinenumber;

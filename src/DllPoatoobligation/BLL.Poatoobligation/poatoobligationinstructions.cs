@@ -95,7 +95,7 @@ namespace Poatoobligation
                 {
                     if (!string.IsNullOrEmpty(Convert.ToString(dtrfile.Rows[lnsb]["mobileno"])))
                     {
-                        dtrfile.Rows[lnsb]["advisories"] = "Dear client, Pledge of shares worth Rs." + Convert.ToString(dtrfile.Rows[lnsb]["customerid"]) + " for " + lcdpsystemcode + Convert.ToString(Convert.ToDouble(dtrfile.Rows[lnsb]["stockvalue"])).Trim() + " Unit(s) of " + Convert.ToString(dtrfile.Rows[lnsb]["securityname"]).Trim() + "(" + Convert.ToString(dtrfile.Rows[lnsb]["isin"]).Trim() + " for " + Convert.ToString(dtrfile.Rows[lnsb]["dpid"]).Trim() + " with " + Convert.ToString(dtrfile.Rows[lnsb]["pledgedvalue"]).Trim() + " for " + Convert.ToString(dtrfile.Rows[lnsb]["laspoa"]).Trim() + lcdpsystemcode;
+                        dtrfile.Rows[lnsb]["advisories"] = "Dear client, Pledge of shares worth Rs." + Convert.ToString(dtrfile.Rows[lnsb]["pledgedvalue"]).Trim() + " for " + Convert.ToString(Convert.ToDouble(dtrfile.Rows[lnsb]["stockvalue"])).Trim() + " Unit(s) of " + Convert.ToString(dtrfile.Rows[lnsb]["securityname"]).Trim() + "(" + Convert.ToString(dtrfile.Rows[lnsb]["isin"]).Trim() + " for " + Convert.ToString(dtrfile.Rows[lnsb]["dpid"]).Trim() + " with " + Convert.ToString(dtrfile.Rows[lnsb]["customerid"]) + " for " + Convert.ToString(dtrfile.Rows[lnsb]["laspoa"]).Trim() + lcdpsystemcode;
                         dtrfile.Rows[lnsb]["advisories"] = dtrfile.Rows[lnsb]["advisories"].ToString().Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                     }
                 }

@@ -208,8 +208,8 @@ namespace Poatoobligation
                 lcsqlcmd = lcsqlcmd + " , POBOXNO||' '||ADDRESS1||' '||ADDRESS2||' '||ADDRESS3||' '||CITY BENADDRESS , PINCODE AS PIN , TO_CHAR('') AS POATYPE  ";
                 lcsqlcmd = lcsqlcmd + " , DEPARTMENT , RELATIONSHIP_MNGR , CO_RM_CODE , CUR_DEALER_CODE,PHONE,EMAIL , PLEDGEFLG , DPCBIREFNO ,";
                 lcsqlcmd = lcsqlcmd + " MAXENDELLIMIT , ENDELFLG,STLICERFLAG, ROOTID , INTRODUCER , TO_DATE('') AS DATESTAMP  ";
-                lcsqlcmd = lcsqlcmd + " , TRUNC(NVL(BALANCE,0) * " + tnMarketcap.ToString() + " / 100) AS MARKETCAP_QTY ";
-                lcsqlcmd = lcsqlcmd + " , TRUNC(NVL(BALANCE,0) * " + tnMarketcap.ToString() + " / 100) AS MARKETCAP_BALANCE ";
+                lcsqlcmd = lcsqlcmd + " , TRUNC(NVL(BALANCE,0) * " + tnMarketcap.ToString(System.Globalization.CultureInfo.InvariantCulture) + " / 100) AS MARKETCAP_QTY ";
+                lcsqlcmd = lcsqlcmd + " , TRUNC(NVL(BALANCE,0) * " + tnMarketcap.ToString(System.Globalization.CultureInfo.InvariantCulture) + " / 100) AS MARKETCAP_BALANCE ";
                 lcsqlcmd = lcsqlcmd + " FROM ( SELECT BENMASTER.* , PH.BALANCE , PH.MINBAL FROM BENMASTER , PRIMARYHOLDERMASTER PH ";
                 lcsqlcmd = lcsqlcmd + " WHERE PH.FIRMNO = BENMASTER.FIRMNO AND PH.DPCBIREFNO = BENMASTER.DPCBIREFNO ";
                 lcsqlcmd = lcsqlcmd + " AND BENMASTER.FIRMNO=" + loLdcommon.gcFirmnumber + " ";
@@ -221,32 +221,35 @@ namespace Poatoobligation
                     lcsqlcmd = lcsqlcmd + " AND BENMASTER.APPROVEDSCRIPS_CLOSING_DT IS NOT NULL ";
                 }
                 lcsqlcmd = lcsqlcmd + " AND PH.APPROVEDSCRIPS = :SECFIRMNO ";
-                lcsqlcmd = lcsqlcmd + " AND PH.APPROVEDSCRIPS_CLOSING_DT > '" + tdPoadate.ToString("dd-MMM-yyyy") + "'";
+                lcsqlcmd = lcsqlcmd + " AND PH.APPROVEDSCRIPS_CLOSING_DT > to_date('" + tdPoadate.ToString("dd-MM-yyyy") + "','dd-mm-yyyy')";
                 lcsqlcmd = lcsqlcmd + " AND PH.FIRMNO=" + loLdcommon.gcFirmnumber + " ";
                 lcsqlcmd = lcsqlcmd + " AND " + lcSubbranchho + lcSubbranchcode;
                 lcsqlcmd = lcsqlcmd + " ) WHERE (BALANCE - NVL(MINBAL,0)) > 0 ";
-                lcsqlcmd = lcsqlcmd + " UNION ALL ";
+                lcsqlcmd = lcsqlcmd + " UNION ";
                 lcsqlcmd = lcsqlcmd + " SELECT  DPNUMBER,APPLICANTID, APPLICANT,TO_CHAR(0,'00000') AS POANO , TO_CHAR(0,'00000') AS SETNO, ";
                 lcsqlcmd = lcsqlcmd + " APPLICANTID AS SLAVENO , APPLICANT AS SLAVENAME , BENPCODE , BALANCE , TO_NUMBER(0) AS QTY , TO_NUMBER(0) AS BALANCE_QTY   ";
                 lcsqlcmd = lcsqlcmd + " , POBOXNO||' '||ADDRESS1||' '||ADDRESS2||' '||ADDRESS3||' '||CITY BENADDRESS , PINCODE AS PIN , TO_CHAR('') AS POATYPE  ";
                 lcsqlcmd = lcsqlcmd + " , DEPARTMENT , RELATIONSHIP_MNGR , CO_RM_CODE , CUR_DEALER_CODE,PHONE,EMAIL , PLEDGEFLG , DPCBIREFNO ,";
                 lcsqlcmd = lcsqlcmd + " MAXENDELLIMIT , ENDELFLG,STLICERFLAG, ROOTID , INTRODUCER , TO_DATE('') AS DATESTAMP  ";
-                lcsqlcmd = lcsqlcmd + " , TRUNC(NVL(BALANCE,0) * " + tnMarketcap.ToString() + " / 100) AS MARKETCAP_QTY ";
-                lcsqlcmd = lcsqlcmd + " , TRUNC(NVL(BALANCE,0) * " + tnMarketcap.ToString() + " / 100) AS MARKETCAP_BALANCE ";
+                lcsqlcmd = lcsqlcmd + " , TRUNC(NVL(BALANCE,0) * " + tnMarketcap.ToString(System.Globalization.CultureInfo.InvariantCulture) + " / 100) AS MARKETCAP_QTY ";
+                lcsqlcmd = lcsqlcmd + " , TRUNC(NVL(BALANCE,0) * " + tnMarketcap.ToString(System.Globalization.CultureInfo.InvariantCulture) + " / 100) AS MARKETCAP_BALANCE ";
                 lcsqlcmd = lcsqlcmd + " FROM ( SELECT BENMASTER.* , PH.BALANCE , PH.MINBAL FROM BENMASTER , PRIMARYHOLDERMASTER PH ";
                 lcsqlcmd = lcsqlcmd + " WHERE BENMASTER.FIRMNO=" + loLdcommon.gcFirmnumber + " ";
                 lcsqlcmd = lcsqlcmd + " AND PH.FIRMNO = BENMASTER.FIRMNO AND PH.DPCBIREFNO = BENMASTER.DPCBIREFNO ";
                 lcsqlcmd = lcsqlcmd + " AND BENMASTER.ACTIVE = 1 AND BENMASTER.STOPDEBIT = 0 AND BENMASTER.INSTTYPE='NSDL' ";
                 lcsqlcmd = lcsqlcmd + " AND PH.SETTLEMENTSTATUS='AC' AND PH.INSTTYPE = 'NSDL' AND PH.STOPDEBIT = 0 AND PH.ACTIVE = 1 ";
+                lcsqlcmd = lcsqlcmd + " AND 1=1 " + (tnBenapprovedscrips == 1 ? " AND BENMASTER.APPROVEDSCRIPS IS NOT NULL AND BENMASTER.APPROVEDSCRIPS_CLOSING_DT IS NOT NULL " : "");
                 lcsqlcmd = lcsqlcmd + " AND PH.APPROVEDSCRIPS = :SECFIRMNO ";
-                lcsqlcmd = lcsqlcmd + " AND " + lcSubbranchbo;
+                lcsqlcmd = lcsqlcmd + " AND PH.APPROVEDSCRIPS_CLOSING_DT > to_date('" + tdPoadate.ToString("dd-MM-yyyy") + "','dd-mm-yyyy')";
+                lcsqlcmd = lcsqlcmd + " AND " + lcSubbranchbo + lcSubbranchcode;
                 lcsqlcmd = lcsqlcmd + " ) WHERE (BALANCE - NVL(MINBAL,0)) > 0 ";
 
-                OracleCommand loCommand = new OracleCommand(lcsqlcmd, loLdcommon.gcConn);
+                using OracleCommand loCommand = new OracleCommand(lcsqlcmd, loLdcommon.gcConn);
                 loCommand.BindByName = true;
                 loCommand.Parameters.Add(new OracleParameter("SECFIRMNO", (object)tcSecuritiesFirmnumber ?? DBNull.Value));
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
                 loLdcommon.moDataadapter.Fill(ldtbl);
+                loLdcommon.moDataadapter.Dispose();
 
                 if (ldtbl.Rows.Count == 0)
                 {
@@ -276,7 +279,7 @@ namespace Poatoobligation
                 {
                     if (System.Text.RegularExpressions.Regex.Match(lopOption.StackTrace, @":line ()[\d]+$").Index > 0)
                     {
-                        i4 = System.Convert.ToInt32(lopOption.StackTrace.Substring(lopOption.StackTrace.IndexOf(":line", 0) + 6));
+                        i4 = System.Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(lopOption.StackTrace, @":line ()[\d]+$").Value.Substring(6));
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + lopOption.Message + System.Environment.NewLine + " From : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "  Rt-Click and Fetch Error for Line : " + i4;

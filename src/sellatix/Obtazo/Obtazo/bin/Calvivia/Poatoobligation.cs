@@ -24,7 +24,7 @@ namespace Poatoobligation
         {
             if (string.IsNullOrEmpty(tcList))
             {
-                return tcList;
+                return "NULL";
             }
 
             return string.Join(",", tcList.Split(',').Select(lcItem => "'" + Sqlvalue(lcItem.Trim().Trim('\'')) + "'"));
@@ -253,9 +253,9 @@ namespace Poatoobligation
                         OracleTransaction loDtrx = loLdcommon.gcConn.BeginTransaction();
                         loCmd.Transaction = loDtrx;
 
-                        var lpIsin = new OracleParameter("isin", OracleDbType.Varchar2, 10, ParameterDirection.Input);
-                        var lpAn = new OracleParameter("benaccountnumber", OracleDbType.Varchar2, 10, ParameterDirection.Input);
-                        var lpClientcd = new OracleParameter("backofficeid", OracleDbType.Varchar2, 10, ParameterDirection.Input);
+                        var lpIsin = new OracleParameter("isin", OracleDbType.Varchar2, 12, ParameterDirection.Input);
+                        var lpAn = new OracleParameter("benaccountnumber", OracleDbType.Varchar2, 16, ParameterDirection.Input);
+                        var lpClientcd = new OracleParameter("backofficeid", OracleDbType.Varchar2, 20, ParameterDirection.Input);
                         var lpBalanceshare = new OracleParameter("balshare", OracleDbType.Double);
 
                         lcCommand = "insert into temp_poainstruction (isin, benaccountnumber, backofficeid, balshare) values (:isin, :benaccountnumber, :backofficeid, :balshare)";
@@ -355,7 +355,7 @@ namespace Poatoobligation
                     lcCommand = lcCommand + " where trim(exchange) = '" + Sqlvalue(tcExchangecode) + "' and trim(currency) = '" + Sqlvalue(tcBooktypecode) + "' and offmktsales <= 640000000000 and cdslrefnumber not like 'L%' ";
 
                     lcCommand = lcCommand + "and offmktbuy = 0 and offmktsales > 0 and scripname is not null and trim(scripname) <> '*** UNPROCESSED DP SETTLEMENT ***' and shareholdercategory is not null and hodpid is not null ";
-                    lcCommand = lcCommand + "and a17 = '" + loLdcommon.gcFirmnumber + "' and dateandtimestamp <= '" + tdPoadate.ToString("dd-MMM-yyyy") + "' and hoclientid <> '00000000' and search <> '**REMAT' and sixteen = '" + Sqlvalue(tcDpid) + "'" + lcBranchhofilter + lcBranchapfilter;
+                    lcCommand = lcCommand + "and a17 = '" + loLdcommon.gcFirmnumber + "' and dateandtimestamp <= to_date('" + tdPoadate.ToString("dd-MM-yyyy") + "','dd-mm-yyyy') and hoclientid <> '00000000' and search <> '**REMAT' and sixteen = '" + Sqlvalue(tcDpid) + "'" + lcBranchhofilter + lcBranchapfilter;
 
                     if (tnOnlySebimtfclients == 1)
                     {
@@ -435,7 +435,7 @@ namespace Poatoobligation
                     lcCommand = lcCommand + " where trim(exchange) = '" + Sqlvalue(tcExchangecode) + "' and trim(currency) = '" + Sqlvalue(tcBooktypecode) + "' and offmktsales <= 640000000000 and cdslrefnumber not like 'L%' ";
 
                     lcCommand = lcCommand + "and offmktbuy = 0 and offmktsales > 0 and acctinfo.seven <> 'IN61480016991' and balrpt > 0 and scripname is not null and trim(scripname) <> '*** UNPROCESSED DP SETTLEMENT ***' and shareholdercategory is not null and hodpid is not null ";
-                    lcCommand = lcCommand + "and a17 = '" + loLdcommon.gcFirmnumber + "' and dateandtimestamp <= '" + tdPoadate.ToString("dd-MMM-yyyy") + "' and hoclientid <> '00000000' and search <> '**REMAT' and sixteen = '" + Sqlvalue(tcDpid) + "'" + lcBranchhofilter + lcBranchapfilter;
+                    lcCommand = lcCommand + "and a17 = '" + loLdcommon.gcFirmnumber + "' and dateandtimestamp <= to_date('" + tdPoadate.ToString("dd-MM-yyyy") + "','dd-mm-yyyy') and hoclientid <> '00000000' and search <> '**REMAT' and sixteen = '" + Sqlvalue(tcDpid) + "'" + lcBranchhofilter + lcBranchapfilter;
 
                     if (tnOnlySebimtfclients == 1)
                     {
@@ -552,7 +552,7 @@ namespace Poatoobligation
 				{
 					if (Regex.Match(ex.StackTrace, @":line (\d+)$").Index > 0)
 					{
-						lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+						lnLinenumber = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)$").Groups[1].Value);
 					}
 				}
 				loLdcommon.gcErrormessage = "Error ==> " + ex.Message + Environment.NewLine + "Procedure : " + MethodBase.GetCurrentMethod().Name + " Line : " + lnLinenumber.ToString();
