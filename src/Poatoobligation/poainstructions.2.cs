@@ -142,7 +142,7 @@ namespace Poatoobligation
                     dtXmlInput.Rows[i]["PENDINGQTY"] = 0;
                 }
 
-                dtXmlInput.DefaultView.Sort = "STKEXCTYPECODE ASC";
+                dtXmlInput.DefaultView.Sort = "PARTYCODE ASC, STKEXCTYPECODE ASC";
                 dtXmlInput = dtXmlInput.DefaultView.ToTable();
 
                 string lcClientfilter = string.Empty;
@@ -184,6 +184,13 @@ namespace Poatoobligation
                                     lcFamilyfilter += ")";
                                     break;
                                 }
+                            }
+                            else
+                            {
+                                lcClientfilter += ")";
+                                lcBranchfilter += ")";
+                                lcBranchfilterTrn += ")";
+                                lcFamilyfilter += ")";
                             }
                         }
 
@@ -232,6 +239,10 @@ namespace Poatoobligation
                                         lcFobal += " 1=0)";
                                         break;
                                     }
+                                }
+                                else
+                                {
+                                    lcFobal += " 1=0)";
                                 }
                             }
                         }
@@ -327,6 +338,7 @@ namespace Poatoobligation
                     }
                 }
                 lcSqlstr += " UNION ALL SELECT L.PARTYCODE, L.AMOUNT FROM POA_LEDGER L, POA_CLIENTMASTER B WHERE B.FIRM_NO = L.FIRM_NO AND B.PARTYCODE = L.PARTYCODE AND L.VOUCHER_TYPE = 'DEPOSIT'";
+                lcSqlstr = lcSqlstr + " AND L.FIRM_NO = '" + loLdcommon.gcFirmnumber + "'";
                 if (tnClearbalance == 1)
                 {
                     if (tnTransfermodeclearance == 0)

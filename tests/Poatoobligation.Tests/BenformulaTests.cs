@@ -54,12 +54,20 @@ namespace Poatoobligation.Tests
             DataTable loRows = loResult.Tables[0];
             loRows.DefaultView.Sort = "STKEXCTYPECODE";
             Assert.Equal(new[] { 10.0, 5.0, 0.0 }, new[] { 0, 1, 2 }.Select(i => Convert.ToDouble(loRows.DefaultView[i]["PENDINGQTY"])));
+
+            loRows = Formula(Session(), Db.Xmlfile("PENDINGQTY:Double,STKEXCTYPECODE,PARTYCODE,BENFPENDINGQTY:Double,TRANSACTIONAMT:Double,TRANSACTIONDATE",
+                new object[] { 0, "A", "P1", 10, 100, "15/01/2025" }, new object[] { 0, "B", "P2", 5, 10, "15/01/2025" },
+                new object[] { 0, "C", "P1", 10, 100, "15/01/2025" })).Tables[0];
+            loRows.DefaultView.Sort = "STKEXCTYPECODE";
+            Assert.Equal(new[] { 10.0, 0.0, 5.0 }, new[] { 0, 1, 2 }.Select(i => Convert.ToDouble(loRows.DefaultView[i]["PENDINGQTY"])));
         }
 
         [Fact]
         public void Benformula_switches_change_what_the_ledger_counts()
         {
-            Db.Exec("INSERT INTO poa_ledger VALUES ('01', 'P1', 'B1', 'RECEIPT', TO_DATE('10-01-2025','dd-mm-yyyy'), NULL, 200, 0, 1, 2024)");
+            Db.Exec("INSERT INTO poa_ledger VALUES ('01', 'P1', 'B1', 'RECEIPT', TO_DATE('10-01-2025','dd-mm-yyyy'), NULL, 200, 0, 1, 2024)",
+                "INSERT INTO poa_clientmaster VALUES ('02', 'P1', 'B1', 'F1', NULL, NULL, NULL, NULL, NULL, NULL, TO_DATE('01-01-2025','dd-mm-yyyy'), 1, 0)",
+                "INSERT INTO poa_ledger VALUES ('02', 'P1', 'B1', 'DEPOSIT', TO_DATE('10-01-2025','dd-mm-yyyy'), NULL, 300, 1, 0, 2024)");
             Assert.Equal(1700m, Ledger(Formula(Session(), Pendingfile())));
             Assert.Equal(1500m, Ledger(Formula(Session(), Pendingfile(), tnClear: 1)));
             Assert.Equal(1700m, Ledger(Formula(Session(), Pendingfile(), tnClear: 1, tnTransfer: 1)));
@@ -77,6 +85,13 @@ namespace Poatoobligation.Tests
             loLdcommon.gaSubbranchho = new[] { "B2", "B1", "" };
             loLdcommon.gnFamilyfilter = 1;
             loLdcommon.gaSubbranchcode = new[] { "F1", "" };
+            Assert.Equal(1500m, Ledger(Formula(loLdcommon, Pendingfile())));
+
+            loLdcommon = Session("H2");
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "B2", "B1" };
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "F1" };
             Assert.Equal(1500m, Ledger(Formula(loLdcommon, Pendingfile())));
 
             loLdcommon = Session("H2");

@@ -27,8 +27,8 @@ namespace Poatoobligation.Tests
             return loLdcommon;
         }
 
-        private static DataTable Pledge(Ldcommon.ldclasslibrary loLdcommon, string tcXmlfile = "", string tcClientfilter = "") =>
-            new poainstructions().PoatoMarginPledge(new DateTime(2024, 12, 10), "", tcClientfilter, loLdcommon, new DateTime(2024, 12, 10), "00012345", "12081600", 1, tcXmlfile);
+        private static DataTable Pledge(Ldcommon.ldclasslibrary loLdcommon, string tcXmlfile = "", string tcClientfilter = "", string tcScripfilter = "") =>
+            new poainstructions().PoatoMarginPledge(new DateTime(2024, 12, 10), tcScripfilter, tcClientfilter, loLdcommon, new DateTime(2024, 12, 10), "00012345", "12081600", 1, tcXmlfile);
 
         private static string Stockfile(string tcDpid) => Db.Xmlfile("DP_ID,SCRIP_CD,TOT_QTY:Double", new object[] { tcDpid, "500010", 10 });
 
@@ -75,6 +75,10 @@ namespace Poatoobligation.Tests
             loLdcommon.gaSubbranchho = new string[76];
             Array.Fill(loLdcommon.gaSubbranchho, "X");
             Assert.Single(Pledge(loLdcommon).Rows);
+
+            loLdcommon = Session();
+            Assert.Null(Pledge(loLdcommon, tcScripfilter: "500020~500030"));
+            Assert.Equal("Error : No Data Found", loLdcommon.gcErrormessage);
 
             loLdcommon = Session("B1");
             loLdcommon.gcBranchcode = "S2";

@@ -27,7 +27,7 @@ namespace Poatoobligation.Tests
             Assert.True(new poainstructions().setPoastkupdate(lcFile, loLdcommon, new DateTime(2024, 12, 10), 2));
 
             DataTable loRows = Db.Query("SELECT * FROM firm001.files ORDER BY id");
-            Assert.Equal(100m, loRows.Rows[0]["sugpoapct"]);
+            Assert.Equal(50m, loRows.Rows[0]["sugpoapct"]);
             Assert.Equal(100m, loRows.Rows[0]["sugpoaamt"]);
             Assert.Equal(new DateTime(2024, 12, 10), loRows.Rows[0]["sugpoaupdt"]);
             Assert.Equal("RM9", loRows.Rows[0]["sugpoarmid1"]);

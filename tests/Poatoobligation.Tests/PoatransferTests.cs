@@ -54,6 +54,11 @@ namespace Poatoobligation.Tests
             Assert.Equal(new[] { "0" }, Column("SELECT ismapped FROM poaprchged_file"));
             Assert.Empty(Column("SELECT transtype FROM obl_trans"));
 
+            var loSession = Db.Session();
+            lcFile = Transferfile(new object[] { "No", 5, "B2", "OS2", "SC2", "ISIN2", "N2", "13", "Y" });
+            Assert.Equal("valid", Tonbfc(loSession, lcFile, "Full Transfer"));
+            Assert.Equal("valid", Tonbfc(loSession, lcFile, "Full Transfer"));
+
             var loLdcommon = Db.Session();
             Assert.Null(Tonbfc(loLdcommon, "/tmp/no-such-transfer.xml", "Full Transfer"));
             Assert.StartsWith("Instruction XML file does not exist in the path", loLdcommon.gcErrormessage);

@@ -117,7 +117,7 @@ namespace Poatoobligation
                     }
                     if (lcScripcode.Count != 0)
                     {
-                        OracleCommand loSqlcmd = loLdcommon.gcConn.CreateCommand();
+                        using OracleCommand loSqlcmd = loLdcommon.gcConn.CreateCommand();
                         OracleParameter loParascrip = new OracleParameter("tcScripcode", OracleDbType.NVarchar2, 10, ParameterDirection.Input);
                         OracleParameter loPardpid = new OracleParameter("tcDpId", OracleDbType.NVarchar2, 12, ParameterDirection.Input);
                         OracleParameter loParqty = new OracleParameter("tnQty", OracleDbType.Double);
@@ -367,6 +367,10 @@ namespace Poatoobligation
                     {
                         lcSqlcmd +=" and a.CLIENT_CD in ('" + SqlText(tcClientfilter).Replace("~", "','") + "')";
                     }
+                    if (!string.IsNullOrEmpty(tcScripfilter))
+                    {
+                        lcSqlcmd += " and b.scrip_cd in ('" + SqlText(tcScripfilter).Replace("~", "','") + "')";
+                    }
 
                     if (tcPledgeedpid.Substring(0, 2) == "63")
                     {
@@ -490,6 +494,10 @@ namespace Poatoobligation
                     {
                         lcSqlcmd +=" and a.CLIENT_CD in ('" + SqlText(tcClientfilter).Replace("~", "','") + "')";
                     }
+                    if (!string.IsNullOrEmpty(tcScripfilter))
+                    {
+                        lcSqlcmd += " and b.scrip_cd in ('" + SqlText(tcScripfilter).Replace("~", "','") + "')";
+                    }
 
                     if (tcPledgeedpid.Substring(0, 2) == "63")
                     {
@@ -597,7 +605,7 @@ namespace Poatoobligation
                 {
                     if (Regex.Match(loErr.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        lnLine = Convert.ToInt32(loErr.StackTrace.Substring(loErr.StackTrace.IndexOf(":line", 0) + 6));
+                        lnLine = Convert.ToInt32(Regex.Match(loErr.StackTrace, @":line (\d+)$").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + loErr.Message + Environment.NewLine +
@@ -612,7 +620,7 @@ namespace Poatoobligation
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
                 loLdcommon.gcConn.Dispose();

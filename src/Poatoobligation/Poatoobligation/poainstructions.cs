@@ -21,6 +21,7 @@ namespace Poatoobligation
             List<string> lcRmtrlmatch;
             List<string> lcPosid;
             List<double> lnSuggestamt;
+            List<double> lnSuggestpct;
             try {
                 if (loLdcommon.gcConn.State != ConnectionState.Open)
                 {
@@ -60,6 +61,7 @@ namespace Poatoobligation
                 lcRmtrl = new List<string>();
                 lcRmtrlmatch = new List<string>();
                 lnSuggestamt = new List<double>();
+                lnSuggestpct = new List<double>();
 
                 for (int i=0; i <= loPoaTbl.Rows.Count - 1; i++)
                 {
@@ -112,6 +114,9 @@ namespace Poatoobligation
                     lcRmids.Add(Convert.ToString(loPoaTbl.Rows[i]["rmid"]));
                     lcPosid.Add(Convert.ToString(loPoaTbl.Rows[i]["posaid1"]));
                     lnSuggestamt.Add(Convert.ToDouble(loPoaTbl.Rows[i]["suggestamt"]));
+                    // the percentage of the amount that the suggestion is checked against above
+                    double lnBase = tnCalledfrom == 1 ? Math.Abs(Convert.ToDouble(loPoaTbl.Rows[i]["netphyupackbillamt"])) : Convert.ToDouble(loPoaTbl.Rows[i]["prab"]);
+                    lnSuggestpct.Add(lnBase == 0 ? 0 : Math.Round(Convert.ToDouble(loPoaTbl.Rows[i]["suggestamt"]) * 100 / lnBase, 2));
 
                 }
 
@@ -138,7 +143,7 @@ namespace Poatoobligation
                     Oracle.ManagedDataAccess.Client.OracleParameter Param06 = new Oracle.ManagedDataAccess.Client.OracleParameter("title2", Oracle.ManagedDataAccess.Client.OracleDbType.Double);
                     Oracle.ManagedDataAccess.Client.OracleParameter Param07 = new Oracle.ManagedDataAccess.Client.OracleParameter("title3", Oracle.ManagedDataAccess.Client.OracleDbType.Date);
 
-                    Param01.Value = lnSuggestamt.ToArray();
+                    Param01.Value = lnSuggestpct.ToArray();
                     Param02.Value = lcRmtrl.ToArray();
                     Param03.Value = lcRmtrlmatch.ToArray();
                     Param04.Value = lcRmids.ToArray();
@@ -178,7 +183,7 @@ namespace Poatoobligation
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line \d+$"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
-                    { lnLineNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line") + 6)); }
+                    { lnLineNumber = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Value.Substring(6)); }
                 }
                 loLdcommon.gcErrormessage = "" + ex.Message + Environment.NewLine + " Error occured at Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line number : " + lnLineNumber.ToString();
               
@@ -195,6 +200,7 @@ namespace Poatoobligation
             }
             finally
             {
+                lcFindeUpdSQLCmds?.Dispose();
                 loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = null;
 

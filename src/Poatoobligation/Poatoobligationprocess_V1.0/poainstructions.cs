@@ -17,7 +17,7 @@ namespace Poatoobligation
         public string poatonbfcUpdation(string tcXmlfilename, string tcFilePath, System.DateTime tdPoadate, string tcExchCode, string tcBookType, int tnVallan, System.DateTime tdTranDate, string tcBendpid, string tcBendpcode, double tnToBeHold, string tcSecuritiesFirm, string tcTransferType, string tcReasonForTransfer, Ldcommon.ldclasslibrary loLdcommon, Ldmasters.ldclasslibrary loLdmasters, LdAddon.ldclasslibrary loLdAddon)
         {
             string lcSqlStatement = string.Empty;
-            OracleCommand loGCommand = loLdcommon.gcConn.CreateCommand();
+            using OracleCommand loGCommand = loLdcommon.gcConn.CreateCommand();
             OracleTransaction lotrans = default(OracleTransaction);
             loGCommand.Transaction = lotrans;
 
@@ -115,8 +115,8 @@ namespace Poatoobligation
                 OracleParameter BloodGrp = new OracleParameter("lcCltidD", OracleDbType.Char, 10, ParameterDirection.Input);
                 OracleParameter NatinalID = new OracleParameter("lcTransactiontype", OracleDbType.Char, 10, ParameterDirection.Input);
                 OracleParameter yrydesc = new OracleParameter("tdTrandate", OracleDbType.Date, 10, ParameterDirection.Input);
-                OracleParameter mname = new OracleParameter("lcNeantToNsdlInteg", OracleDbType.Char, 4, ParameterDirection.Input);
-                OracleParameter BCCerti = new OracleParameter("lcNeantToNsdlInteg2", OracleDbType.Char, 4, ParameterDirection.Input);
+                OracleParameter mname = new OracleParameter("lcNeantToNsdlInteg", OracleDbType.Char, 8, ParameterDirection.Input);
+                OracleParameter BCCerti = new OracleParameter("lcNeantToNsdlInteg2", OracleDbType.Char, 8, ParameterDirection.Input);
                 OracleParameter gname = new OracleParameter("tnIntegnumb", OracleDbType.Double, 10, ParameterDirection.Input);
                 OracleParameter caddesc = new OracleParameter("lcSegDetail", OracleDbType.Char, 10, ParameterDirection.Input);
                 OracleParameter cyear = new OracleParameter("lcReasonCode", OracleDbType.Char, 10, ParameterDirection.Input);
@@ -145,6 +145,7 @@ namespace Poatoobligation
 
                             loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
                             loLdcommon.moDataadapter.Fill(loDt);
+                            loLdcommon.moDataadapter.Dispose();
                             double lcWith1 = Convert.ToDouble(loDt.Rows[0]["With1"]);
                             double lcWith2 = Convert.ToDouble(loDt.Rows[0]["With2"]);
 
@@ -313,6 +314,7 @@ namespace Poatoobligation
                                     "  And b.ToIno Is Null) With2 From Dual";
                             loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
                             loLdcommon.moDataadapter.Fill(loDt1);
+                            loLdcommon.moDataadapter.Dispose();
                             double lcWith1 = Convert.ToDouble(loDt1.Rows[0]["With1"]);
                             double lcWith2 = Convert.ToDouble(loDt1.Rows[0]["With2"]);
 
@@ -438,17 +440,21 @@ namespace Poatoobligation
                     }
                     lotrans.Commit();
                 }
+                else
+                {
+                    lotrans.Rollback();
+                }
                 return "valid";
             }
 
             catch (Exception ex)
             {
                 int currentLineNumber = 0;
-                if (Regex.IsMatch(ex.StackTrace, "temp\\\\"))
+                if (Regex.IsMatch(ex.StackTrace, @":line \d+"))
                 {
-                    if (Regex.Match(ex.StackTrace, "temp\\\\").Index > 0)
+                    if (Regex.Match(ex.StackTrace, @":line \d+").Index > 0)
                     {
-                        currentLineNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("temp\\", 0) + 6));
+                        currentLineNumber = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line \d+").Value.Substring(6));
                     }
                 }
 
