@@ -79,9 +79,9 @@ namespace Poatoobligation
 				DataTable dataTable2 = new DataTable();
 				text3 = "select pledge_confirm_cutoff_h, pledge_confirm_cutoff_m from product_settings ";
 				text3 = text3 + " where firmnumber=:pa_firmnumber";
-				text3 = text3 + " and trim(to_char(to_date('" + dateTime.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY'), 'DAY')) in week_off ";
+				text3 = text3 + " and trim(to_char(to_date('" + dateTime.ToString("dd-MM-yyyy") + "','DD-MM-YYYY'), 'DAY')) in week_off ";
 				text3 = text3 + " and product_category='" + text2 + "'";
-				OracleCommand oracleCommand2 = new OracleCommand(text3, loLdcommon.gcConn);
+				using OracleCommand oracleCommand2 = new OracleCommand(text3, loLdcommon.gcConn);
 				oracleCommand2.Parameters.Add("pa_firmnumber", OracleDbType.Varchar2).Value = loLdcommon.gcFirmnumber;
 				loLdcommon.moDataadapter = new OracleDataAdapter(oracleCommand2);
 				loLdcommon.moDataadapter.Fill(dataTable2);
@@ -383,7 +383,9 @@ namespace Poatoobligation
 			}
 			finally
 			{
-				loLdcommon.moDataadapter.Dispose();
+				oracleTransaction?.Dispose();
+				oracleCommand?.Dispose();
+				loLdcommon.moDataadapter?.Dispose();
 				loLdcommon.moDataadapter = null;
 				loLdcommon.gcConn.Dispose();
 				loLdcommon.gcConn = null;

@@ -35,8 +35,9 @@ namespace Poatoobligation.Tests
         [Fact]
         public void Reversal_writes_a_jv_line_per_trailer_row()
         {
+            Db.Exec("INSERT INTO vm$to_instruction_trailer VALUES ('OR1', 'JV002', 'JV001', 'T', '02', 2024, 'Default', 'A', 'C', 'W', 'G', 'G2', 'T', 'TW', 1, 1, 1, 0)");
             var loLdcommon = Session();
-            DataTable loRows = Reversal(loLdcommon, out string lcFile);
+            DataTable loRows = Reversal(loLdcommon, out string lcFile, "JV000", "JV005");
 
             Assert.Equal("0128665 Records Selected for processing - 2", loLdcommon.gcErrormessage);
             DataRow loRow = loRows.Rows[1];
@@ -45,6 +46,9 @@ namespace Poatoobligation.Tests
             Assert.StartsWith(mcFolder + "POATONSE_", lcFile);
             Assert.Equal(new[] { "RS1   0000042|10-Dec-2024|NSE|5002|OR1 |||01|12.5|Custom|N1|N2|N3|N4|||||" }, File.ReadAllLines(lcFile));
             Assert.Null(loLdcommon.gcConn);
+
+            Reversal(Session(), out lcFile);
+            Assert.StartsWith("RS1   0000043|", File.ReadAllText(lcFile));
         }
 
         [Fact]
@@ -56,7 +60,7 @@ namespace Poatoobligation.Tests
             Assert.Null(lcFile);
 
             loLdcommon = Session();
-            Assert.Null(Reversal(loLdcommon, out _, "JV001", "JV009"));
+            Assert.Null(Reversal(loLdcommon, out _, "JV003", "JV009"));
             Assert.Equal("0275056 No JV's found in the given criteria", loLdcommon.gcErrormessage);
 
             Db.Exec("DELETE FROM adjust_near_series");

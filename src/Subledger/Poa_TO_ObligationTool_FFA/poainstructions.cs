@@ -25,7 +25,7 @@ namespace Poatoobligation
 			System.Data.DataTable loSetupdt;
 			System.Data.DataTable loSeriesdt;
 			string lcFilepath;
-			System.IO.StreamWriter lcWrite;
+			System.IO.StreamWriter lcWrite = null;
 			string lcOutputtext;
 			string lcSeries;
 			System.Data.DataTable loAdjneariojvdt;
@@ -201,8 +201,8 @@ namespace Poatoobligation
 
 				lcSqlcommand += " from VM$TO_INSTRUCTION_TRAILER  where ";
 				lcSqlcommand = lcSqlcommand + "firm_number = :firm_number ";
-				lcSqlcommand = lcSqlcommand + "and instruction_origin = :start_jvnumber ";
-				lcSqlcommand = lcSqlcommand + "and instruction_number = :end_jvnumber ";
+				lcSqlcommand = lcSqlcommand + "and instruction_number >= :start_jvnumber ";
+				lcSqlcommand = lcSqlcommand + "and instruction_number <= :end_jvnumber ";
 				lcSqlcommand = lcSqlcommand + "and financial_year = :financial_year ";
                 lcSqlcommand += " AND narrations <> -1";
                 lcSqlcommand += " order by sequence_number";
@@ -254,9 +254,11 @@ namespace Poatoobligation
                 lcSqlcommand += "applicant_code,counterparty_code,warehouse_code,grn_number,grn_number2,to_number_code,target_warehouse_code";
 
 				lcSqlcommand += " from VM$TO_INSTRUCTION_TRAILER  where ";
-                lcSqlcommand += " NARRATIONS <> -1 GROUP BY origin,firm_number,financial_year,applicant_code,counterparty_code,warehouse_code,grn_number,grn_number2,to_number_code,target_warehouse_code";
+                lcSqlcommand += " firm_number = :firm_number and financial_year = :financial_year and NARRATIONS <> -1 GROUP BY origin,firm_number,financial_year,applicant_code,counterparty_code,warehouse_code,grn_number,grn_number2,to_number_code,target_warehouse_code";
                 lcSqlcommand += " ORDER BY ORIGIN ";
 				loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
+				loLdcommon.moDataadapter.SelectCommand.Parameters.Add("firm_number", loLdcommon.gcFirmnumber);
+				loLdcommon.moDataadapter.SelectCommand.Parameters.Add("financial_year", loLdcommon.gnFinancialyear);
 				loLdconsolidateddt = new System.Data.DataTable();
 				loLdcommon.moDataadapter.Fill(loLdconsolidateddt);
 				lnSerialnumber = 0;
@@ -363,6 +365,17 @@ namespace Poatoobligation
 						lnSerialnumber = Convert.ToInt32(loSeriesdt.Rows[0]["serial_number"]);
 						lcSerialnumber = lnSerialnumber.ToString().Trim();
 						lcSeriesseries = Convert.ToString(loAdjneariojvdt.Rows[i]["origin"]);
+						// the number given to this origin is taken: the series moves on to the next one
+						lcSqlcommand = "update adjust_near_series set serial_number = :serial_number where firm_number = :firm_number";
+						lcSqlcommand = lcSqlcommand + " and financial_year = :financial_year and code = :series_code and sub_code = :series_tag";
+						loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand(lcSqlcommand, loLdcommon.gcConn);
+						loCommand.BindByName = true;
+						loCommand.Parameters.Add("serial_number", lnSerialnumber + 1);
+						loCommand.Parameters.Add("firm_number", loLdcommon.gcFirmnumber);
+						loCommand.Parameters.Add("financial_year", loLdcommon.gcFinancialyear);
+						loCommand.Parameters.Add("series_code", tcSeriescode);
+						loCommand.Parameters.Add("series_tag", tcSeriestag);
+						loCommand.ExecuteNonQuery();
 					}
 
 					System.Data.DataRow loNewrow = loLdconsolidateddt.NewRow();
@@ -451,6 +464,10 @@ namespace Poatoobligation
 				}
 				loLdcommon.gcErrormessage = "0128696 " + ex.Message + Environment.NewLine + "0128743 " + MethodBase.GetCurrentMethod().Name + " - " + lcMethodname;
 				loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, "", "0K", lcSqlcommand);
+				if (lcWrite != null)
+				{
+					lcWrite.Close();
+				}
 				if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 				{
 					loLdcommon.gcConn.Close();

@@ -436,6 +436,16 @@ namespace Poatoobligation
                     loLdcommon.moDataadapter = new OracleDataAdapter(lssql, loLdcommon.gcConn);
 
                     int lnFill1 = loLdcommon.moDataadapter.Fill(loSeriesmaster);
+                    if (loSeriesmaster.Rows.Count == 0)
+                    {
+                        loTmpfilestream.Close();
+                        loLdcommon.gcErrormessage = "Not able to find invoice with specified search criteria.";
+                        if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        {
+                            loLdcommon.gcConn.Close();
+                        }
+                        goto EndLine;
+                    }
 
                     lnserial = Convert.ToInt32(loSeriesmaster.Rows[0][X("058")]);
 
@@ -545,6 +555,10 @@ namespace Poatoobligation
 
                 loLdcommon.gcErrormessage = X("097") + ex.Message + Environment.NewLine + X("098") + System.Reflection.MethodBase.GetCurrentMethod().Name + X("099") + azureVendorErrorLineNumber;
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, "", X("064"), lssql);
+                if (loTmpfilestream != null)
+                {
+                    loTmpfilestream.Close();
+                }
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
