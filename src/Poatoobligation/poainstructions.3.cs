@@ -158,7 +158,7 @@ namespace Poatoobligation
                 lcSqlcommand = lcSqlcommand + @"      and n_scripmaster.scripcode=n_dppo.scripcode ";
                 lcSqlcommand = lcSqlcommand + @"      and n_dppoavl.scripcode=n_scripmaster.scripcode ";
                 lcSqlcommand = lcSqlcommand + @"      and n_partnerhosubbranch.firmnumber='" + Sqlescape(loLdcommon.gcFirmnumber) + @"'" + lcSubbranchho + lcSubbranchcode;
-                lcSqlcommand = lcSqlcommand + @"      and trunc(n_dppoavl.poatitraxmlfiledate)=to_date('" + tdPoadate.ToString("dd/MMM/yyyy") + @"','dd/mon/yyyy') ";
+                lcSqlcommand = lcSqlcommand + @"      and trunc(n_dppoavl.poatitraxmlfiledate)=to_date('" + tdPoadate.ToString("dd/MM/yyyy") + @"','dd/mm/yyyy') ";
                 string[] laScripfilter = tcScripfilter.Replace("'", "").Split(',');
                 decimal[] laScripvalues = new decimal[laScripfilter.Length];
                 String lcScripparams = string.Empty;
@@ -241,7 +241,7 @@ namespace Poatoobligation
                 if (Regex.IsMatch(e.StackTrace, @":line\s\d+"))
                 {
                     if (Regex.Match(e.StackTrace, @":line\s\d+").Index > 0)
-                        lnlineno = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(@":line", 0) + 6));
+                        lnlineno = Convert.ToInt32(Regex.Match(e.StackTrace, @":line\s\d+").Value.Substring(6));
                 }
                 loLdcommon.gcErrormessage = @"Error! Message :" + e.Message + Environment.NewLine + @"Function Name:" + MethodBase.GetCurrentMethod().Name + @" Line No:" + lnlineno.ToString();
                 loLdcommon.WriteToErrorLog(loLdcommon.gcModuleName, e.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSqlcommand);
@@ -254,7 +254,7 @@ namespace Poatoobligation
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

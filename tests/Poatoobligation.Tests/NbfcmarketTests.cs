@@ -39,8 +39,9 @@ namespace Poatoobligation.Tests
 
             Assert.Equal("Ok1", loLdcommon.gcErrormessage);
             Assert.Equal(100m, Convert.ToDecimal(loRows.Rows[0]["INSTQTY"]));
-            Assert.StartsWith("{'Productdata':  [ {'CompanyISIN':'INE002A01018','NSDLCORPORATEINSTRUCTIONS100', 'DpID':'U1', 'ClientID':'12345678','00000001'",
+            Assert.StartsWith("{'Productdata':  [ {'CompanyISIN':'INE002A01018','Quantity':'100', 'DpID':'U1', 'ClientID':'12345678','AccountNo':'00000001', 'Brokercode':",
                 (string)loRows.Rows[0]["FILES_RECORDS"]);
+            Assert.EndsWith("','DownloadID':'NSDLCORPORATEINSTRUCTIONS'} ] }", (string)loRows.Rows[0]["FILES_RECORDS"]);
             Assert.Equal(ConnectionState.Closed, loLdcommon.gcConn.State);
         }
 

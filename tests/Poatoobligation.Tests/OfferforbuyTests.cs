@@ -19,8 +19,8 @@ namespace Poatoobligation.Tests
                 "INSERT INTO hpasys_corporate_actn_mst VALUES ('S1', 'ISIN_CHANGE', TO_DATE('01-05-2024','dd-mm-yyyy'))");
         }
 
-        private static DataTable Instructions(Ldcommon.ldclasslibrary loLdcommon) =>
-            new poainstructions().Offerforbuymarketinstruction(new DateTime(2024, 12, 10), "", loLdcommon, new DateTime(2024, 4, 1), 1);
+        private static DataTable Instructions(Ldcommon.ldclasslibrary loLdcommon, int tnIncludePledgestocks = 1) =>
+            new poainstructions().Offerforbuymarketinstruction(new DateTime(2024, 12, 10), "", loLdcommon, new DateTime(2024, 4, 1), tnIncludePledgestocks);
 
         [Fact]
         public void Offerforbuy_lists_the_holdings_of_changed_isins()
@@ -31,6 +31,10 @@ namespace Poatoobligation.Tests
             Assert.Equal("Instructions Found: 1", loLdcommon.gcErrormessage);
             Assert.Equal(new object[] { "BR1", "IN30000010000001", "IN300000", "INE000A01010", 100m, 30m }, loRows.Rows[0].ItemArray);
             Assert.Null(loLdcommon.gcConn);
+
+            Db.Exec("INSERT INTO hpasys_dmat_rep VALUES ('001', 'IN30000010000001', 'C', 'PLEDGE0002', '990C', 'S1', 'INE000A01010', '+', 20, NULL)");
+            loRows = Instructions(Db.Session(), 0);
+            Assert.Equal(new object[] { 100m, 30m }, new[] { loRows.Rows[0]["BL_HQTY"], loRows.Rows[0]["PLEDGEQTY"] });
         }
 
         [Fact]

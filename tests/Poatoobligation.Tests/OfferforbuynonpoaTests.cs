@@ -42,6 +42,7 @@ namespace Poatoobligation.Tests
         [Fact]
         public void Offerforbuynonpoa_lists_the_open_pledge_lines_of_a_client()
         {
+            Db.Exec("INSERT INTO api_isinscripmap VALUES ('INE003A01018', TO_DATE('01-01-2020','dd-mm-yyyy'), 'TCS', 1)");
             var loLdcommon = Headoffice();
             DataTable loRows = Instructions(loLdcommon, "= '" + Boid + "'", false);
 
@@ -70,6 +71,14 @@ namespace Poatoobligation.Tests
             loLdcommon.gcBranchid = "H02";
             loLdcommon.gnSubho = 1;
             loLdcommon.gaSubbranchho = new[] { "B02", "B01", "" };
+            Assert.Single(Instructions(loLdcommon, "= '" + Boid + "'", false).Rows);
+
+            loLdcommon = Db.Session();
+            loLdcommon.gcBranchid = "H02";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "B02", "B01" };
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "B01" };
             Assert.Single(Instructions(loLdcommon, "= '" + Boid + "'", false).Rows);
 
             loLdcommon = Db.Session();

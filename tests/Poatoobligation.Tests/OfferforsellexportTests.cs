@@ -21,8 +21,8 @@ namespace Poatoobligation.Tests
                 "INSERT INTO n_dppoavl VALUES ('001', 'P1', 'NS500325', 10, 'V', 'INE002A01018', 'D', TO_DATE('10-12-2024 10:00','dd-mm-yyyy hh24:mi'), 'NSE', 1)");
         }
 
-        private DataTable Export(Ldcommon.ldclasslibrary loLdcommon, string tcOperation, out string tcFile, string tcScrips = "500325") =>
-            new poainstructions().Offerforsellexport(new DateTime(2024, 12, 10), tcScrips, loLdcommon, "NSE", tcOperation, mcFolder, out tcFile);
+        private DataTable Export(Ldcommon.ldclasslibrary loLdcommon, string tcOperation, out string tcFile, string tcScrips = "500325", string tcFolder = null) =>
+            new poainstructions().Offerforsellexport(new DateTime(2024, 12, 10), tcScrips, loLdcommon, "NSE", tcOperation, tcFolder ?? mcFolder, out tcFile);
 
         [Fact]
         public void Offerforsellexport_writes_the_export_file()
@@ -77,6 +77,11 @@ namespace Poatoobligation.Tests
             Assert.Null(Export(loLdcommon, "FO", out _, ""));
             Assert.StartsWith("Error! Message :", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
+
+            loLdcommon.gcConn = new Oracle.ManagedDataAccess.Client.OracleConnection(Db.Connectionstring);
+            loLdcommon.gcConn.Open();
+            Assert.Null(Export(loLdcommon, "FO", out _, tcFolder: "/dev/null/poa"));
+            Assert.StartsWith("Unable to create directory /dev/null/poa", loLdcommon.gcErrormessage);
         }
     }
 }

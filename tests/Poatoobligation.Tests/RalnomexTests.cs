@@ -61,6 +61,14 @@ namespace Poatoobligation.Tests
             loLdcommon = Db.Session();
             loLdcommon.gcBranchid = "41";
             loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "1", "3" };
+            loLdcommon.gnDealerfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "D9", "D1" };
+            Assert.Single(Listing(loLdcommon).Rows);
+
+            loLdcommon = Db.Session();
+            loLdcommon.gcBranchid = "41";
+            loLdcommon.gnSubho = 1;
             loLdcommon.gaSubbranchho = new[] { "1", "" };
             loLdcommon.gnDealerfilter = 1;
             loLdcommon.gaSubbranchcode = new[] { "D9", "" };

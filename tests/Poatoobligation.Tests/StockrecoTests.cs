@@ -62,6 +62,11 @@ namespace Poatoobligation.Tests
             Assert.Equal(new object[] { 1000m, 600m }, new[] { loRow["NOMINAL_PRINCIPAL"], loRow["FOUNDNOMVALUE"] });
 
             loLdcommon = Session("H0001");
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "B1" };
+            Assert.Equal(1000m, Reco(loLdcommon).Rows[0]["NOMINAL_PRINCIPAL"]);
+
+            loLdcommon = Session("H0001");
             loLdcommon.gcBranchcode = "B1";
             Assert.Equal(1000m, Reco(loLdcommon).Rows[0]["NOMINAL_PRINCIPAL"]);
 

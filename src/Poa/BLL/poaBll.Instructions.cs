@@ -76,6 +76,10 @@ namespace Poatoobligation
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    loExternalBrachCode = loExternalBrachCode + "' ')";
+                                }
                             }
 
                             if ((loLdcommon.gnFamilyfilter == 1) || (loLdcommon.gnSubFamilyfilter == 1) || (loLdcommon.gnDealerfilter == 1) || (loLdcommon.gnTeamleaderfilter == 1) || (loLdcommon.gnIntroducerfilter == 1) || (loLdcommon.gnRelationshipfilter == 1) || (loLdcommon.gnCurDealerfilter == 1))
@@ -123,6 +127,10 @@ namespace Poatoobligation
                                             loExternalHead = loExternalHead + "' ')";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        loExternalHead = loExternalHead + "' ')";
                                     }
                                 }
                             }
@@ -274,6 +282,7 @@ namespace Poatoobligation
                     lcSqlcommand = lcSqlcommand + "and trim(api_isinscripmap.cscripcode) is not null ";
                     lcSqlcommand = lcSqlcommand + "and csmsysctrl3.ccms021 = 'NSDL' ";
                     lcSqlcommand = lcSqlcommand + "and rawisin.ccmp001isin is not null ";
+                    lcSqlcommand = lcSqlcommand + "and api_isinscripmap.ccmp001isin = tnseiscrip.ccisin and rawisin.ccmp001isin = tnseiscrip.ccisin ";
                     lcSqlcommand = lcSqlcommand + "and csmsysctrl3.ccms036 = 'I' ";
                     lcSqlcommand = lcSqlcommand + "and csmdpbac.ccdp001ccid not like '30%'  ";
 
@@ -428,6 +437,7 @@ namespace Poatoobligation
                     lcSqlcommand = lcSqlcommand + "and trim(api_isinscripmap.cscripcode) is not null ";
                     lcSqlcommand = lcSqlcommand + "and csmsysctrl3.ccms021 = 'NSDL' ";
                     lcSqlcommand = lcSqlcommand + "and rawisin.ccmp001isin is not null ";
+                    lcSqlcommand = lcSqlcommand + "and api_isinscripmap.ccmp001isin = tnseiscrip.ccisin and rawisin.ccmp001isin = tnseiscrip.ccisin ";
                     lcSqlcommand = lcSqlcommand + "and csmsysctrl3.ccms036 = 'I' ";
                     lcSqlcommand = lcSqlcommand + "and csmdpbac.ccdp001ccid not like '30%'  ";
 

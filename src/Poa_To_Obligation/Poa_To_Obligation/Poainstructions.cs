@@ -186,7 +186,7 @@ namespace Poatoobligation
 
                     DataRow dRow;
 
-                    StreamReader OsReader = File.OpenText(tcResponseFile);
+                    using StreamReader OsReader = File.OpenText(tcResponseFile);
                     string ln = OsReader.ReadLine();
 
                     while (OsReader.Peek() != -1)
@@ -1033,16 +1033,15 @@ namespace Poatoobligation
                     {
                         dtInstruction.Rows[loCnt]["files_records"] =
                             ("{'Productdata':  [ {'CompanyISIN':'" +
-                             Convert.ToString(dtInstruction.Rows[loCnt]["isin_code"]) + "','" +
-                             lcInternaldownloadid +
+                             Convert.ToString(dtInstruction.Rows[loCnt]["isin_code"]) + "','Quantity':'" +
                              Convert.ToString(Convert.ToDouble(dtInstruction.Rows[loCnt]["instqty"])).Trim() +
                              "', 'DpID':'" + Convert.ToString(dtInstruction.Rows[loCnt]["party_usercode"]).Trim() +
-                             "', 'ClientID':'" + Convert.ToString(dtInstruction.Rows[loCnt]["party_id"]).Trim() + "','" +
+                             "', 'ClientID':'" + Convert.ToString(dtInstruction.Rows[loCnt]["party_id"]).Trim() + "','AccountNo':'" +
                              Convert.ToString(dtInstruction.Rows[loCnt]["party_acno"]).Trim() +
-                             "', 'Brokercode':'" + Convert.ToString(dtInstruction.Rows[loCnt]["party_panno"]).Trim() + "','" +
-                             Convert.ToString(dtInstruction.Rows[loCnt]["party_aaccno"]).Trim() + "','" +
-                             Convert.ToString(Convert.ToInt32(dtInstruction.Rows[loCnt]["setlno"])) +
-                             lcInternaldownloadid);
+                             "', 'Brokercode':'" + Convert.ToString(dtInstruction.Rows[loCnt]["party_panno"]).Trim() + "','BankAccountNo':'" +
+                             Convert.ToString(dtInstruction.Rows[loCnt]["party_aaccno"]).Trim() + "','SettlementNo':'" +
+                             Convert.ToString(Convert.ToInt32(dtInstruction.Rows[loCnt]["setlno"])) + "','DownloadID':'" +
+                             lcInternaldownloadid + "'} ] }");
                     }
                 }
 
@@ -1061,7 +1060,7 @@ namespace Poatoobligation
                 {
                     if (Regex.Match(loException.StackTrace, ":line").Index > 0)
                     {
-                        lnLineno = Convert.ToInt32(loException.StackTrace.Substring(loException.StackTrace.IndexOf(":line ", 0) + 6));
+                        lnLineno = Convert.ToInt32(Regex.Match(loException.StackTrace, @":line \d+").Value.Substring(6));
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + loException.Message + Environment.NewLine + "Method : " +

@@ -201,7 +201,7 @@ namespace Poatoobligation
             finally
             {
                 lcFindeUpdSQLCmds?.Dispose();
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
                 loLdcommon.gcConn.Dispose();

@@ -56,6 +56,10 @@ namespace Poatoobligation
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcBranchfilter = (lcBranchfilter + " ") + ") ";
+                                }
                             }
                             if (((((((loLdcommon.gnFamilyfilter == 1) || (loLdcommon.gnSubFamilyfilter == 1)) 
                             || (loLdcommon.gnDealerfilter == 1)) || (loLdcommon.gnTeamleaderfilter == 1)) 
@@ -107,6 +111,10 @@ namespace Poatoobligation
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcSubBranchfilter = (lcSubBranchfilter + " ") + ") ";
+                                    }
                                 }
                             }
                         }
@@ -137,7 +145,7 @@ namespace Poatoobligation
                 lcParameter = lcParameter + "       where nvl(record_status,'0')='0' and customer_account.firm_number = '" + loLdcommon.gcFirmnumber.Replace("'", "''") + "'";
                 lcParameter = lcParameter + "       and nvl(customer_account.customer_acc_owtype2, '99')='99' and nvl(customer_account.customer_acc_owtype, '99')='99'";
                 lcParameter = lcParameter + "       and customer_account.firm_number = '" + loLdcommon.gcFirmnumber.Replace("'", "''") + "'" + lcBranchfilter + lcSubBranchfilter;
-                lcParameter = lcParameter + "      ) beneficiary on (beneficiary.beneficiary_code = beneficiary_det.beneficiary_code) where nvl(beneficiary_det.record_status,'0')='0' and nvl(beneficiary_det.filler_2,'0') in ('ELC','SLA') and beneficiary_det.from_date <= to_date('" + tdPoadate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy')";
+                lcParameter = lcParameter + "      ) beneficiary on (beneficiary.beneficiary_code = beneficiary_det.beneficiary_code) where nvl(beneficiary_det.record_status,'0')='0' and nvl(beneficiary_det.filler_2,'0') in ('ELC','SLA') and beneficiary_det.from_date <= to_date('" + tdPoadate.ToString("dd-MM-yyyy") + "','dd-mm-yyyy')";
                 lcParameter = lcParameter + "     ) beneficiary on broker_transaction.cp_code = beneficiary.cp_code and broker_transaction.beneficiary_client_code = beneficiary.beneficiary_client_code and broker_transaction.beneficiary_acc_no = beneficiary.beneficiary_acc_no and nvl(opening_closing_yn,'N')<>'Y' and isin_code = '" + tcScripfilter.Replace("'","''") + "'";
                 lcParameter = lcParameter + "     and exchange_code = '" + tcExchangecode.Replace("'", "''") + "'";
                 lcParameter = lcParameter + "     ) bopendingtrans left outer join (select max(bo_acc_dtls_seqid) as max_acc_dtls_seqid, firm_number, bo_acc_no from bo_account_details group by firm_number, bo_acc_no) max_bo_account_details";
@@ -172,7 +180,7 @@ namespace Poatoobligation
                 int lnErrorLine = 0;
                 if (Regex.IsMatch(ex.StackTrace, @":line (\d+)$")) {
                     if (Regex.Match(ex.StackTrace, @":line (\d+)$").Index > 0) {
-                        lnErrorLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        lnErrorLine = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)$").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error: " + ex.Message + Environment.NewLine + "Procedure Name : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "\n" + "Line Number : " + lnErrorLine.ToString();
@@ -183,7 +191,7 @@ namespace Poatoobligation
                 return null;
             }
             finally {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
@@ -278,7 +286,7 @@ namespace Poatoobligation
                         + " market_rate, instruction_remarks, order_date, trade_date)"
                         + " SELECT '' as prof_inst_id, bo_id || to_char(kms_seq.nextval),";
                     cmd.CommandText = cmd.CommandText + " '" + loLdcommon.gcFirmnumber.Replace("'", "''") + "' as firm_number, bo_id, order_no, order_seq_no, settlement_no, nvl((select obligation_marking from ft_t_ob where ft_t_ob.order_no = td.order_no and ft_t_ob.order_seq_no = td.order_seq_no), offer_or_obligation) as offer_or_obligation,";
-                    cmd.CommandText = cmd.CommandText + " order_qty, exec_qty, isin_code, exchange_code, to_date('" + tdPoadate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') as instruction_date, security_hold_qty, market_rate, remarks, order_date, trade_date";
+                    cmd.CommandText = cmd.CommandText + " order_qty, exec_qty, isin_code, exchange_code, to_date('" + tdPoadate.ToString("dd-MM-yyyy") + "','dd-mm-yyyy') as instruction_date, security_hold_qty, market_rate, remarks, order_date, trade_date";
                     cmd.CommandText += " FROM td_rmks_tmp td where isin_code = :isin_code and bo_id = :bo_id and order_no = :order_no and order_seq_no = :order_seq_no and order_qty = :order_qty and (order_no, order_seq_no) not in ";
                     cmd.CommandText += " (select order_no1, order_seq_no1 from obpending_trans_check where";
                     cmd.CommandText = cmd.CommandText + "  firm_number = '" + loLdcommon.gcFirmnumber.Replace("'", "''") + "' and bride_number1 is not null and observation_yn1 = 'N' and";
@@ -352,7 +360,7 @@ namespace Poatoobligation
                 int lnErrorLine = 0;
                 if (Regex.IsMatch(ex.StackTrace, @":line (\d+)$")) {
                     if (Regex.Match(ex.StackTrace, @":line (\d+)$").Index > 0) {
-                        lnErrorLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        lnErrorLine = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)$").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error: " + ex.Message + Environment.NewLine + "Procedure Name : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "\n" + "Line Number : " + lnErrorLine.ToString();
@@ -366,7 +374,7 @@ namespace Poatoobligation
                 return false;
             }
             finally {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -161,7 +161,7 @@ namespace Poatoobligation
                 else
                 {
 
-                    lcSqlstatement += " and (c.set_id NOT LIKE '%INVOC%' OR (c.set_id NOT LIKE '%PLEDGE0002A%' AND c.TXN_CODEX Like  '9900') ) and (c.set_id NOT LIKE  '%PLEDGE0002%' and  c.TXN_CODEX Like  '990C' ) ";
+                    lcSqlstatement += " and (c.set_id NOT LIKE '%INVOC%' OR (c.set_id NOT LIKE '%PLEDGE0002A%' AND c.TXN_CODEX Like  '9900') ) and (c.set_id NOT LIKE  '%PLEDGE0002%' or  c.TXN_CODEX Not Like  '990C' ) ";
                 }
 
                 lcSqlstatement += " and c.firm_nu = :firmnumber "
@@ -175,11 +175,11 @@ namespace Poatoobligation
                                + " Group by Br_nch , A.Bp_id , A.Bpac_id,a.isin_entitlement) L "
                                + " where L.bl_isin in "
                                + " (Select Isin from hpasys_dmat_rep where scrip_cd in  "
-                               + " (select distinct scrip_cd  from HPASYS_CORPORATE_ACTN_MST where Transaction_code='ISIN_CHANGE' and corp_eff_date>=to_date('" + tdFinancedate.ToString("dd-MMM-yyyy") + "','dd-MM-yyyy')  "
+                               + " (select distinct scrip_cd  from HPASYS_CORPORATE_ACTN_MST where Transaction_code='ISIN_CHANGE' and corp_eff_date>=to_date('" + tdFinancedate.ToString("dd-MM-yyyy") + "','dd-MM-yyyy')  "
                                + " Union "
-                               + " select distinct a.scrip_cd  from hpasys_dmat_rep a inner join HPASYS_LIVE_CORPORATE_ACTN_MST b on a.scrip_cd = b.isin_cd_ctd where A.Isin = b.scrip_cd and b.Transaction_code='ISIN_CHANGE' and b.corp_eff_date>=to_date('" + tdFinancedate.ToString("dd-MMM-yyyy") + "','dd-MM-yyyy') )) ";
+                               + " select distinct a.scrip_cd  from hpasys_dmat_rep a inner join HPASYS_LIVE_CORPORATE_ACTN_MST b on a.scrip_cd = b.isin_cd_ctd where A.Isin = b.scrip_cd and b.Transaction_code='ISIN_CHANGE' and b.corp_eff_date>=to_date('" + tdFinancedate.ToString("dd-MM-yyyy") + "','dd-MM-yyyy') )) ";
 
-                OracleCommand loCommand = new OracleCommand(lcSqlstatement, loLdcommon.gcConn);
+                using OracleCommand loCommand = new OracleCommand(lcSqlstatement, loLdcommon.gcConn);
                 loCommand.BindByName = true;
                 loCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
                 if (lcAngRegionfilter.Contains(":branchcode"))
@@ -227,7 +227,7 @@ namespace Poatoobligation
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line \b(\d+)\b"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \b(\d+)\b").Index > 0)
-                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        lnLinenumber = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \b(\d+)\b").Groups[1].Value);
                 }
 
                 loLdcommon.gcErrormessage = new ErrorMessage().messagedetails(33) + ": " + ex.Message + System.Environment.NewLine + "Source: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Linenumber: " + lnLinenumber.ToString();
@@ -243,7 +243,7 @@ namespace Poatoobligation
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
                 loLdcommon.gcConn.Dispose();

@@ -155,7 +155,7 @@ namespace Poatoobligation
                     OracleParameter loPoanumb = new OracleParameter("poanumb", OracleDbType.Char, 10);
                     OracleParameter loOfsauth = new OracleParameter("ofsauth", OracleDbType.Char, 12);
                     OracleParameter loPoaoutsobl = new OracleParameter("outstandingobligation", OracleDbType.Double);
-                    OracleParameter loPoaStatus = new OracleParameter("status", OracleDbType.Char, 15);
+                    OracleParameter loPoaStatus = new OracleParameter("status", OracleDbType.Char, 30);
                     OracleParameter loLoginfirmnumber = new OracleParameter("loginfirmnumber", OracleDbType.Char, 10);
 
                     loSubinstructionId.Value = subinstructionId.ToArray();
@@ -234,7 +234,7 @@ namespace Poatoobligation
 
                     if (Regex.Match(lo_Err.StackTrace, @"(?<=\bline\b)[^-]*").Index > 0)
                     {
-                        lnStackTraceInt = Convert.ToInt32(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(":line", 0) + 6));
+                        lnStackTraceInt = Convert.ToInt32(Regex.Match(lo_Err.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
 
@@ -256,7 +256,8 @@ namespace Poatoobligation
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loCmd?.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
                 loLdcommon.gcConn.Dispose();
