@@ -66,6 +66,8 @@ namespace Poatoobligation.Tests
 
             Assert.Equal(Activecode, loRows.Rows[0]["ACTIVECODE"]);
             Assert.Equal("IN300001|10001234", Db.Query("SELECT hodpid || '|' || hoclientid FROM temp_poainstruction").Rows[0][0]);
+
+            Assert.Single(Instructions(Headoffice(), 1, lcFile).Rows);
         }
 
         [Fact]

@@ -253,6 +253,9 @@ namespace Poatoobligation
                         OracleTransaction loDtrx = loLdcommon.gcConn.BeginTransaction();
                         loCmd.Transaction = loDtrx;
 
+                        loCmd.CommandText = "delete from temp_poainstruction";
+                        loCmd.ExecuteNonQuery();
+
                         var lpIsin = new OracleParameter("isin", OracleDbType.Varchar2, 12, ParameterDirection.Input);
                         var lpAn = new OracleParameter("benaccountnumber", OracleDbType.Varchar2, 16, ParameterDirection.Input);
                         var lpClientcd = new OracleParameter("backofficeid", OracleDbType.Varchar2, 20, ParameterDirection.Input);
@@ -325,7 +328,7 @@ namespace Poatoobligation
 
                     lcCommand = lcCommand + "join (select substr(acctcode, 1, 3) branchcode, trim(nametypecode1) cityname ";
                     lcCommand = lcCommand + "from tbaccounts where mapallowed = 'A') cty on (acctinfo.branchcode = cty.branchcode) ";
-                    lcCommand = lcCommand + "left join (select trim(isin) illisin from tbilliquidscrips where executiondate = '" + tdIlldate.ToString("dd-MMM-yyyy") + "') ill on (acctinfo.seven = ill.illisin) ";
+                    lcCommand = lcCommand + "left join (select trim(isin) illisin from tbilliquidscrips where executiondate = to_date('" + tdIlldate.ToString("dd-MM-yyyy") + "','dd-mm-yyyy')) ill on (acctinfo.seven = ill.illisin) ";
 
                     if (tnOnlyapprovedscrip == 1)
                     {
@@ -335,7 +338,7 @@ namespace Poatoobligation
                     if (tnIlliquidscrips == 1)
                     {
                         lcCommand = lcCommand + "join (select trim(isin) isin, period from tbscripmaster where approved = 1 and period = 'T2T') sec2 on (acctinfo.seven = sec2.isin) ";
-                        lcCommand = lcCommand + "join (select trim(isin) isin, executiondate from tbilliquidscrips where approved = 1 and executiondate = '" + tdMarketdate.ToString("dd-MMM-yyyy") + "') bse  on (acctinfo.seven = bse.isin) ";
+                        lcCommand = lcCommand + "join (select trim(isin) isin, executiondate from tbilliquidscrips where approved = 1 and executiondate = to_date('" + tdMarketdate.ToString("dd-MM-yyyy") + "','dd-mm-yyyy')) bse  on (acctinfo.seven = bse.isin) ";
                     }
 
                     if (tnBenapprovedscrips == 1)
@@ -405,7 +408,7 @@ namespace Poatoobligation
 
                     lcCommand = lcCommand + "join (select substr(acctcode, 1, 3) branchcode, trim(nametypecode1) cityname ";
                     lcCommand = lcCommand + "from tbaccounts where mapallowed = 'A') cty on (acctinfo.branchcode = cty.branchcode) ";
-                    lcCommand = lcCommand + "left join (select isin illisin from tbilliquidscrips where executiondate = '" + tdIlldate.ToString("dd-MMM-yyyy") + "') ill on (acctinfo.seven = ill.illisin) ";
+                    lcCommand = lcCommand + "left join (select isin illisin from tbilliquidscrips where executiondate = to_date('" + tdIlldate.ToString("dd-MM-yyyy") + "','dd-mm-yyyy')) ill on (acctinfo.seven = ill.illisin) ";
 
                     if (tnOnlyapprovedscrip == 1)
                     {
@@ -415,7 +418,7 @@ namespace Poatoobligation
                     if (tnIlliquidscrips == 1)
                     {
                         lcCommand = lcCommand + "join (select isin, period from tbscripmaster where approved = 1 and period = 'T2T') sec2 on (acctinfo.seven = sec2.isin) ";
-                        lcCommand = lcCommand + "join (select isin, executiondate from tbilliquidscrips where approved = 1 and executiondate = '" + tdMarketdate.ToString("dd-MMM-yyyy") + "') bse  on (acctinfo.seven = bse.isin) ";
+                        lcCommand = lcCommand + "join (select isin, executiondate from tbilliquidscrips where approved = 1 and executiondate = to_date('" + tdMarketdate.ToString("dd-MM-yyyy") + "','dd-mm-yyyy')) bse  on (acctinfo.seven = bse.isin) ";
                     }
 
                     if (tnBenapprovedscrips == 1)
