@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/Poatoobligation/poainstructions.2.cs
+    // src/poainstructions.Poabenformula.cs
     public class BenformulaTests
     {
         private static readonly DateTime Tran = new DateTime(2025, 1, 15);

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/sellatix/Obtazo/Obtazo/bin/Calvivia/Poatoobligation.cs
+    // src/poainstructions.poatobeninstruction.cs
     public class BeninstructionTests
     {
         private const string Activecode = "INVHLD/INE002A01018/2100/DPP1/CUST/Y/CAN1/12";

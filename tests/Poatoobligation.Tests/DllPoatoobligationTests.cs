@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/DllPoatoobligation/BLL.Poatoobligation/poatoobligationinstructions.cs
+    // src/poainstructions.BenSmsAndMarginshortfall.cs
     public class DllPoatoobligationTests
     {
         private const string Marginfile = "slno,customerid,marketprice:Double,caplevel:Double,shortfallvalue:Double,stockvalue:Double";

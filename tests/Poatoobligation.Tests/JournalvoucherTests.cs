@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/Subledger/Poa_TO_ObligationTool_FFA/poainstructions.cs and src/Reference/bllintegratedledger/Poatoobligation/poainstructions.cs
+    // src/poainstructions.jvforreversalfinance.cs and src/poainstructions.jvforblockfinance.cs
     public class JournalvoucherTests
     {
         private readonly string mcFolder = Path.Combine(Path.GetTempPath(), "poa-jv-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/Pledge-DE/Poatoobligation/poainstructions.cs
+    // src/poainstructions.PoatoMarginPledge.cs
     public class MarginpledgeTests
     {
         public MarginpledgeTests()

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/64bit/Poatoobligation/poainstructions.cs and src/Zalnetix_BLL/Poatoobligation/poainstructions.cs
+    // src/poainstructions.poaofftobeninstruction.cs and src/poainstructions.poatonbfcinstruction.cs
     public class NbfcinstructionTests
     {
         public NbfcinstructionTests()

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/Poa_To_Obligation/Poa_To_Obligation/Poainstructions.cs
+    // src/poainstructions.NbfcPoatomarketinstruction.cs
     public class NbfcmarketTests
     {
         public NbfcmarketTests()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/Poa2Oblication/poa2obligation/030_ViewData/poaInstructions.cs
+    // src/poainstructions.Offerforbuymarketinstruction.cs
     public class OfferforbuyTests
     {
         public OfferforbuyTests()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/Poa/BLL/poaBll.Instructions.cs
+    // src/poainstructions.Offerforbuynonpoamarketinstruction.cs
     public class OfferforbuynonpoaTests
     {
         private const string Boid = "1201090000012345";

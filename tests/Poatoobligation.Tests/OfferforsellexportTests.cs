@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/Poatoobligation/poainstructions.3.cs
+    // src/poainstructions.Offerforsellexport.cs
     public class OfferforsellexportTests
     {
         private readonly string mcFolder = Path.Combine(Path.GetTempPath(), "poa-ofs-" + Guid.NewGuid().ToString("N"));

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/ship_backend_alberix/Poatoobligation/Poatoobligation/Program.cs
+    // src/poainstructions.setOFSstatusupdate.cs
     public class OfsstatusTests
     {
         public OfsstatusTests()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/Poatoobligation/Poatoobligation/poainstructions.cs
+    // src/poainstructions.setPoastkupdate.cs
     public class PoastkupdateTests
     {
         public PoastkupdateTests()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/BelleTia/Poa/poainstructions.cs
+    // src/poainstructions.Poatobenexport.cs
     public class PoatobenexportTests
     {
         private readonly string mcFolder = Path.Combine(Path.GetTempPath(), "poa-ben-" + Guid.NewGuid().ToString("N")) + "/";

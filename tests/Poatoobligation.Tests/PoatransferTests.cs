@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/Poatoobligation/Poatoobligationprocess_V1.0/poainstructions.cs and src/Poatoobligation/poainstructions.4.cs
+    // src/poainstructions.poatonbfcUpdation.cs and src/poainstructions.UpdatePoatoMarginPledge.cs
     public class PoatransferTests
     {
         public PoatransferTests()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/RALNOMEX/poatoobligation/poainstructions.cs
+    // src/poainstructions.Offerforsell.cs
     public class RalnomexTests
     {
         private const string Isin = "INE000A01010";

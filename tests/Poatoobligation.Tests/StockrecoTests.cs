@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/Programs/poastocksreco.cs
+    // src/poainstructions.Poastocksreco.cs
     public class StockrecoTests
     {
         public StockrecoTests()
