@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Poatoobligation.Tests
 {
-    // src/poainstructions.Poastocksreco.cs
+    // src/Programs/poastocksreco.cs
     public class StockrecoTests
     {
         public StockrecoTests()
