@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
-using Chilkat;
 using Oracle.ManagedDataAccess.Client;
 
 namespace Poatoobligation
@@ -49,7 +48,7 @@ namespace Poatoobligation
                     }
                     return null;
                 }
-                XmlReadMode loresult = loXmlDt.ReadXml(tcXmlfilename);
+                loXmlDt.ReadXml(tcXmlfilename);
                 if (loXmlDt.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = "No instructions found in XML file, Please check the file in path.";
@@ -92,39 +91,39 @@ namespace Poatoobligation
                 List<double> lccheckamount2 = new System.Collections.Generic.List<double>();
                 List<double> lcIno1 = new System.Collections.Generic.List<double>();
                 lotrans = loLdcommon.gcConn.BeginTransaction();
-                OracleParameter schoolid = new OracleParameter("tnToid", OracleDbType.Double, 10, ParameterDirection.Input);
-                OracleParameter lcmonth = new OracleParameter("tnSerial", OracleDbType.Double, 10, ParameterDirection.Input);
-                OracleParameter stname = new OracleParameter("lcFirmnumber", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter ltname = new OracleParameter("lcFirmnumber", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter date = new OracleParameter("ldInstructionDate", OracleDbType.Date, 10, ParameterDirection.Input);
-                OracleParameter fatename = new OracleParameter("lcBatchno", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter FMemail = new OracleParameter("lcToid", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter FirstAge = new OracleParameter("lcScripcode", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter FFvalue = new OracleParameter("lcCommonseries", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter MMName = new OracleParameter("lcScripname", OracleDbType.Char, 4, ParameterDirection.Input);
-                OracleParameter MMvalue = new OracleParameter("lcDpcode", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter LLName = new OracleParameter("lcClid", OracleDbType.Int32, 10, ParameterDirection.Input);
-                OracleParameter LLvalue = new OracleParameter("lcCmbpid", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter MLName = new OracleParameter("lcCltid", OracleDbType.Double, 10, ParameterDirection.Input);
-                OracleParameter MLvalue = new OracleParameter("lcNotcode", OracleDbType.Double, 10, ParameterDirection.Input);
-                OracleParameter EmergContact = new OracleParameter("ldLupdate", OracleDbType.Date, 10, ParameterDirection.Input);
-                OracleParameter Remarks = new OracleParameter("lcEsaionumb", OracleDbType.Char, 12, ParameterDirection.Input);
-                OracleParameter StudyMedium = new OracleParameter("lcUnmcode", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter histuddesc = new OracleParameter("lcCmbpidD", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter Father = new OracleParameter("lcToghnum", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter BloodGrp = new OracleParameter("lcCltidD", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter NatinalID = new OracleParameter("lcTransactiontype", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter yrydesc = new OracleParameter("tdTrandate", OracleDbType.Date, 10, ParameterDirection.Input);
-                OracleParameter mname = new OracleParameter("lcNeantToNsdlInteg", OracleDbType.Char, 8, ParameterDirection.Input);
-                OracleParameter BCCerti = new OracleParameter("lcNeantToNsdlInteg2", OracleDbType.Char, 8, ParameterDirection.Input);
-                OracleParameter gname = new OracleParameter("tnIntegnumb", OracleDbType.Double, 10, ParameterDirection.Input);
-                OracleParameter caddesc = new OracleParameter("lcSegDetail", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter cyear = new OracleParameter("lcReasonCode", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter coppage = new OracleParameter("tnPoacode", OracleDbType.Int32, 10, ParameterDirection.Input);
-                OracleParameter pundesc = new OracleParameter("tcPoaFlag", OracleDbType.Char, 10, ParameterDirection.Input);
-                OracleParameter lcName = new OracleParameter("lcNsdlcode", OracleDbType.Double, 10, ParameterDirection.Input);
-                OracleParameter lcqty = new OracleParameter("lcNsdlcode", OracleDbType.Double, 10, ParameterDirection.Input);
-                OracleParameter transamt = new OracleParameter("lnToqty", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter tnToidParam = new OracleParameter("tnToid", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter tnSerialParam = new OracleParameter("tnSerial", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter lcFirmnumberParam = new OracleParameter("lcFirmnumber", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcFirmnumberParam2 = new OracleParameter("lcFirmnumber", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter ldInstructionDateParam = new OracleParameter("ldInstructionDate", OracleDbType.Date, 10, ParameterDirection.Input);
+                OracleParameter lcBatchnoParam = new OracleParameter("lcBatchno", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcToidParam = new OracleParameter("lcToid", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcScripcodeParam = new OracleParameter("lcScripcode", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcCommonseriesParam = new OracleParameter("lcCommonseries", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcScripnameParam = new OracleParameter("lcScripname", OracleDbType.Char, 4, ParameterDirection.Input);
+                OracleParameter lcDpcodeParam = new OracleParameter("lcDpcode", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcClidParam = new OracleParameter("lcClid", OracleDbType.Int32, 10, ParameterDirection.Input);
+                OracleParameter lcCmbpidParam = new OracleParameter("lcCmbpid", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcCltidParam = new OracleParameter("lcCltid", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter lcNotcodeParam = new OracleParameter("lcNotcode", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter ldLupdateParam = new OracleParameter("ldLupdate", OracleDbType.Date, 10, ParameterDirection.Input);
+                OracleParameter lcEsaionumbParam = new OracleParameter("lcEsaionumb", OracleDbType.Char, 12, ParameterDirection.Input);
+                OracleParameter lcUnmcodeParam = new OracleParameter("lcUnmcode", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcCmbpidDParam = new OracleParameter("lcCmbpidD", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcToghnumParam = new OracleParameter("lcToghnum", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcCltidDParam = new OracleParameter("lcCltidD", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcTransactiontypeParam = new OracleParameter("lcTransactiontype", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter tdTrandateParam = new OracleParameter("tdTrandate", OracleDbType.Date, 10, ParameterDirection.Input);
+                OracleParameter lcNeantToNsdlIntegParam = new OracleParameter("lcNeantToNsdlInteg", OracleDbType.Char, 8, ParameterDirection.Input);
+                OracleParameter lcNeantToNsdlInteg2Param = new OracleParameter("lcNeantToNsdlInteg2", OracleDbType.Char, 8, ParameterDirection.Input);
+                OracleParameter tnIntegnumbParam = new OracleParameter("tnIntegnumb", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter lcSegDetailParam = new OracleParameter("lcSegDetail", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcReasonCodeParam = new OracleParameter("lcReasonCode", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter tnPoacodeParam = new OracleParameter("tnPoacode", OracleDbType.Int32, 10, ParameterDirection.Input);
+                OracleParameter tcPoaFlagParam = new OracleParameter("tcPoaFlag", OracleDbType.Char, 10, ParameterDirection.Input);
+                OracleParameter lcNsdlcodeParam = new OracleParameter("lcNsdlcode", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter lcNsdlcodeParam2 = new OracleParameter("lcNsdlcode", OracleDbType.Double, 10, ParameterDirection.Input);
+                OracleParameter lnToqtyParam = new OracleParameter("lnToqty", OracleDbType.Double, 10, ParameterDirection.Input);
                 DataTable loDt = new System.Data.DataTable();
                 for (int introw = 0; introw < loXmlDt.Rows.Count; introw++)
                 {
@@ -213,27 +212,27 @@ namespace Poatoobligation
                     loGCommand.CommandText = lcSqlStatement;
                     loGCommand.CommandType = CommandType.Text;
                     loGCommand.BindByName = true;
-                    loGCommand.ArrayBindCount = Convert.ToInt32(lcToid1.Count());
+                    loGCommand.ArrayBindCount = lcToid1.Count;
 
-                    schoolid.Value = lnToid1.ToArray(); // tnToid
-                    FFvalue.Value = lcCommonseries1.ToArray(); // lcCommonseries
-                    stname.Value = lcFirmnumber1.ToArray(); // lcFirmnumber
-                    date.Value = ldInstructionDate1.ToArray(); //ldInstructionDate
-                    fatename.Value = lcBatchno1.ToArray(); //lcBatchno
-                    FMemail.Value = lcToid1.ToArray(); // lcToid
-                    FirstAge.Value = lcScripcode1.ToArray(); // lcScripcode
-                    lcmonth.Value = tnSerial1.ToArray(); // tnSerial
+                    tnToidParam.Value = lnToid1.ToArray();
+                    lcCommonseriesParam.Value = lcCommonseries1.ToArray();
+                    lcFirmnumberParam.Value = lcFirmnumber1.ToArray();
+                    ldInstructionDateParam.Value = ldInstructionDate1.ToArray();
+                    lcBatchnoParam.Value = lcBatchno1.ToArray();
+                    lcToidParam.Value = lcToid1.ToArray();
+                    lcScripcodeParam.Value = lcScripcode1.ToArray();
+                    tnSerialParam.Value = tnSerial1.ToArray();
 
                     loGCommand.Parameters.Clear();
-                    loGCommand.Parameters.Add(schoolid);
-                    loGCommand.Parameters.Add(FFvalue);
-                    loGCommand.Parameters.Add(stname);
-                    loGCommand.Parameters.Add(fatename);
-                    loGCommand.Parameters.Add(date);
-                    loGCommand.Parameters.Add(FMemail);
-                    loGCommand.Parameters.Add(FirstAge);
-                    loGCommand.Parameters.Add(lcmonth);
-                    int lnUpdation = loGCommand.ExecuteNonQuery();
+                    loGCommand.Parameters.Add(tnToidParam);
+                    loGCommand.Parameters.Add(lcCommonseriesParam);
+                    loGCommand.Parameters.Add(lcFirmnumberParam);
+                    loGCommand.Parameters.Add(lcBatchnoParam);
+                    loGCommand.Parameters.Add(ldInstructionDateParam);
+                    loGCommand.Parameters.Add(lcToidParam);
+                    loGCommand.Parameters.Add(lcScripcodeParam);
+                    loGCommand.Parameters.Add(tnSerialParam);
+                    loGCommand.ExecuteNonQuery();
 
                     lcSqlStatement = string.Empty;
                     lcSqlStatement = " INSERT ALL";
@@ -248,55 +247,55 @@ namespace Poatoobligation
                     loGCommand.CommandText = lcSqlStatement;
                     loGCommand.CommandType = CommandType.Text;
                     loGCommand.BindByName = true;
-                    loGCommand.ArrayBindCount = Convert.ToInt32(lcScripname1.Count());
+                    loGCommand.ArrayBindCount = lcScripname1.Count;
 
-                    LLvalue.Value = lcCmbpid1.ToArray(); // lcCmbpid
-                    MMName.Value = lcScripname1.ToArray(); // lcScripname
-                    MMvalue.Value = lcDpcode1.ToArray(); //lcDpcode 
-                    LLName.Value = lnVallan1.ToArray(); // lcClid
-                    MLName.Value = lcCltid1.ToArray(); // lcCltid
-                    MLvalue.Value = lcNotcode1.ToArray(); // lcNotcode
-                    EmergContact.Value = ldLupdate1.ToArray(); // ldLupdate
-                    fatename.Value = lcBatchno1.ToArray(); //lcBatchno
-                    stname.Value = lcFirmnumber1.ToArray(); // lcFirmnumber
-                    Remarks.Value = lcEsaionumb1.ToArray(); // lcEsaionumb
-                    schoolid.Value = lnToid1.ToArray(); // tnToid
-                    StudyMedium.Value = lcUnmcode1.ToArray(); // lcUnmcode
-                    Father.Value = lcToghnum1.ToArray(); // lcToghnum
-                    histuddesc.Value = lcCmbpidD.ToArray(); // lcCmbpidD
-                    BloodGrp.Value = lcCltidD.ToArray(); // lcCltidD
-                    NatinalID.Value = lcTransactiontype1.ToArray(); // lcTransactiontype
-                    yrydesc.Value = ldTrandate1.ToArray();
-                    mname.Value = lcNeantToNsdlInteg1.ToArray();
-                    BCCerti.Value = lcNeantToNsdlInteg2.ToArray();
-                    gname.Value = lcIntegnumb.ToArray();
-                    caddesc.Value = lcSegDetail.ToArray();
-                    cyear.Value = lcReasonCode.ToArray();
+                    lcCmbpidParam.Value = lcCmbpid1.ToArray();
+                    lcScripnameParam.Value = lcScripname1.ToArray();
+                    lcDpcodeParam.Value = lcDpcode1.ToArray();
+                    lcClidParam.Value = lnVallan1.ToArray();
+                    lcCltidParam.Value = lcCltid1.ToArray();
+                    lcNotcodeParam.Value = lcNotcode1.ToArray();
+                    ldLupdateParam.Value = ldLupdate1.ToArray();
+                    lcBatchnoParam.Value = lcBatchno1.ToArray();
+                    lcFirmnumberParam.Value = lcFirmnumber1.ToArray();
+                    lcEsaionumbParam.Value = lcEsaionumb1.ToArray();
+                    tnToidParam.Value = lnToid1.ToArray();
+                    lcUnmcodeParam.Value = lcUnmcode1.ToArray();
+                    lcToghnumParam.Value = lcToghnum1.ToArray();
+                    lcCmbpidDParam.Value = lcCmbpidD.ToArray();
+                    lcCltidDParam.Value = lcCltidD.ToArray();
+                    lcTransactiontypeParam.Value = lcTransactiontype1.ToArray();
+                    tdTrandateParam.Value = ldTrandate1.ToArray();
+                    lcNeantToNsdlIntegParam.Value = lcNeantToNsdlInteg1.ToArray();
+                    lcNeantToNsdlInteg2Param.Value = lcNeantToNsdlInteg2.ToArray();
+                    tnIntegnumbParam.Value = lcIntegnumb.ToArray();
+                    lcSegDetailParam.Value = lcSegDetail.ToArray();
+                    lcReasonCodeParam.Value = lcReasonCode.ToArray();
 
                     loGCommand.Parameters.Clear();
-                    loGCommand.Parameters.Add(LLvalue);
-                    loGCommand.Parameters.Add(MMName);
-                    loGCommand.Parameters.Add(MMvalue);
-                    loGCommand.Parameters.Add(LLName);
-                    loGCommand.Parameters.Add(MLName);
-                    loGCommand.Parameters.Add(MLvalue);
-                    loGCommand.Parameters.Add(EmergContact);
-                    loGCommand.Parameters.Add(fatename);
-                    loGCommand.Parameters.Add(stname);
-                    loGCommand.Parameters.Add(Remarks);
-                    loGCommand.Parameters.Add(schoolid);
-                    loGCommand.Parameters.Add(StudyMedium);
-                    loGCommand.Parameters.Add(Father);
-                    loGCommand.Parameters.Add(histuddesc);
-                    loGCommand.Parameters.Add(BloodGrp);
-                    loGCommand.Parameters.Add(NatinalID);
-                    loGCommand.Parameters.Add(yrydesc);
-                    loGCommand.Parameters.Add(mname);
-                    loGCommand.Parameters.Add(BCCerti);
-                    loGCommand.Parameters.Add(gname);
-                    loGCommand.Parameters.Add(caddesc);
-                    loGCommand.Parameters.Add(cyear);
-                    int lnUpdation2 = loGCommand.ExecuteNonQuery();
+                    loGCommand.Parameters.Add(lcCmbpidParam);
+                    loGCommand.Parameters.Add(lcScripnameParam);
+                    loGCommand.Parameters.Add(lcDpcodeParam);
+                    loGCommand.Parameters.Add(lcClidParam);
+                    loGCommand.Parameters.Add(lcCltidParam);
+                    loGCommand.Parameters.Add(lcNotcodeParam);
+                    loGCommand.Parameters.Add(ldLupdateParam);
+                    loGCommand.Parameters.Add(lcBatchnoParam);
+                    loGCommand.Parameters.Add(lcFirmnumberParam);
+                    loGCommand.Parameters.Add(lcEsaionumbParam);
+                    loGCommand.Parameters.Add(tnToidParam);
+                    loGCommand.Parameters.Add(lcUnmcodeParam);
+                    loGCommand.Parameters.Add(lcToghnumParam);
+                    loGCommand.Parameters.Add(lcCmbpidDParam);
+                    loGCommand.Parameters.Add(lcCltidDParam);
+                    loGCommand.Parameters.Add(lcTransactiontypeParam);
+                    loGCommand.Parameters.Add(tdTrandateParam);
+                    loGCommand.Parameters.Add(lcNeantToNsdlIntegParam);
+                    loGCommand.Parameters.Add(lcNeantToNsdlInteg2Param);
+                    loGCommand.Parameters.Add(tnIntegnumbParam);
+                    loGCommand.Parameters.Add(lcSegDetailParam);
+                    loGCommand.Parameters.Add(lcReasonCodeParam);
+                    loGCommand.ExecuteNonQuery();
 
                     if (tcTransferType.Trim() == "Part Dp Transfer")
                     {
@@ -334,51 +333,51 @@ namespace Poatoobligation
                         loGCommand.CommandText = lcSqlStatement;
                         loGCommand.CommandType = CommandType.Text;
                         loGCommand.BindByName = true;
-                        loGCommand.ArrayBindCount = Convert.ToInt32(lcScripname1.Count());
+                        loGCommand.ArrayBindCount = lcScripname1.Count;
 
-                        LLvalue.Value = lcCmbpid1.ToArray();
-                        MMName.Value = lcScripname1.ToArray();
-                        MMvalue.Value = lcDpcode1.ToArray();
-                        LLName.Value = lnVallan1.ToArray();
-                        lcName.Value = lccheckamount2.ToArray();
-                        transamt.Value = lcIno1.ToArray();
-                        EmergContact.Value = ldLupdate1.ToArray();
-                        fatename.Value = lcBatchno1.ToArray();
-                        stname.Value = lcFirmnumber1.ToArray();
-                        Remarks.Value = lcEsaionumb1.ToArray();
-                        schoolid.Value = lnToid1.ToArray();
-                        StudyMedium.Value = lcUnmcode1.ToArray();
-                        Father.Value = lcToghnum1.ToArray();
-                        lcqty.Value = lccheckamount2.ToArray();
-                        yrydesc.Value = ldTrandate1.ToArray();
-                        mname.Value = lcNeantToNsdlInteg1.ToArray();
-                        BCCerti.Value = lcNeantToNsdlInteg2.ToArray();
-                        ltname.Value = lcFirmnumber1.ToArray();
-                        coppage.Value = lnPoaCode.ToArray();
-                        pundesc.Value = lcPoaFlag.ToArray();
+                        lcCmbpidParam.Value = lcCmbpid1.ToArray();
+                        lcScripnameParam.Value = lcScripname1.ToArray();
+                        lcDpcodeParam.Value = lcDpcode1.ToArray();
+                        lcClidParam.Value = lnVallan1.ToArray();
+                        lcNsdlcodeParam.Value = lccheckamount2.ToArray();
+                        lnToqtyParam.Value = lcIno1.ToArray();
+                        ldLupdateParam.Value = ldLupdate1.ToArray();
+                        lcBatchnoParam.Value = lcBatchno1.ToArray();
+                        lcFirmnumberParam.Value = lcFirmnumber1.ToArray();
+                        lcEsaionumbParam.Value = lcEsaionumb1.ToArray();
+                        tnToidParam.Value = lnToid1.ToArray();
+                        lcUnmcodeParam.Value = lcUnmcode1.ToArray();
+                        lcToghnumParam.Value = lcToghnum1.ToArray();
+                        lcNsdlcodeParam2.Value = lccheckamount2.ToArray();
+                        tdTrandateParam.Value = ldTrandate1.ToArray();
+                        lcNeantToNsdlIntegParam.Value = lcNeantToNsdlInteg1.ToArray();
+                        lcNeantToNsdlInteg2Param.Value = lcNeantToNsdlInteg2.ToArray();
+                        lcFirmnumberParam2.Value = lcFirmnumber1.ToArray();
+                        tnPoacodeParam.Value = lnPoaCode.ToArray();
+                        tcPoaFlagParam.Value = lcPoaFlag.ToArray();
 
                         loGCommand.Parameters.Clear();
-                        loGCommand.Parameters.Add(LLvalue);
-                        loGCommand.Parameters.Add(MMName);
-                        loGCommand.Parameters.Add(MMvalue);
-                        loGCommand.Parameters.Add(LLName);
-                        loGCommand.Parameters.Add(lcName);
-                        loGCommand.Parameters.Add(transamt);
-                        loGCommand.Parameters.Add(EmergContact);
-                        loGCommand.Parameters.Add(fatename);
-                        loGCommand.Parameters.Add(stname);
-                        loGCommand.Parameters.Add(Remarks);
-                        loGCommand.Parameters.Add(schoolid);
-                        loGCommand.Parameters.Add(StudyMedium);
-                        loGCommand.Parameters.Add(Father);
-                        loGCommand.Parameters.Add(lcqty);
-                        loGCommand.Parameters.Add(yrydesc);
-                        loGCommand.Parameters.Add(mname);
-                        loGCommand.Parameters.Add(BCCerti);
-                        loGCommand.Parameters.Add(ltname);
-                        loGCommand.Parameters.Add(coppage);
-                        loGCommand.Parameters.Add(pundesc);
-                        int lnUpdation3 = loGCommand.ExecuteNonQuery();
+                        loGCommand.Parameters.Add(lcCmbpidParam);
+                        loGCommand.Parameters.Add(lcScripnameParam);
+                        loGCommand.Parameters.Add(lcDpcodeParam);
+                        loGCommand.Parameters.Add(lcClidParam);
+                        loGCommand.Parameters.Add(lcNsdlcodeParam);
+                        loGCommand.Parameters.Add(lnToqtyParam);
+                        loGCommand.Parameters.Add(ldLupdateParam);
+                        loGCommand.Parameters.Add(lcBatchnoParam);
+                        loGCommand.Parameters.Add(lcFirmnumberParam);
+                        loGCommand.Parameters.Add(lcEsaionumbParam);
+                        loGCommand.Parameters.Add(tnToidParam);
+                        loGCommand.Parameters.Add(lcUnmcodeParam);
+                        loGCommand.Parameters.Add(lcToghnumParam);
+                        loGCommand.Parameters.Add(lcNsdlcodeParam2);
+                        loGCommand.Parameters.Add(tdTrandateParam);
+                        loGCommand.Parameters.Add(lcNeantToNsdlIntegParam);
+                        loGCommand.Parameters.Add(lcNeantToNsdlInteg2Param);
+                        loGCommand.Parameters.Add(lcFirmnumberParam2);
+                        loGCommand.Parameters.Add(tnPoacodeParam);
+                        loGCommand.Parameters.Add(tcPoaFlagParam);
+                        loGCommand.ExecuteNonQuery();
 
                         lcSqlStatement = string.Empty;
                         lcSqlStatement += " INSERT ALL ";
@@ -392,51 +391,51 @@ namespace Poatoobligation
                         loGCommand.CommandText = lcSqlStatement;
                         loGCommand.CommandType = CommandType.Text;
                         loGCommand.BindByName = true;
-                        loGCommand.ArrayBindCount = Convert.ToInt32(lcScripname1.Count());
+                        loGCommand.ArrayBindCount = lcScripname1.Count;
 
-                        LLvalue.Value = lcCmbpid1.ToArray();
-                        MMName.Value = lcScripname1.ToArray();
-                        MMvalue.Value = lcDpcode1.ToArray();
-                        LLName.Value = lnVallan1.ToArray();
-                        lcName.Value = lccheckamount2.ToArray();
-                        transamt.Value = lcIno1.ToArray();
-                        EmergContact.Value = ldLupdate1.ToArray();
-                        fatename.Value = lcBatchno1.ToArray();
-                        stname.Value = lcFirmnumber1.ToArray();
-                        Remarks.Value = lcEsaionumb1.ToArray();
-                        schoolid.Value = lnToid1.ToArray();
-                        histuddesc.Value = lcCmbpidD.ToArray();
-                        BloodGrp.Value = lcCltidD.ToArray();
-                        lcqty.Value = lccheckamount2.ToArray();
-                        yrydesc.Value = ldTrandate1.ToArray();
-                        mname.Value = lcNeantToNsdlInteg1.ToArray();
-                        BCCerti.Value = lcNeantToNsdlInteg2.ToArray();
-                        ltname.Value = lcFirmnumber1.ToArray();
-                        coppage.Value = lnPoaCode.ToArray();
-                        pundesc.Value = lcPoaFlag.ToArray();
+                        lcCmbpidParam.Value = lcCmbpid1.ToArray();
+                        lcScripnameParam.Value = lcScripname1.ToArray();
+                        lcDpcodeParam.Value = lcDpcode1.ToArray();
+                        lcClidParam.Value = lnVallan1.ToArray();
+                        lcNsdlcodeParam.Value = lccheckamount2.ToArray();
+                        lnToqtyParam.Value = lcIno1.ToArray();
+                        ldLupdateParam.Value = ldLupdate1.ToArray();
+                        lcBatchnoParam.Value = lcBatchno1.ToArray();
+                        lcFirmnumberParam.Value = lcFirmnumber1.ToArray();
+                        lcEsaionumbParam.Value = lcEsaionumb1.ToArray();
+                        tnToidParam.Value = lnToid1.ToArray();
+                        lcCmbpidDParam.Value = lcCmbpidD.ToArray();
+                        lcCltidDParam.Value = lcCltidD.ToArray();
+                        lcNsdlcodeParam2.Value = lccheckamount2.ToArray();
+                        tdTrandateParam.Value = ldTrandate1.ToArray();
+                        lcNeantToNsdlIntegParam.Value = lcNeantToNsdlInteg1.ToArray();
+                        lcNeantToNsdlInteg2Param.Value = lcNeantToNsdlInteg2.ToArray();
+                        lcFirmnumberParam2.Value = lcFirmnumber1.ToArray();
+                        tnPoacodeParam.Value = lnPoaCode.ToArray();
+                        tcPoaFlagParam.Value = lcPoaFlag.ToArray();
 
                         loGCommand.Parameters.Clear();
-                        loGCommand.Parameters.Add(LLvalue);
-                        loGCommand.Parameters.Add(MMName);
-                        loGCommand.Parameters.Add(MMvalue);
-                        loGCommand.Parameters.Add(LLName);
-                        loGCommand.Parameters.Add(lcName);
-                        loGCommand.Parameters.Add(transamt);
-                        loGCommand.Parameters.Add(EmergContact);
-                        loGCommand.Parameters.Add(fatename);
-                        loGCommand.Parameters.Add(stname);
-                        loGCommand.Parameters.Add(Remarks);
-                        loGCommand.Parameters.Add(schoolid);
-                        loGCommand.Parameters.Add(histuddesc);
-                        loGCommand.Parameters.Add(BloodGrp);
-                        loGCommand.Parameters.Add(lcqty);
-                        loGCommand.Parameters.Add(yrydesc);
-                        loGCommand.Parameters.Add(mname);
-                        loGCommand.Parameters.Add(BCCerti);
-                        loGCommand.Parameters.Add(ltname);
-                        loGCommand.Parameters.Add(coppage);
-                        loGCommand.Parameters.Add(pundesc);
-                        int lnUpdation4 = loGCommand.ExecuteNonQuery();
+                        loGCommand.Parameters.Add(lcCmbpidParam);
+                        loGCommand.Parameters.Add(lcScripnameParam);
+                        loGCommand.Parameters.Add(lcDpcodeParam);
+                        loGCommand.Parameters.Add(lcClidParam);
+                        loGCommand.Parameters.Add(lcNsdlcodeParam);
+                        loGCommand.Parameters.Add(lnToqtyParam);
+                        loGCommand.Parameters.Add(ldLupdateParam);
+                        loGCommand.Parameters.Add(lcBatchnoParam);
+                        loGCommand.Parameters.Add(lcFirmnumberParam);
+                        loGCommand.Parameters.Add(lcEsaionumbParam);
+                        loGCommand.Parameters.Add(tnToidParam);
+                        loGCommand.Parameters.Add(lcCmbpidDParam);
+                        loGCommand.Parameters.Add(lcCltidDParam);
+                        loGCommand.Parameters.Add(lcNsdlcodeParam2);
+                        loGCommand.Parameters.Add(tdTrandateParam);
+                        loGCommand.Parameters.Add(lcNeantToNsdlIntegParam);
+                        loGCommand.Parameters.Add(lcNeantToNsdlInteg2Param);
+                        loGCommand.Parameters.Add(lcFirmnumberParam2);
+                        loGCommand.Parameters.Add(tnPoacodeParam);
+                        loGCommand.Parameters.Add(tcPoaFlagParam);
+                        loGCommand.ExecuteNonQuery();
                     }
                     lotrans.Commit();
                 }
