@@ -69,48 +69,44 @@ namespace Poatoobligation
 				}
 				dataTable.DefaultView.Sort = "RefNo";
 				dataTable = dataTable.DefaultView.ToTable();
-				string text2 = "3000";
-				string text3 = string.Empty;
+				string lcProductcategory = "3000";
+				string lcCutoffquery = string.Empty;
 				if (tcPledgeeDpid.Substring(0, 2) == "08")
 				{
-					text2 = "8000";
+					lcProductcategory = "8000";
 				}
-				DateTime dateTime = Convert.ToDateTime(dataTable.Rows[0]["Pledgedate"]);
-				DataTable dataTable2 = new DataTable();
-				text3 = "select pledge_confirm_cutoff_h, pledge_confirm_cutoff_m from product_settings ";
-				text3 = text3 + " where firmnumber=:pa_firmnumber";
-				text3 = text3 + " and trim(to_char(to_date('" + dateTime.ToString("dd-MM-yyyy") + "','DD-MM-YYYY'), 'DAY')) in week_off ";
-				text3 = text3 + " and product_category='" + text2 + "'";
-				using OracleCommand oracleCommand2 = new OracleCommand(text3, loLdcommon.gcConn);
-				oracleCommand2.Parameters.Add("pa_firmnumber", OracleDbType.Varchar2).Value = loLdcommon.gcFirmnumber;
-				loLdcommon.moDataadapter = new OracleDataAdapter(oracleCommand2);
-				loLdcommon.moDataadapter.Fill(dataTable2);
-				if (dataTable2.Rows.Count != 0 && Convert.ToInt16(dataTable2.Rows[0]["pledge_confirm_cutoff_m"]) == 1)
+				DateTime ldPledgedate = Convert.ToDateTime(dataTable.Rows[0]["Pledgedate"]);
+				DataTable loCutoff = new DataTable();
+				lcCutoffquery = "select pledge_confirm_cutoff_h, pledge_confirm_cutoff_m from product_settings ";
+				lcCutoffquery = lcCutoffquery + " where firmnumber=:pa_firmnumber";
+				lcCutoffquery = lcCutoffquery + " and trim(to_char(to_date('" + ldPledgedate.ToString("dd-MM-yyyy") + "','DD-MM-YYYY'), 'DAY')) in week_off ";
+				lcCutoffquery = lcCutoffquery + " and product_category='" + lcProductcategory + "'";
+				using OracleCommand loCutoffcommand = new OracleCommand(lcCutoffquery, loLdcommon.gcConn);
+				loCutoffcommand.Parameters.Add("pa_firmnumber", OracleDbType.Varchar2).Value = loLdcommon.gcFirmnumber;
+				loLdcommon.moDataadapter = new OracleDataAdapter(loCutoffcommand);
+				loLdcommon.moDataadapter.Fill(loCutoff);
+				if (loCutoff.Rows.Count != 0 && Convert.ToInt16(loCutoff.Rows[0]["pledge_confirm_cutoff_m"]) == 1)
 				{
 					if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 					{
 						loLdcommon.gcConn.Close();
 					}
 					loLdcommon.gcErrormessage = "Unable to perform Pledge Instruction. Can be perform on next working day.";
-					dataTable2?.Dispose();
+					loCutoff?.Dispose();
 					dataTable?.Dispose();
 					return null;
 				}
-				DataTable dataTable3 = new DataTable();
-				DataTable dataTable4 = new DataTable();
-				string text4 = string.Empty;
-				string text5 = string.Empty;
-				string text6 = string.Empty;
-				long num = 0L;
+				DataTable loNextpledgeid = new DataTable();
+				string lcPrevisin = string.Empty;
+				string lcPrevcltdpid = string.Empty;
+				string lcPrevclientcode = string.Empty;
+				long lnPledgeid = 0L;
 				List<string> list = new List<string>();
 				List<string> list2 = new List<string>();
 				List<string> list3 = new List<string>();
 				List<DateTime> list4 = new List<DateTime>();
 				List<DateTime> list5 = new List<DateTime>();
 				List<double> list6 = new List<double>();
-				new List<int>();
-				new List<double>();
-				new List<double>();
 				List<long> list7 = new List<long>();
 				List<string> list8 = new List<string>();
 				List<string> list9 = new List<string>();
@@ -134,13 +130,13 @@ namespace Poatoobligation
 					{
 						continue;
 					}
-					if (string.IsNullOrWhiteSpace(text4) || text4 != Convert.ToString(dataTable.Rows[i]["isin"]) || text5 != Convert.ToString(dataTable.Rows[i]["cltdpid"]) || text6 != Convert.ToString(dataTable.Rows[i]["clientcode"]))
+					if (string.IsNullOrWhiteSpace(lcPrevisin) || lcPrevisin != Convert.ToString(dataTable.Rows[i]["isin"]) || lcPrevcltdpid != Convert.ToString(dataTable.Rows[i]["cltdpid"]) || lcPrevclientcode != Convert.ToString(dataTable.Rows[i]["clientcode"]))
 					{
-						dataTable3 = new DataTable();
+						loNextpledgeid = new DataTable();
 						text = "select nvl(max(pledgeid),0)+1 as pledgeid from pr_pledge_xhdr";
 						loLdcommon.moDataadapter = new OracleDataAdapter(text, loLdcommon.gcConn);
-						loLdcommon.moDataadapter.Fill(dataTable3);
-						num = Math.Max(num + 1, Convert.ToInt64(dataTable3.Rows[0]["pledgeid"]));
+						loLdcommon.moDataadapter.Fill(loNextpledgeid);
+						lnPledgeid = Math.Max(lnPledgeid + 1, Convert.ToInt64(loNextpledgeid.Rows[0]["pledgeid"]));
 					}
 					list.Add(Convert.ToString(dataTable.Rows[i]["isin"]));
 					list2.Add(Convert.ToString(dataTable.Rows[i]["securitydesc"]));
@@ -148,7 +144,7 @@ namespace Poatoobligation
 					list4.Add(Convert.ToDateTime(dataTable.Rows[i]["Pledgedate"]));
 					list5.Add(tdExecutiondate);
 					list6.Add(Convert.ToDouble(dataTable.Rows[i]["CurelateschemehairCut"]));
-					list7.Add(num);
+					list7.Add(lnPledgeid);
 					list8.Add(Convert.ToString(dataTable.Rows[i]["clientcode"]));
 					list9.Add(Convert.ToString(dataTable.Rows[i]["cltdpid"]));
 					if (Convert.ToInt16(dataTable.Rows[i]["rejecttype"]) == 0)
@@ -171,29 +167,29 @@ namespace Poatoobligation
 						list22.Add(Convert.ToDateTime(dataTable.Rows[i]["Pledgedate"]));
 						list23.Add(Convert.ToDouble(dataTable.Rows[i]["pledgeqty"]));
 					}
-					text4 = Convert.ToString(dataTable.Rows[i]["isin"]);
-					text5 = Convert.ToString(dataTable.Rows[i]["cltdpid"]);
-					text6 = Convert.ToString(dataTable.Rows[i]["clientcode"]);
+					lcPrevisin = Convert.ToString(dataTable.Rows[i]["isin"]);
+					lcPrevcltdpid = Convert.ToString(dataTable.Rows[i]["cltdpid"]);
+					lcPrevclientcode = Convert.ToString(dataTable.Rows[i]["clientcode"]);
 				}
-				OracleParameter value = new OracleParameter("pa_pledgescripname", OracleDbType.Char);
-				OracleParameter value2 = new OracleParameter("pa_pledgeisin", OracleDbType.Char);
-				OracleParameter value3 = new OracleParameter("pn_qty", OracleDbType.Char);
-				OracleParameter value4 = new OracleParameter("pa_pledgeclientcode", OracleDbType.Char);
-				OracleParameter value5 = new OracleParameter("pa_dpid", OracleDbType.Char);
-				OracleParameter value6 = new OracleParameter("pn_curelateschemehaircut", OracleDbType.Double);
-				OracleParameter value7 = new OracleParameter("pn_oblqty", OracleDbType.Double);
-				OracleParameter value8 = new OracleParameter("pt_executiondate", OracleDbType.Date);
-				OracleParameter value9 = new OracleParameter("pn_h_pledgeid", OracleDbType.NChar);
-				OracleParameter value10 = new OracleParameter("pt_requestdate", OracleDbType.Date);
-				OracleParameter value11 = new OracleParameter("pa_firmnumber", OracleDbType.Varchar2);
-				OracleParameter value12 = new OracleParameter("pa_pledgeedpcode", OracleDbType.Varchar2);
-				OracleParameter value13 = new OracleParameter("pa_pledgeedpid", OracleDbType.Varchar2);
-				OracleParameter value14 = new OracleParameter("pa_entrydoneat", OracleDbType.Varchar2);
-				OracleParameter value15 = new OracleParameter("pa_userid", OracleDbType.Varchar2);
-				OracleParameter value16 = new OracleParameter("pa_machineip", OracleDbType.Varchar2);
+				OracleParameter loPledgescripname = new OracleParameter("pa_pledgescripname", OracleDbType.Char);
+				OracleParameter loPledgeisin = new OracleParameter("pa_pledgeisin", OracleDbType.Char);
+				OracleParameter loQty = new OracleParameter("pn_qty", OracleDbType.Char);
+				OracleParameter loPledgeclientcode = new OracleParameter("pa_pledgeclientcode", OracleDbType.Char);
+				OracleParameter loDpid = new OracleParameter("pa_dpid", OracleDbType.Char);
+				OracleParameter loHaircut = new OracleParameter("pn_curelateschemehaircut", OracleDbType.Double);
+				OracleParameter loOblqty = new OracleParameter("pn_oblqty", OracleDbType.Double);
+				OracleParameter loExecutiondate = new OracleParameter("pt_executiondate", OracleDbType.Date);
+				OracleParameter loPledgeid = new OracleParameter("pn_h_pledgeid", OracleDbType.NChar);
+				OracleParameter loRequestdate = new OracleParameter("pt_requestdate", OracleDbType.Date);
+				OracleParameter loFirmnumber = new OracleParameter("pa_firmnumber", OracleDbType.Varchar2);
+				OracleParameter loPledgeedpcode = new OracleParameter("pa_pledgeedpcode", OracleDbType.Varchar2);
+				OracleParameter loPledgeedpid = new OracleParameter("pa_pledgeedpid", OracleDbType.Varchar2);
+				OracleParameter loEntrydoneat = new OracleParameter("pa_entrydoneat", OracleDbType.Varchar2);
+				OracleParameter loUserid = new OracleParameter("pa_userid", OracleDbType.Varchar2);
+				OracleParameter loMachineip = new OracleParameter("pa_machineip", OracleDbType.Varchar2);
 				oracleTransaction = loLdcommon.gcConn.BeginTransaction();
 				oracleCommand.Transaction = oracleTransaction;
-				DateTime dateTime2 = DateTime.ParseExact("01-Jan-1900", "dd-MMM-yyyy", new CultureInfo("en-GB"));
+				DateTime ldExpirydate = DateTime.ParseExact("01-Jan-1900", "dd-MMM-yyyy", new CultureInfo("en-GB"));
 				if (list.Count() > 0)
 				{
 					text = "insert all";
@@ -204,7 +200,7 @@ namespace Poatoobligation
 					text += " :pa_firmnumber,";
 					text += " :pa_pledgeedpcode, :pa_pledgeedpid)";
 					text += " into pr_pledge_xhdr(pledgeid, firmnumber, pledgeclientcode, pledgeisin, pledgescripname, pledgedate, executiondate, curelateschemehaircut, nonvardays, pledgetype, exchange, bo_confirm, expireddate, entrydoneat, entrydoneby, ip, pledgerequestmedia)";
-					text = text + " values (:pn_h_pledgeid, :pa_firmnumber, :pa_pledgeclientcode, :pa_pledgeisin, :pa_pledgescripname, :pt_requestdate, :pt_executiondate, :pn_curelateschemehaircut, 0, 'P', 'C', '2', '" + dateTime2.ToString("dd-MMM-yyyy") + "',";
+					text = text + " values (:pn_h_pledgeid, :pa_firmnumber, :pa_pledgeclientcode, :pa_pledgeisin, :pa_pledgescripname, :pt_requestdate, :pt_executiondate, :pn_curelateschemehaircut, 0, 'P', 'C', '2', '" + ldExpirydate.ToString("dd-MMM-yyyy") + "',";
 					text = text + " :pa_entrydoneat, :pa_userid, :pa_machineip, '" + (tlPoatomargin ? 4 : 0).ToString() + "')";
 					text += " select 1 from dual";
 					oracleCommand.CommandType = CommandType.Text;
@@ -212,37 +208,37 @@ namespace Poatoobligation
 					oracleCommand.BindByName = true;
 					oracleCommand.ArrayBindCount = list.Count();
 					oracleCommand.Parameters.Clear();
-					value.Value = list2.ToArray();
-					value8.Value = list5.ToArray();
-					value2.Value = list.ToArray();
-					value3.Value = list3.ToArray();
-					value4.Value = list8.ToArray();
-					value5.Value = list9.ToArray();
-					value6.Value = list6.ToArray();
-					value9.Value = list7.ToArray();
-					value10.Value = list4.ToArray();
-					value11.Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, list.Count()).ToArray();
-					value12.Value = Enumerable.Repeat(tcPledgeeDpcode, list.Count()).ToArray();
-					value13.Value = Enumerable.Repeat(tcPledgeeDpid, list.Count()).ToArray();
-					value14.Value = Enumerable.Repeat(tcEntryDoneAt, list.Count()).ToArray();
-					value15.Value = Enumerable.Repeat(loLdcommon.gcUserid, list.Count()).ToArray();
-					value16.Value = Enumerable.Repeat(tcMachineIP, list.Count()).ToArray();
-					OracleParameter oracleParameter = oracleCommand.Parameters.Add(value10);
-					OracleParameter oracleParameter2 = oracleCommand.Parameters.Add(value2);
-					OracleParameter oracleParameter3 = oracleCommand.Parameters.Add(value);
-					OracleParameter oracleParameter4 = oracleCommand.Parameters.Add(value3);
-					OracleParameter oracleParameter5 = oracleCommand.Parameters.Add(value4);
-					oracleCommand.Parameters.Add(value5);
-					OracleParameter oracleParameter6 = oracleCommand.Parameters.Add(value8);
-					OracleParameter oracleParameter7 = oracleCommand.Parameters.Add(value6);
-					OracleParameter oracleParameter8 = oracleCommand.Parameters.Add(value9);
-					oracleCommand.Parameters.Add(value11);
-					oracleCommand.Parameters.Add(value12);
-					oracleCommand.Parameters.Add(value13);
-					oracleCommand.Parameters.Add(value14);
-					oracleCommand.Parameters.Add(value15);
-					oracleCommand.Parameters.Add(value16);
-					int num2 = oracleCommand.ExecuteNonQuery();
+					loPledgescripname.Value = list2.ToArray();
+					loExecutiondate.Value = list5.ToArray();
+					loPledgeisin.Value = list.ToArray();
+					loQty.Value = list3.ToArray();
+					loPledgeclientcode.Value = list8.ToArray();
+					loDpid.Value = list9.ToArray();
+					loHaircut.Value = list6.ToArray();
+					loPledgeid.Value = list7.ToArray();
+					loRequestdate.Value = list4.ToArray();
+					loFirmnumber.Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, list.Count()).ToArray();
+					loPledgeedpcode.Value = Enumerable.Repeat(tcPledgeeDpcode, list.Count()).ToArray();
+					loPledgeedpid.Value = Enumerable.Repeat(tcPledgeeDpid, list.Count()).ToArray();
+					loEntrydoneat.Value = Enumerable.Repeat(tcEntryDoneAt, list.Count()).ToArray();
+					loUserid.Value = Enumerable.Repeat(loLdcommon.gcUserid, list.Count()).ToArray();
+					loMachineip.Value = Enumerable.Repeat(tcMachineIP, list.Count()).ToArray();
+					oracleCommand.Parameters.Add(loRequestdate);
+					oracleCommand.Parameters.Add(loPledgeisin);
+					oracleCommand.Parameters.Add(loPledgescripname);
+					oracleCommand.Parameters.Add(loQty);
+					oracleCommand.Parameters.Add(loPledgeclientcode);
+					oracleCommand.Parameters.Add(loDpid);
+					oracleCommand.Parameters.Add(loExecutiondate);
+					oracleCommand.Parameters.Add(loHaircut);
+					oracleCommand.Parameters.Add(loPledgeid);
+					oracleCommand.Parameters.Add(loFirmnumber);
+					oracleCommand.Parameters.Add(loPledgeedpcode);
+					oracleCommand.Parameters.Add(loPledgeedpid);
+					oracleCommand.Parameters.Add(loEntrydoneat);
+					oracleCommand.Parameters.Add(loUserid);
+					oracleCommand.Parameters.Add(loMachineip);
+					oracleCommand.ExecuteNonQuery();
 				}
 				if (list10.Count > 0)
 				{
@@ -259,23 +255,23 @@ namespace Poatoobligation
 					oracleCommand.BindByName = true;
 					oracleCommand.ArrayBindCount = list10.Count();
 					oracleCommand.Parameters.Clear();
-					value.Value = list11.ToArray();
-					value8.Value = list15.ToArray();
-					value2.Value = list10.ToArray();
-					value4.Value = list13.ToArray();
-					value5.Value = list14.ToArray();
-					value3.Value = list12.ToArray();
-					value7.Value = list16.ToArray();
-					value11.Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, list10.Count()).ToArray();
-					OracleParameter oracleParameter9 = oracleCommand.Parameters.Add(value7);
-					OracleParameter oracleParameter10 = oracleCommand.Parameters.Add(value8);
-					OracleParameter oracleParameter11 = oracleCommand.Parameters.Add(value2);
-					oracleCommand.Parameters.Add(value);
-					OracleParameter oracleParameter12 = oracleCommand.Parameters.Add(value3);
-					OracleParameter oracleParameter13 = oracleCommand.Parameters.Add(value4);
-					OracleParameter oracleParameter14 = oracleCommand.Parameters.Add(value5);
-					oracleCommand.Parameters.Add(value11);
-					int num3 = oracleCommand.ExecuteNonQuery();
+					loPledgescripname.Value = list11.ToArray();
+					loExecutiondate.Value = list15.ToArray();
+					loPledgeisin.Value = list10.ToArray();
+					loPledgeclientcode.Value = list13.ToArray();
+					loDpid.Value = list14.ToArray();
+					loQty.Value = list12.ToArray();
+					loOblqty.Value = list16.ToArray();
+					loFirmnumber.Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, list10.Count()).ToArray();
+					oracleCommand.Parameters.Add(loOblqty);
+					oracleCommand.Parameters.Add(loExecutiondate);
+					oracleCommand.Parameters.Add(loPledgeisin);
+					oracleCommand.Parameters.Add(loPledgescripname);
+					oracleCommand.Parameters.Add(loQty);
+					oracleCommand.Parameters.Add(loPledgeclientcode);
+					oracleCommand.Parameters.Add(loDpid);
+					oracleCommand.Parameters.Add(loFirmnumber);
+					oracleCommand.ExecuteNonQuery();
 				}
 				if (list17.Count > 0)
 				{
@@ -292,22 +288,22 @@ namespace Poatoobligation
 					oracleCommand.BindByName = true;
 					oracleCommand.ArrayBindCount = list17.Count();
 					oracleCommand.Parameters.Clear();
-					value.Value = list18.ToArray();
-					value8.Value = list22.ToArray();
-					value2.Value = list17.ToArray();
-					value4.Value = list20.ToArray();
-					value5.Value = list21.ToArray();
-					value3.Value = list19.ToArray();
-					value7.Value = list23.ToArray();
-					value11.Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, list17.Count()).ToArray();
-					OracleParameter oracleParameter15 = oracleCommand.Parameters.Add(value7);
-					OracleParameter oracleParameter16 = oracleCommand.Parameters.Add(value8);
-					oracleCommand.Parameters.Add(value2);
-					OracleParameter oracleParameter17 = oracleCommand.Parameters.Add(value);
-					oracleCommand.Parameters.Add(value3);
-					OracleParameter oracleParameter18 = oracleCommand.Parameters.Add(value4);
-					OracleParameter oracleParameter19 = oracleCommand.Parameters.Add(value5);
-					oracleCommand.Parameters.Add(value11);
+					loPledgescripname.Value = list18.ToArray();
+					loExecutiondate.Value = list22.ToArray();
+					loPledgeisin.Value = list17.ToArray();
+					loPledgeclientcode.Value = list20.ToArray();
+					loDpid.Value = list21.ToArray();
+					loQty.Value = list19.ToArray();
+					loOblqty.Value = list23.ToArray();
+					loFirmnumber.Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, list17.Count()).ToArray();
+					oracleCommand.Parameters.Add(loOblqty);
+					oracleCommand.Parameters.Add(loExecutiondate);
+					oracleCommand.Parameters.Add(loPledgeisin);
+					oracleCommand.Parameters.Add(loPledgescripname);
+					oracleCommand.Parameters.Add(loQty);
+					oracleCommand.Parameters.Add(loPledgeclientcode);
+					oracleCommand.Parameters.Add(loDpid);
+					oracleCommand.Parameters.Add(loFirmnumber);
 					oracleCommand.ExecuteNonQuery();
 				}
 				oracleTransaction.Commit();
@@ -318,58 +314,56 @@ namespace Poatoobligation
 				oracleCommand = null;
 				dataTable?.Rows?.Clear();
 				dataTable?.Dispose();
-				dataTable2?.Rows?.Clear();
-				dataTable2?.Dispose();
-				dataTable4?.Rows?.Clear();
-				dataTable4?.Dispose();
-				dataTable3?.Rows?.Clear();
-				dataTable3?.Dispose();
+				loCutoff?.Rows?.Clear();
+				loCutoff?.Dispose();
+				loNextpledgeid?.Rows?.Clear();
+				loNextpledgeid?.Dispose();
 				text = null;
-				value?.Dispose();
-				value2?.Dispose();
-				value3?.Dispose();
-				value4?.Dispose();
-				value5?.Dispose();
-				value6?.Dispose();
-				value7?.Dispose();
-				value8?.Dispose();
-				value9?.Dispose();
-				value10?.Dispose();
-				value11?.Dispose();
-				value12?.Dispose();
-				value13?.Dispose();
-				value14?.Dispose();
-				value15?.Dispose();
-				value16?.Dispose();
-				value = null;
-				value2 = null;
-				value3 = null;
-				value4 = null;
-				value5 = null;
-				value6 = null;
-				value7 = null;
-				value8 = null;
-				value9 = null;
-				value10 = null;
-				value11 = null;
-				value12 = null;
-				value13 = null;
-				value14 = null;
-				value15 = null;
-				value16 = null;
+				loPledgescripname?.Dispose();
+				loPledgeisin?.Dispose();
+				loQty?.Dispose();
+				loPledgeclientcode?.Dispose();
+				loDpid?.Dispose();
+				loHaircut?.Dispose();
+				loOblqty?.Dispose();
+				loExecutiondate?.Dispose();
+				loPledgeid?.Dispose();
+				loRequestdate?.Dispose();
+				loFirmnumber?.Dispose();
+				loPledgeedpcode?.Dispose();
+				loPledgeedpid?.Dispose();
+				loEntrydoneat?.Dispose();
+				loUserid?.Dispose();
+				loMachineip?.Dispose();
+				loPledgescripname = null;
+				loPledgeisin = null;
+				loQty = null;
+				loPledgeclientcode = null;
+				loDpid = null;
+				loHaircut = null;
+				loOblqty = null;
+				loExecutiondate = null;
+				loPledgeid = null;
+				loRequestdate = null;
+				loFirmnumber = null;
+				loPledgeedpcode = null;
+				loPledgeedpid = null;
+				loEntrydoneat = null;
+				loUserid = null;
+				loMachineip = null;
 				return "Y";
 			}
 			catch (Exception ex)
 			{
-				int num4 = 0;
+				int lnErrorLine = 0;
 				if (Regex.IsMatch(ex.StackTrace, "line\\s+(\\d+)"))
 				{
 					if (Regex.Match(ex.StackTrace, "line\\s+(\\d+)").Index > 0)
 					{
-						num4 = Convert.ToInt32(Regex.Match(ex.StackTrace, "line\\s+(\\d+)").Groups[1].Value);
+						lnErrorLine = Convert.ToInt32(Regex.Match(ex.StackTrace, "line\\s+(\\d+)").Groups[1].Value);
 					}
 				}
-				loLdcommon.gcErrormessage = "Error: " + ex.Message + Environment.NewLine + "Function name: " + MethodBase.GetCurrentMethod().Name + " Line no: " + num4.ToString();
+				loLdcommon.gcErrormessage = "Error: " + ex.Message + Environment.NewLine + "Function name: " + MethodBase.GetCurrentMethod().Name + " Line no: " + lnErrorLine.ToString();
 				loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, text);
 				if (oracleTransaction != null)
 				{
