@@ -44,7 +44,7 @@ namespace Poatoobligation
                     if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
                     return null;
                 }
-                XmlReadMode lnCreateddate = dtrfile.ReadXml(tcPoabenXmlfile);
+                dtrfile.ReadXml(tcPoabenXmlfile);
                 if (dtrfile.Rows.Count == 0)
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
@@ -61,7 +61,7 @@ namespace Poatoobligation
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcstatement, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("financialyear", loLdcommon.gcFinancialyear));
-                int lnstrecord = loLdcommon.moDataadapter.Fill(dminfo);
+                loLdcommon.moDataadapter.Fill(dminfo);
                 if (dminfo.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = "No Bank maintained in database to process.";
@@ -209,7 +209,7 @@ namespace Poatoobligation
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("subfirmnumber", loLdcommon.gcFirmnumber));
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("subrundate", tdPoadate.ToString("dd-MM-yyyy")));
                 }
-                int lnstrecord = loLdcommon.moDataadapter.Fill(dtporesults);
+                loLdcommon.moDataadapter.Fill(dtporesults);
                 dtporesults.PrimaryKey = new DataColumn[] { dtporesults.Columns["customerid"] };
                 String lccustomerid = string.Empty;
                 DataRow lrdtrfile = null;

@@ -293,7 +293,7 @@ namespace Poatoobligation
                     cmd.CommandText += "  bo_id1 = :bo_id )";
                     cmd.CommandType = CommandType.Text;
                     cmd.BindByName = true;
-                    cmd.ArrayBindCount = Convert.ToInt32(lstBoid.Count());
+                    cmd.ArrayBindCount = lstBoid.Count;
                     var lpExchangecode = new OracleParameter("exchange_code", OracleDbType.Varchar2);
                     var lpIsincode = new OracleParameter("isin_code", OracleDbType.NVarchar2, 12);
                     var lpBoid = new OracleParameter("bo_id", OracleDbType.NVarchar2, 10);
@@ -308,11 +308,11 @@ namespace Poatoobligation
                     lpOrderseqno.Value = lstOrderseqno.ToArray();
 
                     cmd.Parameters.Clear();
-                    OracleParameter aBoidParam = cmd.Parameters.Add(lpBoid);
+                    cmd.Parameters.Add(lpBoid);
                     cmd.Parameters.Add(lpOrderno);
-                    OracleParameter aIsincodeParam = cmd.Parameters.Add(lpIsincode);
-                    OracleParameter aOrderqtyParam = cmd.Parameters.Add(lpOrderQty);
-                    OracleParameter aOrderseqnoParam = cmd.Parameters.Add(lpOrderseqno);
+                    cmd.Parameters.Add(lpIsincode);
+                    cmd.Parameters.Add(lpOrderQty);
+                    cmd.Parameters.Add(lpOrderseqno);
                     cmd.ExecuteNonQuery();
                     trans.Commit();
 

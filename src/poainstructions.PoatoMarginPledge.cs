@@ -78,7 +78,7 @@ namespace Poatoobligation
                 {
                     lcSqlcmd = string.Empty;
                     DataTable loDbCfs = new DataTable();
-                    var loFilexmlReadmode = loDbCfs.ReadXml(tcXmlfile);
+                    loDbCfs.ReadXml(tcXmlfile);
 
                     for (int lnI = 0; lnI <= loDbCfs.Rows.Count - 1; lnI++)
                     {
@@ -128,14 +128,14 @@ namespace Poatoobligation
                             loSqlcmd.CommandText = lcSqlcmd;
                             loSqlcmd.CommandType = CommandType.Text;
                             loSqlcmd.BindByName = true;
-                            loSqlcmd.ArrayBindCount = Convert.ToInt32(lcScripcode.Count());
+                            loSqlcmd.ArrayBindCount = lcScripcode.Count;
                             loParascrip.Value = lcScripcode.ToArray();
                             loParqty.Value = loFreebnft.ToArray();
                             loSqlcmd.Parameters.Clear();
                             loSqlcmd.Parameters.Add(loParascrip);
                             loSqlcmd.Parameters.Add(loParqty);
 
-                            int insertedRecordCount = loSqlcmd.ExecuteNonQuery();
+                            loSqlcmd.ExecuteNonQuery();
 
                             //clear the batch....... very important
                             loSqlcmd.CommandText = "BEGIN pkg_sepg_rmsupload.Sp_upd_picklockqty(" + loLdcommon.gcFirmnumber + ",'" + SqlText(tcPledgeedpid) + SqlText(tcPledgeedpcode) + "','SEPG', 'BO'); DBMS_ALERT.SIGNAL('RealTimePledgeMarking','RealTimePledgeMarking'); End;";
@@ -143,7 +143,7 @@ namespace Poatoobligation
 
                             loSqlcmd.ArrayBindCount = 0;
                             loSqlcmd.CommandType = CommandType.Text;
-                            int k2 = loSqlcmd.ExecuteNonQuery();
+                            loSqlcmd.ExecuteNonQuery();
                         }
                         else
                         {
@@ -151,16 +151,16 @@ namespace Poatoobligation
                             loSqlcmd.CommandText = lcSqlcmd;
                             loSqlcmd.CommandType = CommandType.Text;
                             loSqlcmd.BindByName = true;
-                            loSqlcmd.ArrayBindCount = Convert.ToInt32(lcScripcode.Count());
+                            loSqlcmd.ArrayBindCount = lcScripcode.Count;
                             loParascrip.Value = lcScripcode.ToArray();
                             loPardpid.Value = lcDpId.ToArray();
                             loParqty.Value = loFreebnft.ToArray();
                             loSqlcmd.Parameters.Clear();
-                            OracleParameter pmScrip = loSqlcmd.Parameters.Add(loParascrip);
-                            OracleParameter pmDpid = loSqlcmd.Parameters.Add(loPardpid);
-                            OracleParameter pmFreebnft = loSqlcmd.Parameters.Add(loParqty);
+                            loSqlcmd.Parameters.Add(loParascrip);
+                            loSqlcmd.Parameters.Add(loPardpid);
+                            loSqlcmd.Parameters.Add(loParqty);
 
-                            int insertedRecordCount2 = loSqlcmd.ExecuteNonQuery();
+                            loSqlcmd.ExecuteNonQuery();
 
                             //clear the batch....... very important
                             loSqlcmd.CommandText = "BEGIN pkg_sepg_rmsupload.Sp_upd_picklockqty(" + loLdcommon.gcFirmnumber + ",'" + SqlText(tcPledgeedpid) + SqlText(tcPledgeedpcode) + "','SEPG', 'BO'); End;";
@@ -168,7 +168,7 @@ namespace Poatoobligation
 
                             loSqlcmd.ArrayBindCount = 0;
                             loSqlcmd.CommandType = CommandType.Text;
-                            int k2 = loSqlcmd.ExecuteNonQuery();
+                            loSqlcmd.ExecuteNonQuery();
                         }
                         if (loParascrip != null)
                         {

@@ -99,7 +99,7 @@ namespace Poatoobligation
                 lcSql += "  where type='E' ";
                 lcSql += " and stock_code='N' ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                int lnRow = loLdcommon.moDataadapter.Fill(new DataTable());
+                loLdcommon.moDataadapter.Fill(new DataTable());
                 loGenbenbook.Columns.Add("NAMEOFFILE", typeof(string));
                 loGenbenbook.Columns.Add("EXECUTED", typeof(int));
                 lcPath = string.Empty;
@@ -356,7 +356,7 @@ namespace Poatoobligation
                         moCommand.Parameters.Add(":CODE", Convert.ToDouble(loRow["exchange_pctexchangecode"]));
                         moCommand.Parameters.Add(":EXCHCODE", Convert.ToString(loRow["exchange_pctyear"]));
                         moCommand.Parameters.Add(":EXPCODE", Convert.ToString(loRow["expcode"]));
-                        int loExecuted = moCommand.ExecuteNonQuery();
+                        moCommand.ExecuteNonQuery();
                         moTrans.Commit(); moTrans = null;
                         lcFile1 = lcPath + "\\" + tcExchangecode.Trim() + "\\" + tcBooktype.Trim() + "\\" + Convert.ToString(tnSettlement) + "\\" + System.IO.Path.GetRandomFileName() + ".txt";
                         loStream = new StreamWriter(lcFile1);
@@ -834,7 +834,7 @@ namespace Poatoobligation
                         lcSql = string.Empty;
                         lcSql = "Select instructno, lastdot, receipt_pctexchangecode, receipt_pctyear, lastpocket from fw2_gencertbook where type='E' and stock_code='N' ";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                        lnRow = loLdcommon.moDataadapter.Fill(loBenbook);
+                        loLdcommon.moDataadapter.Fill(loBenbook);
                         if ((loBenbook.Rows.Count == 0))
                         {
                             loLdcommon.gcErrormessage = "Unable to find a General Benefits Book. Pls contact Head Office immediately...";
@@ -1010,7 +1010,7 @@ namespace Poatoobligation
                         lcSql = string.Empty;
                         lcSql = "Select instructno, lastdot, receipt_pctexchangecode, receipt_pctyear, lastpocket from fw2_gencertbook where type='E' and stock_code='N' ";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                        lnRow = loLdcommon.moDataadapter.Fill(loBenbook);
+                        loLdcommon.moDataadapter.Fill(loBenbook);
                         if ((loBenbook.Rows.Count == 0))
                         {
                             loLdcommon.gcErrormessage = "Unable to find a General Benefits Book. Pls contact Head Office immediately...";

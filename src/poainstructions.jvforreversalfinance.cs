@@ -279,7 +279,7 @@ namespace Poatoobligation
 						loCommand.Parameters.Add("series_code", tcSeriescode);
 						loCommand.Parameters.Add("series_tag", tcSeriestag);
 						loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
-						int lnRowcount = loLdcommon.moDataadapter.Fill(loSeriesdt);
+						loLdcommon.moDataadapter.Fill(loSeriesdt);
 						if (loSeriesdt.Rows.Count == 0)
 						{
 							if (lcWrite != null)
@@ -327,7 +327,7 @@ namespace Poatoobligation
 						loCommand.Parameters.Add("series_code", tcSeriescode);
 						loCommand.Parameters.Add("series_tag", tcSeriestag);
 						loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
-						lnRowcount = loLdcommon.moDataadapter.Fill(loSeriesdt);
+						loLdcommon.moDataadapter.Fill(loSeriesdt);
 						if (loSeriesdt.Rows.Count == 0)
 						{
 							if (lcWrite != null)

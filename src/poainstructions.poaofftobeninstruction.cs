@@ -159,7 +159,7 @@ namespace Poatoobligation
                 loCommand.Parameters.Add("tcBendpcode", OracleDbType.Varchar2).Value = (object)tcBendpcode ?? DBNull.Value;
 
                 (loLdcommon.moDataadapter) = new OracleDataAdapter(loCommand);
-                Int32 bx = (loLdcommon.moDataadapter).Fill(lar_querydp);
+                (loLdcommon.moDataadapter).Fill(lar_querydp);
                 if (Convert.ToDouble(lar_querydp.Rows[0][0]) > 0)
                 {
                     loLdcommon.gcErrormessage = "Tutti titoli non ancora in POA in Deposito dell'ordine 549";
@@ -349,7 +349,7 @@ namespace Poatoobligation
 
 				(loLdcommon.moDataadapter) = new OracleDataAdapter(loCommand);
 
-				Int32 ix = (loLdcommon.moDataadapter).Fill(larsSetup);
+				(loLdcommon.moDataadapter).Fill(larsSetup);
 
 				if (larsSetup.Rows.Count == 0)
 				{

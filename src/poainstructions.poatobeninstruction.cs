@@ -231,7 +231,7 @@ namespace Poatoobligation
                 if (File.Exists(tcImportfile) == true)
                 {
                     DataTable loImportedata = new DataTable();
-                    var loResult = loImportedata.ReadXml(tcImportfile);
+                    loImportedata.ReadXml(tcImportfile);
 
                     List<string> laIsin = new List<string>();
                     List<string> laAn = new List<string>();
@@ -266,7 +266,7 @@ namespace Poatoobligation
                         loCmd.CommandText = lcCommand;
                         loCmd.CommandType = CommandType.Text;
                         loCmd.BindByName = true;
-                        loCmd.ArrayBindCount = Convert.ToInt32(laIsin.Count());
+                        loCmd.ArrayBindCount = laIsin.Count;
 
                         lpIsin.Value = laIsin.ToArray();
                         lpAn.Value = laAn.ToArray();
@@ -280,7 +280,7 @@ namespace Poatoobligation
                         loCmd.Parameters.Add(lpClientcd);
                         loCmd.Parameters.Add(lpBalanceshare);
 
-                        int lnCountinserttemp = loCmd.ExecuteNonQuery();
+                        loCmd.ExecuteNonQuery();
 
                         loCmd.CommandText = "update temp_poainstruction set hodpid = substr(benaccountnumber, 1, 8), hoclientid = substr(benaccountnumber, 9)";
 
@@ -470,7 +470,7 @@ namespace Poatoobligation
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcCommand, loLdcommon.gcConn);
-				int lnFill = loLdcommon.moDataadapter.Fill(loPoabenefdata);
+				loLdcommon.moDataadapter.Fill(loPoabenefdata);
 
 				if (loPoabenefdata.Rows.Count == 0)
 				{
@@ -489,7 +489,7 @@ namespace Poatoobligation
 				lcCommand = lcCommand + " and a18 = '" + loLdcommon.gcFirmnumber + "'";
 				lcCommand = lcCommand + " and financialyear = '" + loLdcommon.gcFinancialyear + "'";
 				loLdcommon.moDataadapter = new OracleDataAdapter(lcCommand, loLdcommon.gcConn);
-				int lnfill2 = loLdcommon.moDataadapter.Fill(depository);
+				loLdcommon.moDataadapter.Fill(depository);
 
 				if (depository.Rows.Count == 0)
 				{
