@@ -186,16 +186,16 @@ namespace Poatoobligation
 
                     DataRow dRow;
 
-                    using StreamReader OsReader = File.OpenText(tcResponseFile);
-                    string ln = OsReader.ReadLine();
+                    using StreamReader loReader = File.OpenText(tcResponseFile);
+                    string ln = loReader.ReadLine();
 
-                    while (OsReader.Peek() != -1)
+                    while (loReader.Peek() != -1)
                     {
-                        string[] lcFileValues = OsReader.ReadLine().Split('|');
+                        string[] lcFileValues = loReader.ReadLine().Split('|');
 
                         if (lcFileValues.Length != 10)
                         {
-                            OsReader.Close();
+                            loReader.Close();
                             loLdcommon.gcErrormessage =
                                 "File transaction data length is changed, please check with your service provider.";
                             if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -230,9 +230,9 @@ namespace Poatoobligation
                         }
                     }
 
-                    if (OsReader != null)
+                    if (loReader != null)
                     {
-                        OsReader.Close();
+                        loReader.Close();
                     }
                 }
 
@@ -932,7 +932,7 @@ namespace Poatoobligation
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(loInstructioncommand);
 
-                int RecCount = loLdcommon.moDataadapter.Fill(dtInstruction);
+                loLdcommon.moDataadapter.Fill(dtInstruction);
 
                 if (dtInstruction.Rows.Count == 0)
                 {

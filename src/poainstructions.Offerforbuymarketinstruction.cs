@@ -41,8 +41,8 @@ namespace Poatoobligation
                 return null;
             }
 
-            string lcAngRegionfilter = string.Empty;
-            string lcNafRegionfilter = string.Empty;
+            string lcBranchfilter = string.Empty;
+            string lcSubBranchfilter = string.Empty;
             DataTable loDt = new DataTable();
 
 
@@ -59,81 +59,81 @@ namespace Poatoobligation
 
                             int m = 1;
 
-                            lcAngRegionfilter = @" and B.pr_ng in ( ";
+                            lcBranchfilter = @" and B.pr_ng in ( ";
 
                             for (m = 0; m <= loLdcommon.gaSubbranchho.Length - 1; m++)
                             {
-                                lcAngRegionfilter = lcAngRegionfilter + "'" + loLdcommon.gaSubbranchho[m] + "'" + " ,";
+                                lcBranchfilter = lcBranchfilter + "'" + loLdcommon.gaSubbranchho[m] + "'" + " ,";
 
                                 if (m + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                 {
                                     if ((loLdcommon.gaSubbranchho[m + 1]).Trim() != string.Empty)
                                     {
-                                        lcAngRegionfilter += " ";
+                                        lcBranchfilter += " ";
                                     }
                                     else
                                     {
-                                        lcAngRegionfilter += " )";
+                                        lcBranchfilter += " )";
                                         break;
                                     }
                                 }
                             }
-                            lcAngRegionfilter = lcAngRegionfilter.TrimEnd(' ', ')').TrimEnd(',') + " )";
+                            lcBranchfilter = lcBranchfilter.TrimEnd(' ', ')').TrimEnd(',') + " )";
 
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
-                                lcNafRegionfilter += @" and B.pr_ng in ( ";
+                                lcSubBranchfilter += @" and B.pr_ng in ( ";
 
                                 for (m = 0; m <= loLdcommon.gaSubbranchcode.Length - 1; m++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcNafRegionfilter = lcNafRegionfilter + " 'P0'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
+                                        lcSubBranchfilter = lcSubBranchfilter + " 'P0'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcNafRegionfilter = lcNafRegionfilter + " 'P1'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
+                                        lcSubBranchfilter = lcSubBranchfilter + " 'P1'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcNafRegionfilter = lcNafRegionfilter + " 'P2'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
+                                        lcSubBranchfilter = lcSubBranchfilter + " 'P2'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcNafRegionfilter = lcNafRegionfilter + " 'DM'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
+                                        lcSubBranchfilter = lcSubBranchfilter + " 'DM'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcNafRegionfilter = lcNafRegionfilter + " 'TL'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
+                                        lcSubBranchfilter = lcSubBranchfilter + " 'TL'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcNafRegionfilter = lcNafRegionfilter + " 'IN'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
+                                        lcSubBranchfilter = lcSubBranchfilter + " 'IN'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
                                     }
                                     else
                                     {
-                                        lcNafRegionfilter = lcNafRegionfilter + " 'RM'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
+                                        lcSubBranchfilter = lcSubBranchfilter + " 'RM'," + " '" + loLdcommon.gaSubbranchcode[m] + "'" + " ,";
                                     }
 
                                     if (m + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if ((loLdcommon.gaSubbranchcode[m + 1]).Trim() != string.Empty)
                                         {
-                                            lcNafRegionfilter += " ";
+                                            lcSubBranchfilter += " ";
                                         }
                                         else
                                         {
-                                            lcNafRegionfilter += " )";
+                                            lcSubBranchfilter += " )";
                                             break;
                                         }
                                     }
                                 }
-                                lcNafRegionfilter = lcNafRegionfilter.TrimEnd(' ', ')').TrimEnd(',') + " )";
+                                lcSubBranchfilter = lcSubBranchfilter.TrimEnd(' ', ')').TrimEnd(',') + " )";
                             }
                         }
                         else
                         {
-                            lcAngRegionfilter = @" and B.pr_ng = :branchcode";
+                            lcBranchfilter = @" and B.pr_ng = :branchcode";
                         }
                     }
                 }
@@ -169,9 +169,9 @@ namespace Poatoobligation
                                + " , c.scrip_cd  "
                                + " ) "
                                + " select a.*,c.cltdpno detbpid,(Case When b.cltCategory like '%PMS%' then 'Y' else 'N' End) as clientPmsflag From maintablelatest a,client_master b,beneficiary c  where a.scrip_cd=b.scripcode(+) and a.bpac_id=c.cltdpno and c.firm_nu = :firmnumber and a.bp_id=c.dpid  and c.deactive_date is null "
-                               + tcScripfilter + lcNafRegionfilter
+                               + tcScripfilter + lcSubBranchfilter
                                + " )A,Pa_Master B "
-                               + " Where a.bpac_id = b.a1_ag(+) And A.bp_id = B.ben_id(+) " + lcAngRegionfilter
+                               + " Where a.bpac_id = b.a1_ag(+) And A.bp_id = B.ben_id(+) " + lcBranchfilter
                                + " Group by Br_nch , A.Bp_id , A.Bpac_id,a.isin_entitlement) L "
                                + " where L.bl_isin in "
                                + " (Select Isin from hpasys_dmat_rep where scrip_cd in  "
@@ -182,7 +182,7 @@ namespace Poatoobligation
                 using OracleCommand loCommand = new OracleCommand(lcSqlstatement, loLdcommon.gcConn);
                 loCommand.BindByName = true;
                 loCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
-                if (lcAngRegionfilter.Contains(":branchcode"))
+                if (lcBranchfilter.Contains(":branchcode"))
                 {
                     loCommand.Parameters.Add(new OracleParameter("branchcode", loLdcommon.gcBranchcode));
                 }

@@ -286,7 +286,7 @@ namespace Poatoobligation
                 loLdcommon.moDataadapter = new OracleDataAdapter(lssql, loLdcommon.gcConn);
 
                 loSubquery = new DataTable();
-                int lnFill = loLdcommon.moDataadapter.Fill(loSubquery);
+                loLdcommon.moDataadapter.Fill(loSubquery);
 
                 lnserial = 0;
                 lcSerial = string.Empty;
@@ -306,7 +306,7 @@ namespace Poatoobligation
                                 lssql = lssql + X("053") + loLdcommon.gcFinancialyear + X("054") + lcSeriescodesql + X("054") + lcSeriestagsql + X("057");
                                 loLdcommon.moDataadapter = new OracleDataAdapter(lssql, loLdcommon.gcConn);
 
-                                int lnFill1 = loLdcommon.moDataadapter.Fill(loSeriesmaster);
+                                loLdcommon.moDataadapter.Fill(loSeriesmaster);
                                 if (loSeriesmaster.Rows.Count == 0)
                                 {
                                     if (loTmpfilestream != null)
@@ -335,7 +335,7 @@ namespace Poatoobligation
                                 lssql = X("051") + loLdcommon.gcFirmnumber + X("052");
                                 lssql = lssql + X("053") + loLdcommon.gcFinancialyear + X("054") + lcSeriescodesql + X("054") + lcSeriestagsql + X("057");
                                 loLdcommon.moDataadapter = new OracleDataAdapter(lssql, loLdcommon.gcConn);
-                                int lnFill3 = loLdcommon.moDataadapter.Fill(loSeriesmaster);
+                                loLdcommon.moDataadapter.Fill(loSeriesmaster);
                                 if (loSeriesmaster.Rows.Count == 0)
                                 {
                                     if (loTmpfilestream != null)
@@ -435,7 +435,7 @@ namespace Poatoobligation
                     lssql = lssql + X("053") + loLdcommon.gcFinancialyear + X("054") + lcSeriescodesql + X("054") + lcSeriestagsql + X("057");
                     loLdcommon.moDataadapter = new OracleDataAdapter(lssql, loLdcommon.gcConn);
 
-                    int lnFill1 = loLdcommon.moDataadapter.Fill(loSeriesmaster);
+                    loLdcommon.moDataadapter.Fill(loSeriesmaster);
                     if (loSeriesmaster.Rows.Count == 0)
                     {
                         loTmpfilestream.Close();
@@ -457,7 +457,7 @@ namespace Poatoobligation
                     lssql = X("051") + loLdcommon.gcFirmnumber + X("052");
                     lssql = lssql + X("053") + loLdcommon.gcFinancialyear + X("054") + lcSeriescodesql + X("054") + lcSeriestagsql + X("057");
                     loLdcommon.moDataadapter = new OracleDataAdapter(lssql, loLdcommon.gcConn);
-                    int lnFill2 = loLdcommon.moDataadapter.Fill(loSeriesmaster);
+                    loLdcommon.moDataadapter.Fill(loSeriesmaster);
 
                     lnserial = Convert.ToInt32(loSeriesmaster.Rows[0][X("058")]);
                     lcSerial = lnserial.ToString().Trim();
@@ -543,17 +543,17 @@ namespace Poatoobligation
             }
             catch (Exception ex)
             {
-                string azureVendorErrorLineNumber = string.Empty;
+                string lcErrorLinenumber = string.Empty;
 
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, X("101")))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, X("101")).Index > 0)
                     {
-                        azureVendorErrorLineNumber = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(X("096"), 0) + 6));
+                        lcErrorLinenumber = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(X("096"), 0) + 6));
                     }
                 }
 
-                loLdcommon.gcErrormessage = X("097") + ex.Message + Environment.NewLine + X("098") + System.Reflection.MethodBase.GetCurrentMethod().Name + X("099") + azureVendorErrorLineNumber;
+                loLdcommon.gcErrormessage = X("097") + ex.Message + Environment.NewLine + X("098") + System.Reflection.MethodBase.GetCurrentMethod().Name + X("099") + lcErrorLinenumber;
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, "", X("064"), lssql);
                 if (loTmpfilestream != null)
                 {

@@ -22,7 +22,7 @@ namespace Poatoobligation
 
             OracleTransaction cmdTran = null;
             DataTable datatable = null;
-            bool lnCount;
+            bool llUpdate;
             List<string> masterId;
             List<string> subinstructionId;
             List<string> firmnumber;
@@ -73,7 +73,7 @@ namespace Poatoobligation
 
                 datatable.ReadXml(tcPoaxmlfile);
 
-                lnCount = false;
+                llUpdate = false;
                 loCmd.CommandType = CommandType.Text;
                 cmdTran = loLdcommon.gcConn.BeginTransaction();
 
@@ -115,11 +115,11 @@ namespace Poatoobligation
                     }
                    
 
-                    lnCount = true;
+                    llUpdate = true;
 
                 }
 
-                if (lnCount)
+                if (llUpdate)
                 {
                     if(tnOptionselected == 1)
                     {
@@ -148,7 +148,7 @@ namespace Poatoobligation
                     loCmd.CommandType = CommandType.Text;
 
                     loCmd.BindByName = true;
-                    loCmd.ArrayBindCount = Convert.ToInt32(firmnumber.Count());
+                    loCmd.ArrayBindCount = firmnumber.Count;
                     OracleParameter loSubinstructionId = new OracleParameter("subinstructionId", OracleDbType.Char, 10);
                     OracleParameter loFirmnumber = new OracleParameter("firmnumber", OracleDbType.Char, 10);
                     OracleParameter loPoaregnumb = new OracleParameter("poaregnumb", OracleDbType.Char, 10);
@@ -165,7 +165,7 @@ namespace Poatoobligation
                     loOfsauth.Value = ofsauth.ToArray();
                     loPoaoutsobl.Value = outstandingobligation.ToArray();
                     loPoaStatus.Value = status.ToArray();
-                    loLoginfirmnumber.Value = Enumerable.Repeat(Convert.ToString(loLdcommon.gcFirmnumber), firmnumber.Count).ToArray();
+                    loLoginfirmnumber.Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, firmnumber.Count).ToArray();
 
                     //Outstanding obligation and status are only bound when updating outstanding obligations
                     if(tnOptionselected == 2)
@@ -180,7 +180,7 @@ namespace Poatoobligation
                     loCmd.Parameters.Add(loPoanumb);
                     loCmd.Parameters.Add(loOfsauth);
                     loCmd.Parameters.Add(loLoginfirmnumber);
-                    int lnOfsStatus = loCmd.ExecuteNonQuery();
+                    loCmd.ExecuteNonQuery();
 
                     cmdTran.Commit();
                     loSubinstructionId?.Dispose();

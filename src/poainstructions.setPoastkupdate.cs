@@ -12,8 +12,8 @@ namespace Poatoobligation
         public bool setPoastkupdate(string tcPoaxmlfile, ldclasslibrary loLdcommon, DateTime tdPoadate, int tnCalledfrom)
         {
             string lcString = string.Empty;
-            Oracle.ManagedDataAccess.Client.OracleCommand lcFindeUpdSQLCmds = loLdcommon.gcConn.CreateCommand();
-            Oracle.ManagedDataAccess.Client.OracleTransaction lcFindeUpdTransaction = null;
+            Oracle.ManagedDataAccess.Client.OracleCommand loUpdCommand = loLdcommon.gcConn.CreateCommand();
+            Oracle.ManagedDataAccess.Client.OracleTransaction loUpdTransaction = null;
             System.Data.DataTable loPoaTbl;
             bool llUpdate;
             List<string> lcRmtrl;
@@ -53,9 +53,9 @@ namespace Poatoobligation
                 loPoaTbl = new System.Data.DataTable();
                 loPoaTbl.ReadXml(tcPoaxmlfile);
                 llUpdate = false;
-                lcFindeUpdSQLCmds.CommandType = CommandType.Text;
-                lcFindeUpdTransaction = loLdcommon.gcConn.BeginTransaction();
-                lcFindeUpdSQLCmds.Transaction = lcFindeUpdTransaction;
+                loUpdCommand.CommandType = CommandType.Text;
+                loUpdTransaction = loLdcommon.gcConn.BeginTransaction();
+                loUpdCommand.Transaction = loUpdTransaction;
                 lcRmids = new List<string>();
                 lcPosid = new List<string>();
                 lcRmtrl = new List<string>();
@@ -68,7 +68,7 @@ namespace Poatoobligation
                     if (Convert.ToDouble(loPoaTbl.Rows[i]["suggestamt"]) < 0)
                     {
                         loLdcommon.gcErrormessage = ldconstants.lcADVNegprefintamt;
-                        lcFindeUpdTransaction.Rollback();
+                        loUpdTransaction.Rollback();
                       
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                         {
@@ -83,7 +83,7 @@ namespace Poatoobligation
                         {
                            
                             loLdcommon.gcErrormessage = ldconstants.lcADVSugProfmt;
-                            lcFindeUpdTransaction.Rollback();
+                            loUpdTransaction.Rollback();
                            
                             if (loLdcommon.gcConn.State == ConnectionState.Open)
                             {
@@ -98,7 +98,7 @@ namespace Poatoobligation
                         {
                            
                             loLdcommon.gcErrormessage = ldconstants.lcADVSugPropcamt;
-                            lcFindeUpdTransaction.Rollback();
+                            loUpdTransaction.Rollback();
                             
                             if (loLdcommon.gcConn.State == ConnectionState.Open)
                             {
@@ -124,17 +124,17 @@ namespace Poatoobligation
                 {
                     // UPDATE FILES.
 
-                    lcFindeUpdSQLCmds.CommandText = "Update Firm" + loLdcommon.gcFirmnumber + ".Files";
-                    lcFindeUpdSQLCmds.CommandText += " Set sugpoapct = :title1";
-                    lcFindeUpdSQLCmds.CommandText += ",sugpoaamt = :title2";
-                    lcFindeUpdSQLCmds.CommandText += ",sugpoaupdt = :title3";
-                    lcFindeUpdSQLCmds.CommandText += ",sugpoarmid1 = :title5";
-                    lcFindeUpdSQLCmds.CommandText += "    WHERE rmtrl  = :title6 AND rmtrlmatch=:title7 AND id = :title4";
+                    loUpdCommand.CommandText = "Update Firm" + loLdcommon.gcFirmnumber + ".Files";
+                    loUpdCommand.CommandText += " Set sugpoapct = :title1";
+                    loUpdCommand.CommandText += ",sugpoaamt = :title2";
+                    loUpdCommand.CommandText += ",sugpoaupdt = :title3";
+                    loUpdCommand.CommandText += ",sugpoarmid1 = :title5";
+                    loUpdCommand.CommandText += "    WHERE rmtrl  = :title6 AND rmtrlmatch=:title7 AND id = :title4";
 
-                    lcFindeUpdSQLCmds.CommandType = CommandType.Text;
-                    lcFindeUpdSQLCmds.BindByName = true;
+                    loUpdCommand.CommandType = CommandType.Text;
+                    loUpdCommand.BindByName = true;
 
-                    lcFindeUpdSQLCmds.ArrayBindCount = (Convert.ToInt32(lcRmtrl.Count()));
+                    loUpdCommand.ArrayBindCount = lcRmtrl.Count;
                     Oracle.ManagedDataAccess.Client.OracleParameter Param01 = new Oracle.ManagedDataAccess.Client.OracleParameter("title1", Oracle.ManagedDataAccess.Client.OracleDbType.Double);
                     Oracle.ManagedDataAccess.Client.OracleParameter Param02 = new Oracle.ManagedDataAccess.Client.OracleParameter("title6", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
                     Oracle.ManagedDataAccess.Client.OracleParameter Param03 = new Oracle.ManagedDataAccess.Client.OracleParameter("title7", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
@@ -151,18 +151,18 @@ namespace Poatoobligation
                     Param06.Value = lnSuggestamt.ToArray();
                     Param07.Value = Enumerable.Repeat(tdPoadate, lcRmtrl.Count()).ToArray();
 
-                    lcFindeUpdSQLCmds.Parameters.Add(Param01);
-                    lcFindeUpdSQLCmds.Parameters.Add(Param02);
-                    lcFindeUpdSQLCmds.Parameters.Add(Param03);
-                    lcFindeUpdSQLCmds.Parameters.Add(Param04);
-                    lcFindeUpdSQLCmds.Parameters.Add(Param05);
-                    lcFindeUpdSQLCmds.Parameters.Add(Param06);
-                    lcFindeUpdSQLCmds.Parameters.Add(Param07);
+                    loUpdCommand.Parameters.Add(Param01);
+                    loUpdCommand.Parameters.Add(Param02);
+                    loUpdCommand.Parameters.Add(Param03);
+                    loUpdCommand.Parameters.Add(Param04);
+                    loUpdCommand.Parameters.Add(Param05);
+                    loUpdCommand.Parameters.Add(Param06);
+                    loUpdCommand.Parameters.Add(Param07);
 
-                    var lnRowsUpd = lcFindeUpdSQLCmds.ExecuteNonQuery();
-                    lcFindeUpdTransaction.Commit();
-                    lcFindeUpdSQLCmds.Parameters.Clear(); lcFindeUpdSQLCmds?.Dispose(); lcFindeUpdSQLCmds = null; 
-                    lcFindeUpdTransaction?.Dispose(); lcFindeUpdTransaction = null;
+                    loUpdCommand.ExecuteNonQuery();
+                    loUpdTransaction.Commit();
+                    loUpdCommand.Parameters.Clear(); loUpdCommand?.Dispose(); loUpdCommand = null; 
+                    loUpdTransaction?.Dispose(); loUpdTransaction = null;
                     Param01?.Dispose(); Param02?.Dispose(); Param03?.Dispose(); Param04?.Dispose(); Param05?.Dispose(); Param06?.Dispose(); Param07?.Dispose(); Param01 = null; Param02 = null; Param03 = null; 
                     Param04 = null; Param05 = null; Param06 = null; Param07 = null;
                 }
@@ -188,7 +188,7 @@ namespace Poatoobligation
                 loLdcommon.gcErrormessage = "" + ex.Message + Environment.NewLine + " Error occured at Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line number : " + lnLineNumber.ToString();
               
 
-                if (lcFindeUpdTransaction != null) { lcFindeUpdTransaction.Rollback(); }
+                if (loUpdTransaction != null) { loUpdTransaction.Rollback(); }
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
@@ -200,7 +200,7 @@ namespace Poatoobligation
             }
             finally
             {
-                lcFindeUpdSQLCmds?.Dispose();
+                loUpdCommand?.Dispose();
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 

@@ -37,7 +37,7 @@ namespace Poatoobligation
                 }
 
                 string lcCollate = null;
-                string lcmetados = null;
+                string lcPeriodfilter = null;
 
                 lcsqlcmd = string.Empty;
                 string lcSubBranchhoCmd = "";
@@ -103,8 +103,8 @@ namespace Poatoobligation
                 ltHovalues = new DataTable();
 
                 lcCollate = " AND HOLDING_PARENT.FIRM_NUMBER = :FIRMNUMBER ";
-                lcmetados = "";
-                lcmetados = " AND TO_DATE('" + tdEnddate.ToString("dd-MM-yyyy") + "','DD-MM-YYYY') BETWEEN STREAMDATE_FROM AND STREAMDATE_TO ";
+                lcPeriodfilter = "";
+                lcPeriodfilter = " AND TO_DATE('" + tdEnddate.ToString("dd-MM-yyyy") + "','DD-MM-YYYY') BETWEEN STREAMDATE_FROM AND STREAMDATE_TO ";
 
                 lcsqlcmd += @"SELECT 'NOM' AS ROWTYPE, A.FINT_FAMILY_PARENT AS FINT_FAMILY_PARENT, A.FIR1_FAMILY_PARENT AS FIR1_FAMILY_PARENT,
                 A.FIR2_FAMILY_PARENT AS FIR2_FAMILY_PARENT, A.FIR3_FAMILY_PARENT AS FIR3_FAMILY_PARENT, A.FIR4_FAMILY_PARENT AS FIR4_FAMILY_PARENT,
@@ -114,7 +114,7 @@ namespace Poatoobligation
                 SUM(A.NOMINAL_PRINCIPAL)-SUM((A.NOMINAL_PRINCIPAL*D.Percentage/100)) AS DIFF_NOM, SUM(A.MARKET_PRICE)-SUM(NVL((A.MARKET_PRICE*D.Percentage/100),0)) AS DIFF_Mkt " + " FROM (" + " SELECT HOLDING_PARENT.BRANCH_ID, HOLDING_PARENT.FIRM_NUMBER, HOLDING_PARENT.CUSTACC_ID, " + " HOLDING_PARENT.OPENING_DATE, HOLDING_PARENT.OPEN_QUANTITY, HOLDING_PARENT.NOMINAL_PRINCIPAL, HOLDING_PARENT.BOOKED_AMOUNT, " + " HOLDING_PARENT.AVERAGE_COST, HOLDING_PARENT.MARKET_VALUE, HOLDING_PARENT.HOLD_ID, HOLDING_PARENT.ISIN_SECCODE, " + " HOLDING_PARENT.FUND_ID, HOLDING_PARENT.CLOSING_ID, HOLDING_PARENT.CLOSING_QUANTITY, HOLDING_PARENT.CLOSING_DATE, " + " HOLDING_PARENT.CLOSING_PRICE, HOLDING_PARENT.CLOSING_TOTAL_COST, HOLDING_PARENT.PROFIT_AMOUNT, HOLDING_PARENT.COMMISSION_AMOUNT, " + " HOLDING_PARENT.EXCHANGERATE, HOLDING_PARENT.MARKET_PRICE, HOLDING_PARENT.EXPIRING_PRICE, HOLDING_PARENT.AMOUNT_QUANTITY, " + " HOLDING_PARENT.HOLD_CUR_CODE, HOLDING_PARENT.NET_MARKET_RATE, HOLDING_PARENT.NET_MARKET_VALUE, HOLDING_PARENT.CLOSING_CUR_CODE, " + " HOLDING_PARENT.PROFITSECURITY_NUMBER, HOLDING_PARENT.COMMISSIONSECURITY_NUMBER, HOLDING_PARENT.SECURITYIN_NUMBER, " + " HOLDING_PARENT.SECURITYOUT_NUMBER, HOLDING_PARENT.EXPIRING_DATE, HOLDING_PARENT.AVERAGE_MOVE_COST, HOLDING_PARENT.IN_DIALOG, " + " HOLDING_PARENT.INDIALOG_ID, HOLDING_PARENT.ERRORDESCRIPTION, HOLDING_PARENT.BOOKEDCOST_AMOUNT, HOLDING_PARENT.FAIRVALUE_RATE, " + " HOLDING_PARENT.FAIRVALUE_AMOUNT, HOLDING_PARENT.ESTIMATED_INTEREST_AMOUNT, HOLDING_PARENT.DATAVER, " + " HOLDING_PARENT.INFO4, HOLDING_PARENT.INFO5, HOLDING_PARENT.INFO6, HOLDING_PARENT.INFO7, HOLDING_PARENT.INFO8, " + " HOLDING_PARENT.INFO9, HOLDING_PARENT.INFO10, HOLDING_PARENT.FAMILY_CODE, HOLDING_PARENT.SUBFAMILY_CODE, HOLDING_PARENT.FINT_FAMILY_PARENT, HOLDING_PARENT.FIR1_FAMILY_PARENT, HOLDING_PARENT.FIR2_FAMILY_PARENT, HOLDING_PARENT.FIR3_FAMILY_PARENT, HOLDING_PARENT.FIR4_FAMILY_PARENT " + " FROM HOLDING_PARENT HOLDING_PARENT INNER JOIN CUSTACCC CUSTACCC ON (HOLDING_PARENT.CUSTACC_ID = CUSTACCC.CUSTACC_ID) INNER JOIN CUSTACC ON (CUSTACCC.CUSTACC_ID=CUSTACC.CUSTACC_ID)" + " INNER JOIN ASYST.res_instruments ON (HOLDING_PARENT.ISIN_SECCODE=res_instruments.ISIN_SECCODE) INNER JOIN ASYST.res_CLASSIFICATION ON (res_CLASSIFICATION.CLASS_ID = res_instruments.CLASS_ID) INNER JOIN asyst.subfamily_inst S ON (S.ISIN_SECCODE = HOLDING_PARENT.ISIN_SECCODE AND S.SUBFAMILY_CODE = HOLDING_PARENT.SUBFAMILY_CODE) " + " LEFT JOIN asyst.branchinfo A ON (A.branch_id = HOLDING_PARENT.BRANCH_ID AND A.firm_number = HOLDING_PARENT.FIRM_NUMBER) " + " LEFT JOIN (SELECT C.parent_branch_code FROM asyst.branchinfo C WHERE C.parent_branch_code IS NOT NULL AND C.branch_active = 'Y' AND C.firm_number = :FIRMNUMBER GROUP BY C.parent_branch_code) E ON(A.branch_code = E.parent_branch_code) ";
 
                 lcsqlcmd = lcsqlcmd + lcSubBranchhoJoin + " WHERE ((HOLDING_PARENT.NOMINAL_PRINCIPAL <> 0 AND HOLDING_PARENT.NOMINAL_PRINCIPAL IS NOT NULL) OR (HOLDING_PARENT.MARKET_PRICE <> 0 AND HOLDING_PARENT.MARKET_PRICE IS NOT NULL)) " + lcCollate + lcSubBranchhoCmd;
-                lcsqlcmd = lcsqlcmd + lcmetados + " ) A INNER JOIN ASYST.RES_INSTRUMENTS B ON (A.ISIN_SECCODE=B.ISIN_SECCODE) " + " INNER JOIN ASYST.RES_CLASSIFICATION RIC ON (B.CLASS_ID=RIC.CLASS_ID) LEFT JOIN ( ";
+                lcsqlcmd = lcsqlcmd + lcPeriodfilter + " ) A INNER JOIN ASYST.RES_INSTRUMENTS B ON (A.ISIN_SECCODE=B.ISIN_SECCODE) " + " INNER JOIN ASYST.RES_CLASSIFICATION RIC ON (B.CLASS_ID=RIC.CLASS_ID) LEFT JOIN ( ";
 
                 lcsqlcmd += "SELECT fsda.family_code, fsda.subfamily_code, sfi.isin_seccode," + "( " + " CASE " + "      WHEN foundcount IS NULL THEN NVL(sfi.percent_alloc1, 0) " + "      ELSE NVL(sfi.percent_alloc1, 0) + NVL(sfi.percent_alloc2, 0) " + " END " + " ) AS Percentage" + " FROM asyst.family_subfamily_definition_angle fsda " + " INNER JOIN asyst.subfamily_inst sfi ON (fsda.subfamily_code = sfi.subfamily_code) " + " LEFT JOIN( SELECT sfi2.isin_seccode, COUNT(distinct sfi2.subfamily_code) foundcount FROM asyst.family_subfamily_definition_angle fsda2 " + " INNER JOIN asyst.subfamily_inst sfi2 ON (fsda2.subfamily_code = sfi2.subfamily_code) " + " WHERE firm_number = :FIRMNUMBER GROUP BY sfi2.isin_seccode HAVING COUNT(distinct sfi2.subfamily_code) = 1) subfamilyinstruments " + "   ON (subfamilyinstruments.isin_seccode = sfi.isin_seccode) " + " INNER JOIN asyst.res_instruments a_instruments ON (a_instruments.isin_seccode = sfi.isin_seccode) " + " WHERE firm_number = :FIRMNUMBER " + " AND fsda.subfamily_code <> 'OA' ";
 
@@ -151,15 +151,15 @@ namespace Poatoobligation
             }
             catch (Exception ex)
             {
-                int lnSapdKomsitErrorLine = 0;
+                int lnErrorLine = 0;
                 if (Regex.IsMatch(ex.StackTrace, "(line)[\\040](\\d)+"))
                 {
                     if (Regex.Match(ex.StackTrace, "(line)[\\040](\\d)+").Index > 0)
                     {
-                        lnSapdKomsitErrorLine = Convert.ToInt32(Regex.Match(ex.StackTrace, "(line)[\\040](\\d)+").Value.Substring(5));
+                        lnErrorLine = Convert.ToInt32(Regex.Match(ex.StackTrace, "(line)[\\040](\\d)+").Value.Substring(5));
                     }
                 }
-                loLdcommon.gcErrormessage = "Programfejl!" + "\r\n" + ex.Message + Environment.NewLine + "FRA METODE: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Linje: " + lnSapdKomsitErrorLine.ToString();
+                loLdcommon.gcErrormessage = "Programfejl!" + "\r\n" + ex.Message + Environment.NewLine + "FRA METODE: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Linje: " + lnErrorLine.ToString();
                 loLdcommon.WriteToErrorLog("Hent stockreconciliations (family structure)", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, " ", lcsqlcmd);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
@@ -171,12 +171,12 @@ namespace Poatoobligation
             {
                 if (loLdcommon.moDataadapter != null)
                 {
-                    ((IDisposable)loLdcommon.moDataadapter).Dispose();
+                    loLdcommon.moDataadapter.Dispose();
                 }
                 loLdcommon.moDataadapter = null;
                 if (loLdcommon.gcConn != null)
                 {
-                    ((IDisposable)loLdcommon.gcConn).Dispose();
+                    loLdcommon.gcConn.Dispose();
                 }
                 loLdcommon.gcConn = null;
             }
