@@ -272,19 +272,19 @@ namespace Poatoobligation
 
                 return ldtbl;
             }
-            catch (Exception lopOption)
+            catch (Exception ex)
             {
                 int i4 = 0;
-                if (System.Text.RegularExpressions.Regex.IsMatch(lopOption.StackTrace, @":line ()[\d]+$"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line ()[\d]+$"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(lopOption.StackTrace, @":line ()[\d]+$").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line ()[\d]+$").Index > 0)
                     {
-                        i4 = System.Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(lopOption.StackTrace, @":line ()[\d]+$").Value.Substring(6));
+                        i4 = System.Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line ()[\d]+$").Value.Substring(6));
                     }
                 }
-                loLdcommon.gcErrormessage = "Error : " + lopOption.Message + System.Environment.NewLine + " From : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "  Rt-Click and Fetch Error for Line : " + i4;
+                loLdcommon.gcErrormessage = "Error : " + ex.Message + System.Environment.NewLine + " From : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "  Rt-Click and Fetch Error for Line : " + i4;
 
-                loLdcommon.WriteToErrorLog("ERR_193", lopOption.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcsqlcmd);
+                loLdcommon.WriteToErrorLog("ERR_193", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcsqlcmd);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
