@@ -135,36 +135,36 @@ namespace Poatoobligation
                     loUpdCommand.BindByName = true;
 
                     loUpdCommand.ArrayBindCount = lcRmtrl.Count;
-                    Oracle.ManagedDataAccess.Client.OracleParameter Param01 = new Oracle.ManagedDataAccess.Client.OracleParameter("title1", Oracle.ManagedDataAccess.Client.OracleDbType.Double);
-                    Oracle.ManagedDataAccess.Client.OracleParameter Param02 = new Oracle.ManagedDataAccess.Client.OracleParameter("title6", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
-                    Oracle.ManagedDataAccess.Client.OracleParameter Param03 = new Oracle.ManagedDataAccess.Client.OracleParameter("title7", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
-                    Oracle.ManagedDataAccess.Client.OracleParameter Param04 = new Oracle.ManagedDataAccess.Client.OracleParameter("title4", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
-                    Oracle.ManagedDataAccess.Client.OracleParameter Param05 = new Oracle.ManagedDataAccess.Client.OracleParameter("title5", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
-                    Oracle.ManagedDataAccess.Client.OracleParameter Param06 = new Oracle.ManagedDataAccess.Client.OracleParameter("title2", Oracle.ManagedDataAccess.Client.OracleDbType.Double);
-                    Oracle.ManagedDataAccess.Client.OracleParameter Param07 = new Oracle.ManagedDataAccess.Client.OracleParameter("title3", Oracle.ManagedDataAccess.Client.OracleDbType.Date);
+                    Oracle.ManagedDataAccess.Client.OracleParameter loSuggestpct = new Oracle.ManagedDataAccess.Client.OracleParameter("title1", Oracle.ManagedDataAccess.Client.OracleDbType.Double);
+                    Oracle.ManagedDataAccess.Client.OracleParameter loRmtrl = new Oracle.ManagedDataAccess.Client.OracleParameter("title6", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
+                    Oracle.ManagedDataAccess.Client.OracleParameter loRmtrlmatch = new Oracle.ManagedDataAccess.Client.OracleParameter("title7", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
+                    Oracle.ManagedDataAccess.Client.OracleParameter loRmid = new Oracle.ManagedDataAccess.Client.OracleParameter("title4", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
+                    Oracle.ManagedDataAccess.Client.OracleParameter loPosid = new Oracle.ManagedDataAccess.Client.OracleParameter("title5", Oracle.ManagedDataAccess.Client.OracleDbType.Char, 10);
+                    Oracle.ManagedDataAccess.Client.OracleParameter loSuggestamt = new Oracle.ManagedDataAccess.Client.OracleParameter("title2", Oracle.ManagedDataAccess.Client.OracleDbType.Double);
+                    Oracle.ManagedDataAccess.Client.OracleParameter loPoadate = new Oracle.ManagedDataAccess.Client.OracleParameter("title3", Oracle.ManagedDataAccess.Client.OracleDbType.Date);
 
-                    Param01.Value = lnSuggestpct.ToArray();
-                    Param02.Value = lcRmtrl.ToArray();
-                    Param03.Value = lcRmtrlmatch.ToArray();
-                    Param04.Value = lcRmids.ToArray();
-                    Param05.Value = lcPosid.ToArray();
-                    Param06.Value = lnSuggestamt.ToArray();
-                    Param07.Value = Enumerable.Repeat(tdPoadate, lcRmtrl.Count()).ToArray();
+                    loSuggestpct.Value = lnSuggestpct.ToArray();
+                    loRmtrl.Value = lcRmtrl.ToArray();
+                    loRmtrlmatch.Value = lcRmtrlmatch.ToArray();
+                    loRmid.Value = lcRmids.ToArray();
+                    loPosid.Value = lcPosid.ToArray();
+                    loSuggestamt.Value = lnSuggestamt.ToArray();
+                    loPoadate.Value = Enumerable.Repeat(tdPoadate, lcRmtrl.Count()).ToArray();
 
-                    loUpdCommand.Parameters.Add(Param01);
-                    loUpdCommand.Parameters.Add(Param02);
-                    loUpdCommand.Parameters.Add(Param03);
-                    loUpdCommand.Parameters.Add(Param04);
-                    loUpdCommand.Parameters.Add(Param05);
-                    loUpdCommand.Parameters.Add(Param06);
-                    loUpdCommand.Parameters.Add(Param07);
+                    loUpdCommand.Parameters.Add(loSuggestpct);
+                    loUpdCommand.Parameters.Add(loRmtrl);
+                    loUpdCommand.Parameters.Add(loRmtrlmatch);
+                    loUpdCommand.Parameters.Add(loRmid);
+                    loUpdCommand.Parameters.Add(loPosid);
+                    loUpdCommand.Parameters.Add(loSuggestamt);
+                    loUpdCommand.Parameters.Add(loPoadate);
 
                     loUpdCommand.ExecuteNonQuery();
                     loUpdTransaction.Commit();
                     loUpdCommand.Parameters.Clear(); loUpdCommand?.Dispose(); loUpdCommand = null; 
                     loUpdTransaction?.Dispose(); loUpdTransaction = null;
-                    Param01?.Dispose(); Param02?.Dispose(); Param03?.Dispose(); Param04?.Dispose(); Param05?.Dispose(); Param06?.Dispose(); Param07?.Dispose(); Param01 = null; Param02 = null; Param03 = null; 
-                    Param04 = null; Param05 = null; Param06 = null; Param07 = null;
+                    loSuggestpct?.Dispose(); loRmtrl?.Dispose(); loRmtrlmatch?.Dispose(); loRmid?.Dispose(); loPosid?.Dispose(); loSuggestamt?.Dispose(); loPoadate?.Dispose(); loSuggestpct = null; loRmtrl = null; loRmtrlmatch = null; 
+                    loRmid = null; loPosid = null; loSuggestamt = null; loPoadate = null;
                 }
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
